@@ -1,0 +1,12 @@
+using System;
+
+namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+{
+    /// <summary>
+    /// Optional capability interface; it is set through SetMsgExportAction.
+    /// </summary>
+    public interface IHasMsgExport
+    {
+        Action<byte[]> MsgExportAction { get; set; }
+    }
+}

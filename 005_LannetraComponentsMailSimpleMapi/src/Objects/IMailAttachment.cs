@@ -1,0 +1,13 @@
+namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+{
+    /// <summary>
+    /// Content may be read on demand, so each access can cost a file read.
+    /// </summary>
+    public interface IMailAttachment
+    {
+        string DisplayName { get; }
+        string FilePath { get; }
+        long Size { get; }
+        byte[] Content { get; }
+    }
+}

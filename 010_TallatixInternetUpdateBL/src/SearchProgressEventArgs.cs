@@ -1,0 +1,23 @@
+using System;
+
+namespace Tallatix.InternetUpdate.BL
+{
+    /// <summary>
+    /// Event data about search progress for each located ldc file.
+    /// </summary>
+    public class SearchProgressEventArgs : EventArgs
+    {
+        public int TotalLdcCount { get; set; }
+
+        public int CurrentLdcIndex { get; set; }
+
+        public string CurrentLdcName { get; set; }
+
+        public SearchProgressEventArgs(int totalLdcCount, int currentLdcIndex, string currentLdcName)
+        {
+            TotalLdcCount = totalLdcCount;
+            CurrentLdcIndex = currentLdcIndex;
+            CurrentLdcName = currentLdcName;
+        }
+    }
+}
