@@ -1,10 +1,9 @@
 using System;
 using System.Text;
-using Lannetra.Components.Mail.SimpleMapi64Bridge.Helper;
-using Lannetra.Components.Mail.SimpleMapi64Bridge.Objects;
+using Lannetra.Components.Mail.Shared.Smapi;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using static Lannetra.Components.Mail.SimpleMapi64Bridge.Helper.SimpleMapiHelper;
+using static Lannetra.Components.Mail.Shared.Smapi.SimpleMapiHelper;
 
 namespace Lannetra.Components.Mail.SimpleMapi64Bridge
 {

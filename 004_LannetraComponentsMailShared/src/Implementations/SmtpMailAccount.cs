@@ -69,9 +69,6 @@ namespace Lannetra.Components.Mail.Shared.Implementations
             }
         }
         
-        /// <summary>
-        /// Assigned directly rather than through SetField.
-        /// </summary>
         public string EncryptedPassword
         {
             get
@@ -80,7 +77,7 @@ namespace Lannetra.Components.Mail.Shared.Implementations
             }
             set
             {
-                _encryptedPassword = value;
+                SetField(ref _encryptedPassword, value, "EncryptedPassword");
             }
         }
 

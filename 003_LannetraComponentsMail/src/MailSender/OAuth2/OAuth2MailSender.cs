@@ -1,7 +1,6 @@
 using Azure.Core;
 using Azure.Identity;
 using Lannetra.Components.Mail.Helper;
-using Lannetra.Components.Mail.Shared;
 using Lannetra.Components.Mail.Shared.Exceptions;
 using Lannetra.Components.Mail.Shared.Helper;
 using Lannetra.Components.Mail.Shared.Implementations;

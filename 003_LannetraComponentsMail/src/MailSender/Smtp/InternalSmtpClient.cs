@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Lannetra.Components.Mail.Helper;
 using Lannetra.Components.Mail.Shared.Exceptions;
+using Lannetra.Components.Mail.Shared.Helper;
 using Lannetra.Components.Mail.Shared.Implementations;
 using Lannetra.Components.Mail.Shared.Interface;
 using VALVAVEL.Core.Diagnostics.LoggingV4;

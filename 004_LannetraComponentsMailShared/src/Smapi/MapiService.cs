@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Helper
+namespace Lannetra.Components.Mail.Shared.Smapi
 {
     /// <summary>
     /// A thin wrapper around MAPISendMail, kept behind IMapiService so the native call can be

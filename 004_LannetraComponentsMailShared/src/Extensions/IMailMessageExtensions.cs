@@ -1,6 +1,7 @@
 using System;
+using Lannetra.Components.Mail.Shared.Interface;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+namespace Lannetra.Components.Mail.Shared.Extensions
 {
     /// <summary>
     /// Helpers for the optional capability interfaces that an IMailMessage may also implement.

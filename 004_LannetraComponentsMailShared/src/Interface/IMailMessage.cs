@@ -1,4 +1,4 @@
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+namespace Lannetra.Components.Mail.Shared.Interface
 {
     /// <summary>
     /// The arrays are expected to be non-null; GetAllRecipients and GetAttachments enumerate them

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
+using Lannetra.Components.Mail.Shared.Interface;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+namespace Lannetra.Components.Mail.Shared.Implementations
 {
     /// <summary>
     /// Metadata is captured once at construction, while the content is read again on every access.

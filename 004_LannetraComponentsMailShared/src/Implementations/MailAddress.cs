@@ -1,4 +1,6 @@
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+using Lannetra.Components.Mail.Shared.Interface;
+
+namespace Lannetra.Components.Mail.Shared.Implementations
 {
     public class MailAddress : IMailAddress
     {

@@ -1,6 +1,6 @@
 using System.Net.Mail;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+namespace Lannetra.Components.Mail.Shared.Interface
 {
     /// <summary>
     /// Optional capability interface for messages that carry embedded resources.

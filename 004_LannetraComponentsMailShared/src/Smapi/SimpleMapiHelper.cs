@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Lannetra.Components.Mail.SimpleMapi64Bridge.Objects;
+using Lannetra.Components.Mail.Shared.Interface;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Helper
+namespace Lannetra.Components.Mail.Shared.Smapi
 {
     /// <summary>
     /// This class encapsulates a simple MAPI call in the MAPISendMail method

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Helper
+namespace Lannetra.Components.Mail.Shared.Smapi
 {
     /// <summary>
     /// Copies a list of marshalable records into one contiguous unmanaged array, for example 3

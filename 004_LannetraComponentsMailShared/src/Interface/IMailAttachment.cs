@@ -1,4 +1,4 @@
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+namespace Lannetra.Components.Mail.Shared.Interface
 {
     /// <summary>
     /// Content may be read on demand, so each access can cost a file read.

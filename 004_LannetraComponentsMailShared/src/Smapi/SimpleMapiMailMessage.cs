@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Lannetra.Components.Mail.SimpleMapi64Bridge.Objects;
+using Lannetra.Components.Mail.Shared.Implementations;
+using Lannetra.Components.Mail.Shared.Interface;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Helper
+namespace Lannetra.Components.Mail.Shared.Smapi
 {
     /// <summary>
     /// A JSON-friendly form of a message: concrete address types and attachment paths only, without

@@ -1,4 +1,4 @@
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+namespace Lannetra.Components.Mail.Shared.Interface
 {
     /// <summary>
     /// Neither member may be assumed non-empty; GetOriginators treats an address with both parts

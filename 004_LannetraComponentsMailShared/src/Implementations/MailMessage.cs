@@ -2,8 +2,9 @@ using System;
 using System.IO;
 using System.Net.Mail;
 using System.Text;
+using Lannetra.Components.Mail.Shared.Interface;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+namespace Lannetra.Components.Mail.Shared.Implementations
 {
     /// <summary>
     /// A mutable message implementing every capability interface. The arrays default to empty so

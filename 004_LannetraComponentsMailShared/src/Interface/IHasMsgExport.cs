@@ -1,6 +1,6 @@
 using System;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Objects
+namespace Lannetra.Components.Mail.Shared.Interface
 {
     /// <summary>
     /// Optional capability interface; it is set through SetMsgExportAction.

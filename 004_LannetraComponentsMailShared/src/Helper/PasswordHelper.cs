@@ -1,6 +1,6 @@
 using System;
 
-namespace Lannetra.Components.Mail.Helper
+namespace Lannetra.Components.Mail.Shared.Helper
 {
     public static class PasswordHelper
     {

@@ -1,7 +1,7 @@
 using System;
-using static Lannetra.Components.Mail.SimpleMapi64Bridge.Helper.SimpleMapiHelper;
+using static Lannetra.Components.Mail.Shared.Smapi.SimpleMapiHelper;
 
-namespace Lannetra.Components.Mail.SimpleMapi64Bridge.Helper
+namespace Lannetra.Components.Mail.Shared.Smapi
 {
     /// <summary>
     /// An abstraction over the native send call so the caller does not bind to MAPI32 directly.
