@@ -163,9 +163,6 @@ namespace Lannetra.Components.Telemetry
    telemetry.AddRecord(systemInfoRecord);
    telemetry.AddRecord(GetOfficeVersionRecord());
 
-   // This is an async void method that is not awaited. Its record may be added after this method
-   // and the mutex have already returned, and any exception it throws is not caught by
-   // Wrapper.Try.
    AddTerminalServerRecordAsync(telemetry);
    AddOperatingSystemRecord(telemetry);
    AddNetworkRecords(telemetry);
@@ -371,10 +368,11 @@ namespace Lannetra.Components.Telemetry
                      officeVersionFields.ToArray());
   }
 
-  private static async void AddTerminalServerRecordAsync(Telemetry telemetry)
+  private static void AddTerminalServerRecordAsync(Telemetry telemetry)
   {
    bool isRemoteDesktopSession = TerminalServer.IsRemoteDesktopSession();
-   bool isTerminalServicesInstalled = await TerminalServer.IsTerminalServicesInstalledAsync();
+   // Waited for here, so the record is added under the mutex and a failure reaches Wrapper.Try.
+   bool isTerminalServicesInstalled = TerminalServer.IsTerminalServicesInstalledAsync().GetAwaiter().GetResult();
    // A session counts as a terminal services session only when the services are installed and the
    // session is remote.
    bool isTerminalServicesSession = isTerminalServicesInstalled && isRemoteDesktopSession;

@@ -28,19 +28,26 @@ namespace Lannetra.Components.Telemetry
 
   public static bool IsTouchEnabled()
   {
-   // Index 95 is passed to GetSystemMetrics; any positive result counts as touch enabled.
-   return GetSystemMetrics(95) > 0;
+   // Index 95 is passed to GetSystemMetrics; any positive result counts as touch enabled. Without
+   // user32 (DllNotFoundException) touch counts as not enabled.
+   try
+   {
+    return GetSystemMetrics(95) > 0;
+   }
+   catch (Exception)
+   {
+    return false;
+   }
   }
 
   public static void GetDpi(Screen screen, DpiType dpiType, out int dpiX, out int dpiY)
   {
    // A point one pixel inside the screen's top-left corner selects that monitor. Flag 2 picks the
    // nearest monitor if the point misses.
-   var hmonitor = MonitorFromPoint(
-       new System.Drawing.Point(screen.Bounds.Left + 1, screen.Bounds.Top + 1), 2);
-
    try
    {
+    var hmonitor = MonitorFromPoint(
+        new System.Drawing.Point(screen.Bounds.Left + 1, screen.Bounds.Top + 1), 2);
     GetDpiForMonitor(hmonitor, dpiType, out var x, out var y);
     dpiX = (int)x;
     dpiY = (int)y;

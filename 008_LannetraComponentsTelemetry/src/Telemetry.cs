@@ -80,11 +80,22 @@ namespace Lannetra.Components.Telemetry {
 
         public string CurrentUsedCompanyId { get; private set; }
 
+        private static bool _isProcessExitHandled;
+
         public Telemetry() {
-            // The handler is static, but every constructed instance adds another subscription, and
-            // each one sends the exit report.
-            AppDomain.CurrentDomain.ProcessExit += OnProcessExit;
+            // The static handler is subscribed once per process, so the exit report is sent once.
+            if (!_isProcessExitHandled) {
+                AppDomain.CurrentDomain.ProcessExit += OnProcessExit;
+                _isProcessExitHandled = true;
+            }
             LastDialogUsage = new Dictionary<string, DateTime>();
+            // An instance made by COM works on the file of the current instance, through a storage of its own.
+            if (_instance != null && _instance.Storage != null) {
+                MaterialNr = _instance.MaterialNr;
+                Version = _instance.Version;
+                Storage = new TelemetryStorage(MaterialNr, _instance.Storage.Folder);
+                DialogRecordCoolDown = TimeSpan.FromSeconds(2);
+            }
         }
 
         public static Telemetry GetInstance(string materialNr, string version) {
@@ -223,13 +234,13 @@ namespace Lannetra.Components.Telemetry {
                 return Wrapper.Try(() => {
                     // A missing file gives a non-existing placeholder. Otherwise the cache is
                     // reloaded when it is empty, non-existing or out of sync with storage.
-                    if (!_instance.Storage.IsTelemetryFileExisting()) {
+                    if (!Storage.IsTelemetryFileExisting()) {
                         _telemetryData = new TelemetryData(null);
                     } else if (_telemetryData == null
                         || !_telemetryData.IsExisting
-                        || !_instance.Storage.Synchronizer.IsSynchronized()) {
+                        || !Storage.Synchronizer.IsSynchronized()) {
 
-                        _telemetryData = _instance.Storage.LoadTelemetryData();
+                        _telemetryData = Storage.LoadTelemetryData();
                     }
                     return _telemetryData;
                 }, new TelemetryData(null));
@@ -363,7 +374,7 @@ namespace Lannetra.Components.Telemetry {
             } catch (Exception) {
                 // Reload from storage so the cached data does not keep a change that was never
                 // saved, then rethrow.
-                _telemetryData = _instance.Storage.LoadTelemetryData();
+                _telemetryData = Storage.LoadTelemetryData();
                 throw;
             }
         }
