@@ -26,7 +26,7 @@ namespace Tests.Telemetry
             }
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
         }
