@@ -5,16 +5,16 @@ namespace Lannetra.Components.Telemetry
 {
     public enum AggregationType
     {
-        /// <summary>Zahlenwerte werden addiert.</summary>
+        /// <summary>Numbers are added up.</summary>
         Sum,
-        /// <summary>Der zuletzt gemessene Wert bleibt stehen.</summary>
+        /// <summary>The last measured value is kept.</summary>
         Last,
-        /// <summary>Der neue Wert überschreibt den gespeicherten.</summary>
+        /// <summary>The new value overwrites the stored one.</summary>
         Overwrite
     }
 
     /// <summary>
-    /// Verbindet den gespeicherten Wert eines Feldes mit dem neuen Wert.
+    /// Combines the stored value of a field with the new value.
     /// </summary>
     public delegate object AggregationDelegate(object storedValue, object newValue);
 

@@ -7,7 +7,7 @@ using System.Xml.Linq;
 namespace Lannetra.Components.Telemetry
 {
     /// <summary>
-    /// Liest das Trigger-Element eines Kontexthilfe-Eintrags (dialogid Lannetra.Components.Telemetry.Trigger):
+    /// Reads the trigger element of a context help item (dialogid Lannetra.Components.Telemetry.Trigger):
     /// <code>
     /// &lt;trigger&gt;
     ///   &lt;measurement materialNr="99999" version="1." session="S2" start="+0" end="2027-06-30" percentage="10"/&gt;
@@ -15,8 +15,8 @@ namespace Lannetra.Components.Telemetry
     ///   &lt;delete session="S0"/&gt;
     /// &lt;/trigger&gt;
     /// </code>
-    /// Ein Datum ist absolut (yyyy-MM-dd) oder "+N" Tage nach der Installation; version ist ein Präfix der
-    /// Programmversion und kann fehlen.
+    /// A date is absolute (yyyy-MM-dd) or "+N" days after installation; version is a prefix of the program
+    /// version and may be left out.
     /// </summary>
     internal static class ContextHelpItemXml
     {

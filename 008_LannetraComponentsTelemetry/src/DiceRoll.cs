@@ -5,8 +5,8 @@ using System.Text;
 namespace Lannetra.Components.Telemetry
 {
     /// <summary>
-    /// Auslosung je Rechner: die Kennung ergibt eine feste Zahl 0..99; sie gewinnt, wenn sie unter dem Prozentsatz
-    /// liegt. So nimmt derselbe Rechner bei jedem Aufruf gleich teil.
+    /// Draw per machine: the id gives a fixed number 0..99, which wins when it is below the percentage, so the
+    /// same machine draws the same on every call.
     /// </summary>
     internal static class DiceRoll
     {
@@ -23,7 +23,7 @@ namespace Lannetra.Components.Telemetry
     internal static class UniqueIdProvider
     {
         /// <summary>
-        /// Die MachineGuid von Windows, sonst der Rechnername.
+        /// The Windows MachineGuid, else the machine name.
         /// </summary>
         public static string GetUniqueId()
         {

@@ -6,9 +6,9 @@ using System.Xml.Linq;
 namespace Lannetra.Components.Telemetry
 {
     /// <summary>
-    /// Liest und schreibt das XML einer Telemetrie-Datei:
-    /// &lt;Telemetry&gt; mit &lt;Head&gt; (Kopfdaten, Zeitraum, AllOnBoard), &lt;Versions&gt; (erste Nutzung je Version),
-    /// &lt;Flags&gt;, &lt;Usage&gt; (Nutzungen je Firma) und &lt;Records&gt; (Datensätze mit ihren Feldern).
+    /// Reads and writes the XML of a telemetry file:
+    /// &lt;Telemetry&gt; with &lt;Head&gt; (head data, window, AllOnBoard), &lt;Versions&gt; (first use per version),
+    /// &lt;Flags&gt;, &lt;Usage&gt; (usages per company) and &lt;Records&gt; (records with their fields).
     /// </summary>
     internal static class TelemetryAccessor
     {
@@ -96,8 +96,8 @@ namespace Lannetra.Components.Telemetry
         }
 
         /// <summary>
-        /// Legt den Datensatz (je Name und Firma) an oder fasst seine Felder mit den gespeicherten zusammen:
-        /// über den Delegaten des Feldes, sonst über den COM-Callback, sonst ersetzt der neue Wert den alten.
+        /// Adds the record (per name and company) or aggregates its fields with the stored ones: through the
+        /// field's delegate, else through the COM callback, else the new value replaces the old one.
         /// </summary>
         public static void AddRecord(TelemetryData telemetryData, Record record, string version, string companyId)
         {

@@ -3,7 +3,7 @@ using System.Xml.Linq;
 namespace Lannetra.Components.Telemetry
 {
     /// <summary>
-    /// Inhalt einer Telemetrie-Datei; ohne Dokument gibt es keine Messung.
+    /// Content of a telemetry file; without a document there is no measurement.
     /// </summary>
     internal class TelemetryData
     {

@@ -5,8 +5,8 @@ using System.Xml.Linq;
 namespace Lannetra.Components.Telemetry
 {
     /// <summary>
-    /// Eine Telemetrie-Datei je Materialnummer: &lt;Ordner&gt;\Telemetry_&lt;MaterialNr&gt;.xml. Der Ordner steht im
-    /// HKCU-Wert Software\Lannetra\Telemetry\Folder, sonst unter CommonApplicationData\Lannetra\Telemetry.
+    /// One telemetry file per material number: &lt;folder&gt;\Telemetry_&lt;materialNr&gt;.xml. The folder is the
+    /// HKCU value Software\Lannetra\Telemetry\Folder, else CommonApplicationData\Lannetra\Telemetry.
     /// </summary>
     internal class TelemetryStorage
     {
@@ -66,8 +66,8 @@ namespace Lannetra.Components.Telemetry
     }
 
     /// <summary>
-    /// Merkt sich den Stand der Datei beim letzten Laden oder Speichern; hat ein anderer Prozess oder eine
-    /// andere Instanz sie seither geändert, ist der Cache nicht mehr synchron.
+    /// Remembers the file's state at the last load or save; once another process or instance has changed it,
+    /// the cache is no longer synchronized.
     /// </summary>
     internal class StorageSynchronizer
     {

@@ -3,8 +3,8 @@ namespace Lannetra.Components.Telemetry
     public static class TelemetryTrigger
     {
         /// <summary>
-        /// Wendet den Trigger eines Kontexthilfe-Eintrags auf die Telemetrie der Materialnummer an (löschen, ändern,
-        /// anlegen). Fehler werden abgefangen.
+        /// Applies the trigger of a context help item to the telemetry of the material number (delete, change,
+        /// create). Errors are caught.
         /// </summary>
         public static void ExecuteTrigger(string materialNr, string version, string databaseId, int daysSinceInstallation,
                                           string helpItemXml)

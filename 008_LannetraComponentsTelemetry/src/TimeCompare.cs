@@ -5,7 +5,7 @@ namespace Lannetra.Components.Telemetry
     internal static class TimeCompare
     {
         /// <summary>
-        /// Lage von jetzt zum Zeitraum [start, end]: davor, darin oder danach.
+        /// Where now lies relative to [start, end]: before, within or after.
         /// </summary>
         public static TemporalRelation GetCurrentTimeRelation(DateTime start, DateTime end)
         {

@@ -3,7 +3,7 @@ using Lannetra.Telemetry.UserPermission;
 namespace Lannetra.Components.Telemetry
 {
     /// <summary>
-    /// Die Zustimmung des Benutzers zur Telemetrie; dieselbe Antwort wie TelemetrySettings.IsTelemetryEnabled().
+    /// The user's consent to telemetry; the same answer as TelemetrySettings.IsTelemetryEnabled().
     /// </summary>
     internal static class UserAgreementProvider
     {

@@ -5,9 +5,8 @@ using System.Threading;
 namespace Lannetra.Components.Telemetry
 {
     /// <summary>
-    /// Serialisiert den Zugriff auf die Telemetrie-Datei über einen benannten Mutex (auch zwischen Prozessen)
-    /// und fängt Fehler ab, damit die Telemetrie den Aufrufer nie stört. Der Mutex ist wiedereintrittsfähig:
-    /// derselbe Thread darf ihn verschachtelt nehmen.
+    /// Serializes access to the telemetry file through a named mutex (also between processes) and catches
+    /// errors, so telemetry never disturbs its caller. The mutex is re-entrant: the same thread may nest it.
     /// </summary>
     internal static class Wrapper
     {
@@ -21,7 +20,7 @@ namespace Lannetra.Components.Telemetry
             }
             catch (AbandonedMutexException)
             {
-                // Der Mutex gehört jetzt diesem Thread.
+                // The mutex now belongs to this thread.
             }
             try
             {

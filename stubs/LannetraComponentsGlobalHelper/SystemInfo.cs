@@ -85,7 +85,7 @@ namespace Lannetra.Components.GlobalHelper.SystemInfo
                 }
                 catch
                 {
-                    // Diese Registry-Ansicht ist nicht lesbar.
+                    // This registry view cannot be read.
                 }
             }
             return products;
@@ -151,7 +151,7 @@ namespace Lannetra.Components.GlobalHelper.SystemInfo
 
     public static class Network
     {
-        /// <summary>Name, hat IPv4, hat IPv6 für jeden aktiven Adapter außer Loopback.</summary>
+        /// <summary>Name, has IPv4, has IPv6 for every active adapter except loopback.</summary>
         public static IEnumerable<(string, bool, bool)> GetAddressFamiliesForAdapters()
         {
             return NetworkInterface.GetAllNetworkInterfaces()
@@ -164,7 +164,7 @@ namespace Lannetra.Components.GlobalHelper.SystemInfo
                 .ToList();
         }
 
-        /// <summary>Adressfamilien der eingestellten DNS-Server (IPv4, IPv6); null, wenn keiner eingestellt ist.</summary>
+        /// <summary>Address families of the configured DNS servers (IPv4, IPv6); null when none is configured.</summary>
         public static (bool, bool)? GetDnsAddressFamiliesForServer()
         {
             var dns = NetworkInterface.GetAllNetworkInterfaces()

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Lannetra.Components.Telemetry.COM
 {
     /// <summary>
-    /// COM-Schnittstelle der Telemetrie; Telemetry implementiert sie explizit.
+    /// COM interface of the telemetry; Telemetry implements it explicitly.
     /// </summary>
     [ComVisible(true)]
     [Guid("7B0C2E51-3D8A-4F4C-9A61-2C5E8F1D0A11")]
@@ -32,7 +32,7 @@ namespace Lannetra.Components.Telemetry.COM
     }
 
     /// <summary>
-    /// Aggregation für COM-Clients, die keinen Delegaten übergeben können.
+    /// Aggregation for COM clients, which cannot pass a delegate.
     /// </summary>
     [ComVisible(true)]
     [Guid("7B0C2E51-3D8A-4F4C-9A61-2C5E8F1D0A13")]
