@@ -17,7 +17,7 @@ namespace Tests.MailUI
         };
 
         [Fact]
-        public void CancelLeavesTheMailSendTakesTheEdits()
+        public void EditsReachTheMailOnlyWhenSent()
         {
             var mail = NewMail();
             var preview = new MailPreviewViewModel(mail, "SMTP");
@@ -26,7 +26,7 @@ namespace Tests.MailUI
 
             preview.Subject = "Rechnung 4712";
             preview.To = new IMailAddress[] { new MailAddress("buchhaltung@example.org") };
-            preview.CancelCommand.Execute(null);
+            // Cancelled (the window closes): the edits stay in the preview.
             Assert.Equal("Rechnung 4711", mail.Subject);
             Assert.Equal("kunde@example.org", mail.To[0].Address);
 

@@ -8,7 +8,8 @@ namespace Lannetra.Components.Mail.UI.ViewModel
 {
     /// <summary>
     /// ViewModel der MailPreview: zeigt Absender, Empfänger, Betreff und Text der Mail.
-    /// Die Änderungen gehen erst beim Senden in die Mail.
+    /// Die Änderungen gehen erst beim Senden in die Mail;
+    /// Abbrechen (IsCancel) schließt die Vorschau mit DialogResult false.
     /// </summary>
     public partial class MailPreviewViewModel : ObservableObject
     {
@@ -54,16 +55,6 @@ namespace Lannetra.Components.Mail.UI.ViewModel
             }
             if (window != null)
                 CloseWindow(window, true);
-        }
-
-        /// <summary>
-        /// Schließt die Vorschau ohne Versand; die Mail bleibt unverändert.
-        /// </summary>
-        [RelayCommand]
-        private void Cancel(object window)
-        {
-            if (window != null)
-                CloseWindow(window, false);
         }
 
         /// <summary>
