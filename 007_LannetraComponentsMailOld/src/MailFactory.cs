@@ -12,6 +12,7 @@ using Lannetra.Components.Mail.Interfaces;
 using Lannetra.Components.MailOld.Export;
 using Lannetra.Components.MailOld.Generic;
 using Lannetra.Components.MailOld.Helper;
+using Lannetra.Components.MailOld.Interfaces;
 using Lannetra.Components.MailOld.MicrosoftGraph;
 using Lannetra.Components.MailOld.Outlook;
 using Lannetra.Components.MailOld.Smtp;
@@ -575,10 +576,10 @@ namespace Lannetra.Components.MailOld
             // selection.
             try
             {
-                var telemetry = Telemetry.GetCurrentInstance();
+                var telemetry = Telemetry.Telemetry.GetCurrentInstance();
                 if (telemetry != null)
                 {
-                    telemetry.AddRecordCompanyIndependent(new Record("Components.Mail",
+                    ((Telemetry.COM.ITelemetry)telemetry).AddRecordCompanyIndependent(new Record("Components.Mail",
                         new Field("DefaultClient", defaultClientName)));
                 }
             }
@@ -859,7 +860,12 @@ namespace Lannetra.Components.MailOld
             get
             {
                 // Elevation is inferred from the token owner being the built-in Administrators
-                // group. A missing owner counts as not elevated.
+                // group. A missing owner counts as not elevated, and so does a system without
+                // Windows tokens (Mono on Unix).
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    return false;
+                }
                 var id = WindowsIdentity.GetCurrent().Owner;
                 if (id == null)
                 {

@@ -30,16 +30,22 @@ namespace VALVAVEL.Core.Diagnostics.LoggingV4
 
         public void Trace(string message, params object[] args) => _log.Trace(message, args);
         public void Trace(Exception ex, string message) => _log.Trace(ex, message);
+        public void Trace(Exception ex) => _log.Trace(ex);
         public void Debug(string message, params object[] args) => _log.Debug(message, args);
         public void Debug(Exception ex, string message) => _log.Debug(ex, message);
+        public void Debug(Exception ex) => _log.Debug(ex);
         public void Info(string message, params object[] args) => _log.Info(message, args);
         public void Info(Exception ex, string message) => _log.Info(ex, message);
+        public void Info(Exception ex) => _log.Info(ex);
         public void Warn(string message, params object[] args) => _log.Warn(message, args);
         public void Warn(Exception ex, string message) => _log.Warn(ex, message);
+        public void Warn(Exception ex) => _log.Warn(ex);
         public void Error(string message, params object[] args) => _log.Error(message, args);
         public void Error(Exception ex, string message) => _log.Error(ex, message);
+        public void Error(Exception ex) => _log.Error(ex);
         public void Fatal(string message, params object[] args) => _log.Fatal(message, args);
         public void Fatal(Exception ex, string message) => _log.Fatal(ex, message);
+        public void Fatal(Exception ex) => _log.Fatal(ex);
     }
 
     public static class LogManager

@@ -55,9 +55,9 @@ namespace Lannetra.Components.MailOld.Export
 				}
 			}
 
-			// The 12-hour hh format repeats each morning and afternoon, e.g. 2:05 and 14:05 both
-			// give 02-05; with overwrite true a clash replaces the earlier file.
-			string filepath = Path.Combine(outputPath, DateTime.Now.ToString("yyyy.MM.dd_hh-mm-ss-fff") + ".msg");
+			// The 24-hour HH format keeps 2:05 and 14:05 apart; with overwrite true only a mail of
+			// the same millisecond replaces the earlier file.
+			string filepath = Path.Combine(outputPath, DateTime.Now.ToString("yyyy.MM.dd_HH-mm-ss-fff") + ".msg");
 
 			MsgExport.Export(mail, filepath, overwrite: true);
 		}

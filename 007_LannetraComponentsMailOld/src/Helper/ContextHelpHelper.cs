@@ -35,9 +35,9 @@ namespace Lannetra.Components.MailOld.Helper
             {
                 try
                 {
-                    // The help manager is a COM object created from its CLSID; any failure,
+                    // The help manager is a COM object created through its class; any failure,
                     // including a missing registration, is logged and read as "no item".
-                    xhm = (LxContextHelpManagerLib.LXContextHelpManager)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("68820346-BD05-464D-A421-72A87D11D1F5")));
+                    xhm = new LxContextHelpManagerLib.LXContextHelpManagerClass();
                     bResult = xhm.HasHelpItem(itemName) != 0;
                 }
                 catch (Exception ex)
@@ -63,7 +63,7 @@ namespace Lannetra.Components.MailOld.Helper
             }
             else
             {
-                var xhm = (LxContextHelpManagerLib.LXContextHelpManager)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("68820346-BD05-464D-A421-72A87D11D1F5")));
+                LxContextHelpManagerLib.LXContextHelpManager xhm = new LxContextHelpManagerLib.LXContextHelpManagerClass();
                 var pentry = xhm.GetHelpItemXml(dialogId, 0);
                 if (string.IsNullOrEmpty(pentry))
                 {

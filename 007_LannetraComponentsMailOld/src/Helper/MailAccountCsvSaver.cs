@@ -118,8 +118,8 @@ namespace Lannetra.Components.MailOld.Helper
                         string[] values = line.Split(';');
                         if ((values.Length.Equals(8)) && values[1] == mailAddress)
                         {
-                            // The 7th field is read as the password but written from SecureMethod;
-                            // bool.Parse throws on anything but True or False.
+                            // The 7th field holds SecureMethod, the password comes from the
+                            // IPasswordSaver; bool.Parse throws on anything but True or False.
                             return
                                 new MailAccount
                                 {
@@ -129,7 +129,7 @@ namespace Lannetra.Components.MailOld.Helper
                                     Provider = values[3],
                                     Server = values[4],
                                     Port = values[5],
-                                    EncryptedPassword = values[6],
+                                    SecureMethod = values[6],
                                     IsDefault = bool.Parse(values[7]),
                                 };
                         }

@@ -1,3 +1,4 @@
+using Azure.Core;
 using Azure.Identity;
 
 using Lannetra.Components.Mail;
@@ -5,8 +6,10 @@ using Lannetra.Components.Mail.Interfaces;
 using Lannetra.Components.MailOld.Export;
 using Lannetra.Components.MailOld.Generic;
 using Lannetra.Components.MailOld.Helper;
+using Lannetra.Components.MailOld.Interfaces;
 using Lannetra.Components.MailOld.Smtp;
 using Lannetra.Components.MailOld.UserInterface;
+using FromMailDiscrepancyWindow = Lannetra.Components.Mail.UI.View.FromMailDiscrepancyWindow;
 
 using HMG.Core.Diagnostics.LoggingV4;
 
@@ -34,6 +37,18 @@ namespace Lannetra.Components.MailOld.MicrosoftGraph
         /// </summary>
         private readonly string _clientId;
 
+        /// <summary>
+        /// The sign-in. A run without the Microsoft sign-in hands in a stand-in credential here, as
+        /// OutlookMailSender takes its Outlook.
+        /// </summary>
+        internal static Func<InteractiveBrowserCredentialOptions, TokenCredential> CredentialFunc { get; set; } = options => new InteractiveBrowserCredential(options);
+
+        /// <summary>
+        /// Graph service address; null is Microsoft's. A per-user registry value beside the client id
+        /// override points it elsewhere.
+        /// </summary>
+        private readonly string _graphBaseUrl;
+
         public MicrosoftGraphConnector()
         {
             // Refreshes the stored accounts before SendMail and AvailableAccountNames read them.
@@ -45,6 +60,7 @@ namespace Lannetra.Components.MailOld.MicrosoftGraph
 
             // An empty registry string is not null and so still wins over the default.
             _clientId = overridingClientId ?? defaultClientId ?? "00000000-0000-0000-0000-000000000000";
+            _graphBaseUrl = (string)Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "graphBaseUrl", null);
         }
 
         public void Dispose()
@@ -77,8 +93,8 @@ namespace Lannetra.Components.MailOld.MicrosoftGraph
                 options.LoginHint = loginHint;
             }
 
-            var interactiveCredential = new InteractiveBrowserCredential(options);
-            return new GraphServiceClient(interactiveCredential, scopes);
+            var interactiveCredential = CredentialFunc(options);
+            return new GraphServiceClient(interactiveCredential, scopes, _graphBaseUrl);
         }
 
         private async Task SendMailAsync(IMailItem mail)
@@ -114,7 +130,7 @@ namespace Lannetra.Components.MailOld.MicrosoftGraph
                 {
                     // Compares the signed-in account with the From address; if they differ the
                     // user decides, and cancelling ends the send quietly without an error.
-                    user = await graphClient.Users[mailFromAddress].GetAsync().ConfigureAwait(false);
+                    user = await graphClient.Me.GetAsync().ConfigureAwait(false);
 
                     if (!string.Equals(user.Mail, mailFromAddress, StringComparison.CurrentCultureIgnoreCase))
                     {
@@ -137,8 +153,7 @@ namespace Lannetra.Components.MailOld.MicrosoftGraph
                     SaveToSentItems = true
                 };
 
-                // Always sends from the signed-in mailbox, even when the lookup above returned a
-                // different user.
+                // Always sends from the signed-in mailbox.
                 await graphClient.Me.SendMail.PostAsync(sendGraphMail).ConfigureAwait(false);
             }
             catch (Exception e)

@@ -11,6 +11,7 @@ using Lannetra.Components.Mail.Interfaces;
 using Lannetra.Components.MailOld.Export;
 using Lannetra.Components.MailOld.Generic;
 using Lannetra.Components.MailOld.Helper;
+using Lannetra.Components.MailOld.Interfaces;
 using Lannetra.Components.Telemetry;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
@@ -627,7 +628,7 @@ namespace Lannetra.Components.MailOld.Outlook
         {
             try
             {
-                var instance = Telemetry.GetCurrentInstance();
+                var instance = Telemetry.Telemetry.GetCurrentInstance();
                 if (instance != null)
                 {
                     instance.AddRecord(new Record("Components.Mail",
@@ -644,7 +645,7 @@ namespace Lannetra.Components.MailOld.Outlook
         {
             try
             {
-                var instance = Telemetry.GetCurrentInstance();
+                var instance = Telemetry.Telemetry.GetCurrentInstance();
                 if (instance != null)
                 {
                     instance.AddRecord(new Record("Components.Mail",
@@ -833,9 +834,13 @@ namespace Lannetra.Components.MailOld.Outlook
                 GC.WaitForPendingFinalizers();
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
-                // Balances the active count that a successful connect increases; the decrement
-                // runs on every Dispose call, so calling Close and then Dispose decrements twice.
-                Interlocked.Decrement(ref _activeCount);
+                // Balances the active count that a successful connect increases, once per
+                // connector, so Close followed by Dispose does not decrement twice.
+                if (_isCounted)
+                {
+                    _isCounted = false;
+                    Interlocked.Decrement(ref _activeCount);
+                }
             }
         }
 

@@ -13,6 +13,12 @@ namespace Lannetra.Components.MailOld.Outlook;
 public class OutlookMailException : MailException
 {
     /// <inheritdoc />
+    public OutlookMailException(string message)
+        : base(message)
+    {
+    }
+
+    /// <inheritdoc />
     public OutlookMailException(string message, Exception innerException)
         : base(message, innerException)
     {

@@ -5,6 +5,7 @@ namespace Lannetra.Components.MailOld.SimpleMapi
 	using System;
 	using System.Runtime.InteropServices;
 	using System.Text;
+	using MapiMessage = Lannetra.Components.Mail.Shared.Smapi.SimpleMapiHelper.MapiMessage;
 
 	#endregion
 

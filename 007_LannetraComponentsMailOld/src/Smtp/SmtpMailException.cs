@@ -1,5 +1,4 @@
 using Lannetra.Components.MailOld.Generic;
-using Lannetra.Components.MailOld.Resources;
 using System;
 
 namespace Lannetra.Components.MailOld.Smtp

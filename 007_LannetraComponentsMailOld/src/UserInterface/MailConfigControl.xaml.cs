@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Lannetra.Components.Mail.Shared.Helper;
 using Lannetra.Components.MailOld.Helper;
 
 namespace Lannetra.Components.MailOld.UserInterface

@@ -11,6 +11,7 @@ namespace Lannetra.Components.MailOld.UserInterface.ViewModel
     using Commands;
     using Generic;
     using Helpers;
+    using Lannetra.Components.Mail.Shared.Helper;
     using Smtp;
 
     /// <summary>
