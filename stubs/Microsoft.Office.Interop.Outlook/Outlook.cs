@@ -101,8 +101,13 @@ namespace Microsoft.Office.Interop.Outlook
 
         public Store DefaultStore => new Store { DisplayName = App.AccountAddresses.FirstOrDefault() ?? "" };
 
+        /// <summary>A profile without an account has no mail folders.</summary>
         public MAPIFolder GetDefaultFolder(OlDefaultFolders folder)
         {
+            if (App.AccountAddresses.Count == 0)
+            {
+                return null;
+            }
             var name = folder == OlDefaultFolders.olFolderInbox ? Application.Inbox
                 : folder == OlDefaultFolders.olFolderSentMail ? Application.Sent
                 : folder == OlDefaultFolders.olFolderDrafts ? Application.Drafts : Application.Deleted;

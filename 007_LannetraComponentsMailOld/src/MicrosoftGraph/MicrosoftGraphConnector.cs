@@ -94,6 +94,13 @@ namespace Lannetra.Components.MailOld.MicrosoftGraph
             }
 
             var interactiveCredential = CredentialFunc(options);
+            // Windows sends through WinHTTP; where that is missing (Mono on Unix), through the
+            // managed HTTP handler.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                var httpClient = GraphClientFactory.Create(finalHandler: new System.Net.Http.HttpClientHandler());
+                return new GraphServiceClient(httpClient, new Microsoft.Graph.Authentication.AzureIdentityAuthenticationProvider(interactiveCredential, null, null, true, scopes), _graphBaseUrl);
+            }
             return new GraphServiceClient(interactiveCredential, scopes, _graphBaseUrl);
         }
 
