@@ -95,7 +95,11 @@ namespace Tests.MailOld
             {
                 try
                 {
-                    MailAccountStorage.SaveAccounts(new IMailAccount[] { new OAuthMailAccount { MailAddress = "anna@example.org", IsDefault = true } });
+                    MailAccountStorage.SaveAccounts(new IMailAccount[]
+                    {
+                        new OAuthMailAccount { MailAddress = "anna@example.org", IsDefault = true },
+                        new SmtpMailAccount { MailAddress = "buero@example.org", Server = "127.0.0.1", Port = "17504", SecureMethod = "" }
+                    });
                     env.Set(Registry.CurrentUser, @"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "graphBaseUrl", graph.BaseUrl);
                     env.Set(Registry.CurrentUser, @"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "clientId", "11111111-2222-3333-4444-555555555555");
                     MicrosoftGraphConnector.CredentialFunc = options => new StandInCredential("anna@example.org");
@@ -108,6 +112,14 @@ namespace Tests.MailOld
                     Assert.Contains("\"subject\":\"Termin\"", json);
                     Assert.Contains("\"address\":\"ben@example.org\"", json);
                     Assert.Contains("\"content\":\"Bis morgen\"", json);
+
+                    // A stored account without OAuth2 sends over SMTP.
+                    using (var smtp = new SmtpTestServer(17504))
+                    {
+                        factory.SendDirect((IMailToSend)factory.GenerateMailObjectToSend("buero@example.org", "ben@example.org", null, null, "Über SMTP", "Text", (string)null), false);
+                        Assert.Contains("From: buero@example.org", Assert.Single(smtp.Mails));
+                    }
+                    Assert.Single(Directory.GetFiles(Path.Combine(env.Folder, "graph")));
                 }
                 finally
                 {
