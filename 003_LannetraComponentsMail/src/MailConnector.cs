@@ -72,7 +72,7 @@ namespace Lannetra.Components.Mail
 			// types keep their own account handling.
 			if (_sender is SmtpMailSender)
 			{
-				var from = mail.From.Address;
+				var from = mail.From?.Address;
 				// SingleOrDefault throws if two stored accounts share the same address, and a
 				// missing account leaves the SMTP sender in place.
 				if (MailAccountStorage.AccountList.SingleOrDefault(acc => acc.MailAddress.Equals(from)) is OAuthMailAccount)
@@ -154,13 +154,10 @@ namespace Lannetra.Components.Mail
             {
                 // For plain SMTP, OAuth accounts are listed too, since a send from such an address
                 // is rerouted to the OAuth sender.
-                var senderNames = Task.Run(() => _sender.GetAccountNamesAsync()).GetAwaiter().GetResult().ToList();
+                var senderNames = (Task.Run(() => _sender.GetAccountNamesAsync()).GetAwaiter().GetResult() ?? new string[0]).ToList();
                 if (_sender is SmtpMailSender)
                 {
-                    var oAuthSender = MailSenderFactory.GetAsyncMailSender(MailSenderType.OAuthSmtpMailSenderType);
-                    var oAuthSenderNames = Task.Run(() => oAuthSender.GetAccountNamesAsync()).GetAwaiter().GetResult();
-
-                    senderNames.AddRange(oAuthSenderNames);
+                    senderNames.AddRange(MailAccountStorage.AccountList.Where(acc => acc is OAuthMailAccount).Select(acc => acc.MailAddress));
                 }
 
                 return senderNames.ToArray();

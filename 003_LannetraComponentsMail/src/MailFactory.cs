@@ -11,7 +11,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Lannetra.Components.Mail.Shared.Implementations;
 using Microsoft.Win32;
-using OldLogManager = Lannetra.Components.MailOld.LogManager;
+using OldLogManager = Lannetra.Components.MailOld.MailFactory;
+using MailConnectionTarget = Lannetra.Components.MailOld.MailConnectionTarget;
 
 namespace Lannetra.Components.Mail;
 
@@ -59,7 +60,7 @@ public class MailFactory : IMailFactory {
 	/// <param name="target">specifies wether the target outlook api or simple mapi api to use</param>
 	public MailFactory( MailConnectionTarget target ) {
 		// Logging goes through the older component's logger, which may be null.
-		OldLogManager.Logger?.Trace( $"new MailFactory({target})" );
+		OldLogManager.Logger?.Log( "Trace", $"new MailFactory({target})" );
 		if ( MailRegistryHelper.HasValue( RegistryHive.CurrentUser, "Software\\Tallatix\\MailClient", "fallbackOldMailComponent" ) )
 		//if fallback is true then use old mailer
 		{
@@ -160,6 +161,8 @@ public class MailFactory : IMailFactory {
 	/// <param name="displayBeforeSendIfPossible"></param>
 	public void SendDirect( IMailToSend mail, bool displayBeforeSendIfPossible ) {
 		if ( _oldMailFactory != null ) {
+			_oldMailFactory.AllowOwnPreviewWindow = AllowOwnPreviewWindow;
+			_oldMailFactory.DefaultBccAddress = DefaultBccAddress;
 			_oldMailFactory.SendDirect( mail, displayBeforeSendIfPossible );
 			return;
 		}
@@ -185,7 +188,7 @@ public class MailFactory : IMailFactory {
 		// left unchanged.
 		if (_overrideMailSenderType == MailSenderType.SmtpMailSenderType)
 		{
-			var from = mail.From.Address;
+			var from = mail.From?.Address;
 			// SingleOrDefault throws if more than one stored account has this address.
 			if (MailAccountStorage.AccountList.SingleOrDefault(acc => acc.MailAddress.Equals(from)) is OAuthMailAccount)
 			{

@@ -49,7 +49,7 @@ namespace Lannetra.Components.Mail.Factory
                 Subject = subject,
                 Message = message,
                 HtmlMessage = htmlMessage,
-                Attachments = attachments == null ? Array.Empty<IMailAttachment>() : Array.ConvertAll<string, IMailAttachment>(attachments, x => new MailAttachment(x))
+                Attachments = attachments == null ? Array.Empty<IMailAttachment>() : Array.ConvertAll<string, IMailAttachment>(attachments, x => new Shared.Implementations.MailAttachment(x))
             };
         }
     }

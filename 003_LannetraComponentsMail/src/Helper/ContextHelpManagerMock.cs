@@ -10,7 +10,7 @@ namespace Lannetra.Components.Mail.Helper
         {
             {
                 "Lannetra.Components.MicrosoftGraph.ClientId",
-                "<helpitem>\r\n  <dialogid>Lannetra.Components.MicrosoftGraph.ClientId</dialogid>\r\n  <value>YOUR_CLIENT_ID</value>\r\n</helpitem>"
+                "<helpitem>\r\n  <dialogid>Lannetra.Components.MicrosoftGraph.ClientId</dialogid>\r\n  <value></value>\r\n</helpitem>"
             },
         };
 

@@ -1,5 +1,4 @@
 using Lannetra.Components.Mail.Factory;
-using Lannetra.Components.Mail.MailSender.Basic;
 using Lannetra.Components.Mail.Shared.Enums;
 using Lannetra.Components.Mail.Shared.Exceptions;
 using Lannetra.Components.Mail.Shared.Helper;

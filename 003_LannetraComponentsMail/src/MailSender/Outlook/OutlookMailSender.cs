@@ -19,6 +19,8 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Lannetra.Components.Mail.MailSender.Outlook
 {
+    using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
+
     /// <summary>
     /// Mail sender that drives the locally installed Outlook through COM interop; it shows the
     /// message in Outlook's own window instead of the internal preview.
@@ -74,10 +76,9 @@ namespace Lannetra.Components.Mail.MailSender.Outlook
 
         protected override Task<string> GetDefaultAccountNameInternalAsync()
         {
-            // This uses a new ApplicationClass and not the injected factory. It returns the
-            // default store's display name, which GetOutlookMessage compares with the sender
+            // It returns the default store's display name, which GetOutlookMessage compares with the sender
             // address.
-            return Task.FromResult(new ApplicationClass().GetNamespace("MAPI").DefaultStore.DisplayName);
+            return Task.FromResult(_appFunc().GetNamespace("MAPI").DefaultStore.DisplayName);
         }
 
         internal override async Task SendMailInternalAsync(IMailMessage message, bool displayBefore)

@@ -75,7 +75,7 @@ namespace Lannetra.Components.Mail.MailSender.Smapi
       }
       else
       {
-        throw new TallatixMailException("Error while sending mail: " + SimpleMapiHelper.MapiErrorCodes[result], this);
+        throw new TallatixMailException("Error while sending mail: " + (SimpleMapiHelper.MapiErrorCodes.TryGetValue(result, out var errorText) ? errorText : "MAPI error " + result), this);
       }
       return Task.CompletedTask;
     }

@@ -148,7 +148,7 @@ namespace Lannetra.Components.Mail.MailSender.Smtp
       var secureSocketOption = _account.SecureMethod switch
       {
         "STARTTLS" => SecureSocketOptions.StartTls,
-        "SSL" => SecureSocketOptions.SslOnConnect,
+        "SSL" or "SSL/TLS" => SecureSocketOptions.SslOnConnect,
         _ => SecureSocketOptions.Auto
       };
 
@@ -178,11 +178,13 @@ namespace Lannetra.Components.Mail.MailSender.Smtp
         }
         catch (AuthenticationException e)
         {
-          // Only a reply starting with 535 becomes the account-login message.
+          // Only a reply starting with 535 becomes the account-login message; any other failure is
+          // wrapped with the SMTP log below.
           if (e.Message.StartsWith("535"))
           {
             throw new TallatixMailException("Die Anmeldung bei Ihrem Konto ist fehlgeschlagen", _mailSender, e);
           }
+          throw;
         }
       }
       catch (TallatixMailException ex)
