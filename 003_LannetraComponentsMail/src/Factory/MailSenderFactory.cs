@@ -96,7 +96,7 @@ namespace Lannetra.Components.Mail.Factory
         {
             try
             {
-                ((ITelemetry)Telemetry.Telemetry.GetCurrentInstance())?.AddRecordCompanyIndependent(
+                ((Telemetry.COM.ITelemetry)Telemetry.Telemetry.GetCurrentInstance())?.AddRecordCompanyIndependent(
                     new Record("Components.Mail",
                         new Field("DefaultClient", defaultClientName, AggregationType.Overwrite)));
             }
