@@ -147,12 +147,22 @@ public class MailFactory : IMailFactory {
 	/// This setting allows to trigger the behavior of the SendDirect method. If set to true, the dll is allowed to open a own preview window for the user if the mail client needs this. 
 	/// If set to false, the DLL tries to send the mail transparently to the user. 
 	/// </summary>
-	public bool AllowOwnPreviewWindow { get; set; }
+	public bool AllowOwnPreviewWindow {
+		get => _allowOwnPreviewWindow;
+		// On the fallback path the older component reads its own copy when it picks a connector.
+		set { _allowOwnPreviewWindow = value; if ( _oldMailFactory != null ) _oldMailFactory.AllowOwnPreviewWindow = value; }
+	}
+	private bool _allowOwnPreviewWindow;
 
 	/// <summary>
 	/// The default BCC Addressevery mail to send should have
 	/// </summary>
-	public string DefaultBccAddress { get; set; }
+	public string DefaultBccAddress {
+		get => _defaultBccAddress;
+		// On the fallback path the older component adds it to the mails it generates.
+		set { _defaultBccAddress = value; if ( _oldMailFactory != null ) _oldMailFactory.DefaultBccAddress = value; }
+	}
+	private string _defaultBccAddress;
 
 	/// <summary>
 	/// Sends the previously payloaded mail without to use the Connector.
@@ -161,8 +171,6 @@ public class MailFactory : IMailFactory {
 	/// <param name="displayBeforeSendIfPossible"></param>
 	public void SendDirect( IMailToSend mail, bool displayBeforeSendIfPossible ) {
 		if ( _oldMailFactory != null ) {
-			_oldMailFactory.AllowOwnPreviewWindow = AllowOwnPreviewWindow;
-			_oldMailFactory.DefaultBccAddress = DefaultBccAddress;
 			_oldMailFactory.SendDirect( mail, displayBeforeSendIfPossible );
 			return;
 		}

@@ -30,6 +30,12 @@ namespace Lannetra.Components.Mail.MailSender.OAuth2
     internal class OAuth2MailSender : BaseMailSender
     {
         private readonly string _clientId = GetClientId();
+
+        /// <summary>
+        /// The sign-in. A run without the Microsoft sign-in hands in a stand-in credential here, as
+        /// OutlookMailSender takes its Outlook.
+        /// </summary>
+        internal static Func<InteractiveBrowserCredentialOptions, TokenCredential> CredentialFunc { get; set; } = options => new InteractiveBrowserCredential(options);
         private readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
         public OAuth2MailSender()
@@ -164,9 +170,12 @@ namespace Lannetra.Components.Mail.MailSender.OAuth2
             {
                 options.LoginHint = loginHint;
             }
-            var interactiveCredential = new InteractiveBrowserCredential(options);
+            var interactiveCredential = CredentialFunc(options);
 
-            return new GraphServiceClient(interactiveCredential, scopes);
+            // Graph service address; null is Microsoft's. A per-user registry value beside the
+            // client id override points it elsewhere.
+            MailRegistryHelper.TryGetValue(Microsoft.Win32.RegistryHive.CurrentUser, @"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "graphBaseUrl", out string graphBaseUrl);
+            return new GraphServiceClient(interactiveCredential, scopes, graphBaseUrl);
         }
 
         private static EmailAddress ParseMailAddressWithSquareBrackets(IMailAddress address)
