@@ -66,7 +66,8 @@ namespace Lannetra.Components.Mail.MailSender.GenericOnlineMail
 
         internal async override Task LogoutAsync()
         {
-            await ((dynamic)_mailSender).LogoutAsync().ConfigureAwait(false);
+            if (_mailSender != null)
+                await ((dynamic)_mailSender).LogoutAsync().ConfigureAwait(false);
         }
 
         internal override void AdditionalValidateMailSteps(IMailMessage message)

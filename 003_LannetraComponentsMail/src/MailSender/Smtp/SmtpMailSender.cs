@@ -56,6 +56,7 @@ namespace Lannetra.Components.Mail.MailSender.Smtp
         await _client.LogoutAsync().ConfigureAwait(false);
         // Logout runs before Dispose, so QUIT goes out on the still-open connection.
         _client.Dispose();
+        _client = null;
       }
     }
 

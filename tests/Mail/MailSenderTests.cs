@@ -1,0 +1,188 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Lannetra.Components.Mail.Factory;
+using Lannetra.Components.Mail.Shared.Enums;
+using Lannetra.Components.Mail.Shared.Exceptions;
+using Lannetra.Components.Mail.Shared.Implementations;
+using Lannetra.Components.Mail.Shared.Interface;
+using Lannetra.Components.Mail.Shared.Smapi;
+using MailKit.Security;
+using MimeKit;
+using Xunit;
+
+namespace Tests.Mail
+{
+    /// <summary>The sender API (MailSenderFactory, MailMessageFactory, BaseMailSender) on each route.</summary>
+    public class MailSenderTests : MailTestBase
+    {
+        [Fact]
+        public void SmtpRouteSendsToTheLocalServer()
+        {
+            StartServer(17601);
+            SaveAccounts(SmtpAccount(17601));
+            var sender = new MailSenderFactory().GetMailSender(MailSenderType.GenericSmtp);
+
+            Assert.Equal(new[] { From }, sender.GetAccountNames());
+            Assert.Equal(From, sender.GetDefaultAccountName());
+            sender.SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
+
+            var mail = Assert.Single(Server.Mails);
+            Assert.Equal(From, mail.From);
+            Assert.Equal(new[] { "ben@example.org", "carl@example.org" }, mail.Recipients);
+            Assert.Contains("Subject: Rechnung 4711", mail.Data);
+            Assert.Contains("filename=Rechnung.txt", mail.Data);
+        }
+
+        [Fact]
+        public void SmtpRouteEndsInItsMessages()
+        {
+            StartServer(17602);
+            SaveAccounts(SmtpAccount(17602));
+            var sender = MailSenderFactory.GetAsyncMailSender(MailSenderType.GenericSmtp);
+
+            var noRecipient = Assert.Throws<MailMessageNotValidException>(() => sender.SendMailAsync(Message(From), false).GetAwaiter().GetResult());
+            Assert.Equal("no recipients defined in the mail message", noRecipient.Message);
+            SaveAccounts(SmtpAccount(17602, "falsch"));
+            var badPassword = Assert.Throws<TallatixMailException>(() => sender.SendMailAsync(Message(From, "ben@example.org"), false).GetAwaiter().GetResult());
+            Assert.Equal("Die Anmeldung bei Ihrem Konto ist fehlgeschlagen", badPassword.Message);
+
+            // A refusal other than 535 must not let the mail go out unauthenticated.
+            Server.AuthFailReply = "454 4.7.0 Temporary authentication failure";
+            var refused = Assert.Throws<TallatixMailException>(() => sender.SendMailAsync(Message(From, "ben@example.org"), false).GetAwaiter().GetResult());
+            Assert.StartsWith("error occured during connection", refused.Message);
+            Assert.Empty(Server.Mails);
+        }
+
+        [Fact]
+        public void SslTlsFromTheAccountDialogConnectsWithSsl()
+        {
+            StartServer(17603);
+            SaveAccounts(SmtpAccount(17603, secureMethod: "SSL/TLS"));
+
+            var e = Assert.Throws<TallatixMailException>(() => new MailSenderFactory().GetMailSender(MailSenderType.GenericSmtp).SendMail(Message(From, "ben@example.org"), false));
+            Assert.IsType<SslHandshakeException>(e.InnerException);
+            Assert.Empty(Server.Mails);
+        }
+
+        [Fact]
+        public void SendMailsLogsInOnceAndNeedsOneFrom()
+        {
+            StartServer(17604);
+            SaveAccounts(SmtpAccount(17604));
+            var sender = new MailSenderFactory().GetMailSender(MailSenderType.GenericSmtp);
+
+            sender.SendMails(new[] { Message(From, "ben@example.org"), Message(From, "carl@example.org") });
+            Assert.Equal(2, Server.Mails.Count);
+            Assert.Equal(1, Server.Logins);
+
+            var e = Assert.Throws<TallatixMailException>(() => sender.SendMails(new[] { Message(From, "ben@example.org"), Message("carl@example.org", "ben@example.org") }));
+            Assert.Equal("All messages must have the same 'From' address.", e.Message);
+        }
+
+        [Fact]
+        public void MsgExportGetsTheMailBeforeItIsSent()
+        {
+            StartServer(17605);
+            SaveAccounts(SmtpAccount(17605));
+            byte[] msg = null;
+            var message = Message(From, "ben@example.org", "carl@example.org");
+            message.MsgExportAction = bytes => msg = Server.Mails.Count == 0 ? bytes : null;
+
+            new MailSenderFactory().GetMailSender(MailSenderType.GenericSmtp).SendMail(message, false);
+
+            Assert.Single(Server.Mails);
+            // An OLE compound file (.msg) whose subject stream holds the subject.
+            Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, msg.Take(4));
+            using (var root = OpenMcdf.RootStorage.Open(new MemoryStream(msg), OpenMcdf.StorageModeFlags.None))
+            using (var subject = new StreamReader(root.OpenStream("__substg1.0_0037001F"), System.Text.Encoding.Unicode))
+                Assert.Equal("Rechnung 4711", subject.ReadToEnd().TrimEnd('\0'));
+        }
+
+        [Fact]
+        public void OutlookRouteSendsThroughOutlook()
+        {
+            var store = Path.Combine(Folder, "outlook");
+            Directory.CreateDirectory(store);
+            File.WriteAllText(Path.Combine(store, "accounts.txt"), From + "\n");
+            SetEnvironment("OUTLOOK_STANDIN_DIR", store);
+            CreateUserKey(@"Software\Microsoft\Office\16.0\Outlook\Profiles\Outlook");
+            var sender = new MailSenderFactory().GetMailSender(MailSenderType.MicrosoftOutlook);
+
+            Assert.Equal(new[] { From }, sender.GetAccountNames());
+            Assert.Equal(From, sender.GetDefaultAccountName());
+            sender.SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
+
+            var mail = MimeMessage.Load(Assert.Single(Directory.GetFiles(Path.Combine(store, From, "Gesendete Elemente"))));
+            Assert.Equal(new[] { "ben@example.org", "carl@example.org" }, mail.To.Mailboxes.Select(m => m.Address));
+            Assert.Equal("Rechnung.txt", Assert.Single(mail.Attachments).ContentDisposition.FileName);
+
+            var e = Assert.Throws<TallatixMailException>(() => sender.SendMail(Message("carl@example.org", "ben@example.org"), false));
+            Assert.Equal("could not find outlook profile for address carl@example.org", e.Message);
+        }
+
+        [Fact]
+        public void SimpleMapiRouteGoesThroughTheBridge()
+        {
+            var outbox = Path.Combine(Folder, "outbox");
+            Directory.CreateDirectory(outbox);
+            SetEnvironment("MAPI32_STUB_OUTBOX", outbox);
+            // The bridge is started by its file name, as from the program's folder.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var sender = new MailSenderFactory().GetMailSender(MailSenderType.MozillaThunderbird);
+
+            Assert.Null(sender.GetAccountNames());
+            sender.SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
+
+            var mail = MimeMessage.Load(Assert.Single(Directory.GetFiles(outbox)));
+            Assert.Equal(new[] { "ben@example.org", "carl@example.org" }, mail.To.Mailboxes.Select(m => m.Address));
+            Assert.Equal("Rechnung.txt", Assert.Single(mail.Attachments).ContentDisposition.FileName);
+
+            // On a 32-bit system MAPI is called in process.
+            var mapi = new MapiAnswering { Result = 0 };
+            InProcessSimpleMapi(mapi).SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
+            Assert.Equal("Rechnung 4711", mapi.Message.Subject);
+            Assert.Equal(2, mapi.Message.RecipientCount);
+            Assert.Equal(1, mapi.Message.FileCount);
+        }
+
+        /// <summary>SimpleMapiMailSender as on a 32-bit system: MAPI in process.</summary>
+        private static IMailSender InProcessSimpleMapi(IMapiService mapi) =>
+            (IMailSender)Activator.CreateInstance(typeof(MailSenderFactory).Assembly.GetType("Lannetra.Components.Mail.MailSender.Smapi.SimpleMapiMailSender"),
+                BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { mapi, true }, null);
+
+        private class MapiAnswering : IMapiService
+        {
+            public uint Result = 99;
+            public SimpleMapiHelper.MapiMessage Message;
+
+            public uint SendMail(IntPtr lhSession, IntPtr ulUiParam, SimpleMapiHelper.MapiMessage lpMessage, uint flFlags, uint ulReserved)
+            {
+                Message = lpMessage;
+                return Result;
+            }
+        }
+
+        [Fact]
+        public void SimpleMapiReportsACodeMissingFromItsTable()
+        {
+            var e = Assert.Throws<TallatixMailException>(() => InProcessSimpleMapi(new MapiAnswering()).SendMail(Message(From, "ben@example.org"), false));
+            Assert.Equal("Error while sending mail: MAPI error 99", e.Message);
+        }
+
+        [Fact]
+        public void GenericOnlineMailPicksTheRouteByTheFromAccount()
+        {
+            StartServer(17606);
+            SaveAccounts(SmtpAccount(17606));
+            var sender = new MailSenderFactory().GetMailSender(MailSenderType.GenericOnlineMail);
+
+            sender.SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
+            Assert.Equal(new[] { "ben@example.org", "carl@example.org" }, Assert.Single(Server.Mails).Recipients);
+
+            var e = Assert.Throws<TallatixMailException>(() => sender.SendMail(Message("carl@example.org", "ben@example.org"), false));
+            Assert.Equal("could not send mail. From address must be SMTP or OAuth2", e.Message);
+        }
+    }
+}
