@@ -45,7 +45,10 @@ namespace Lannetra.Components.Mail.MailSender.Smtp
     internal override async Task LoginAsync(IMailAddress fromAddress)
     {
       // Each batch login creates a new client bound to the account of the batch's From address.
-      _client = new InternalSmtpClient(MailAccountStorage.GetMailAccount(fromAddress) as SmtpMailAccount, this);
+      // Without such an account there is nothing to log in to; the check of the message names it.
+      if (!(MailAccountStorage.GetMailAccount(fromAddress) is SmtpMailAccount account))
+        return;
+      _client = new InternalSmtpClient(account, this);
       await _client.LoginAsync().ConfigureAwait(false);
     }
 
