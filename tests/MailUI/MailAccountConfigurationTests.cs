@@ -1,9 +1,14 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
+using Lannetra.Components.Mail.Factory;
+using Lannetra.Components.Mail.Shared.Enums;
 using Lannetra.Components.Mail.Shared.Helper;
 using Lannetra.Components.Mail.Shared.Implementations;
+using Lannetra.Components.Mail.Shared.Interface;
 using Lannetra.Components.Mail.UI.ViewModel;
+using Tests.Mail;
 using Xunit;
 
 namespace Tests.MailUI
@@ -42,6 +47,7 @@ namespace Tests.MailUI
                 account.Provider = provider;
             account.Server = "127.0.0.1";
             account.Port = "17425";
+            account.SecureMethod = "";
             account.EncryptedPassword = PasswordHelper.EncryptPassword("geheim");
             return accountViewModel;
         }
@@ -140,6 +146,30 @@ namespace Tests.MailUI
 
             MailAccountStorage.UpdateList();
             Assert.Equal("post@example.org", MailAccountStorage.DefaultMailAccount.MailAddress);
+        }
+    
+
+        [Fact]
+        public async Task TestMailThroughTheSenderFunction()
+        {
+            using var server = new SmtpTestServer(17425, "info@example.org", "geheim");
+            var dialog = new MailAccountConfigurationViewModel(MailSenderFactory.GetAsyncMailSender);
+            var accountViewModel = AddSmtpAccount(dialog, "info@example.org");
+            Assert.True(accountViewModel.SendTestMailCommand.CanExecute(null));
+            accountViewModel.SaveAccountCommand.Execute(null);
+
+            // What SendTestMailView sends for an SMTP account (the window itself needs WPF).
+            await MailSenderFactory.GetAsyncMailSender(MailSenderType.UsernamePassword).SendMailAsync(new MailMessage
+            {
+                From = new MailAddress(accountViewModel.Account.MailAddress),
+                To = new IMailAddress[] { new MailAddress("kunde@example.org") },
+                Subject = "Testmail Tallatix Mail-Client",
+                Message = "Das ist eine Testmail des Mail-Client von Tallatix"
+            }, false);
+
+            var mail = Assert.Single(server.Mails);
+            Assert.Equal("info@example.org", mail.From);
+            Assert.Equal("kunde@example.org", Assert.Single(mail.Recipients));
         }
     }
 }
