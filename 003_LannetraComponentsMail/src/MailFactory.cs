@@ -11,7 +11,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Lannetra.Components.Mail.Shared.Implementations;
 using Microsoft.Win32;
-using OldLogManager = Lannetra.Components.MailOld.LogManager;
+using OldLogManager = Lannetra.Components.MailOld.MailFactory;
+using MailConnectionTarget = Lannetra.Components.MailOld.MailConnectionTarget;
 
 namespace Lannetra.Components.Mail;
 
@@ -59,7 +60,7 @@ public class MailFactory : IMailFactory {
 	/// <param name="target">specifies wether the target outlook api or simple mapi api to use</param>
 	public MailFactory( MailConnectionTarget target ) {
 		// Logging goes through the older component's logger, which may be null.
-		OldLogManager.Logger?.Trace( $"new MailFactory({target})" );
+		OldLogManager.Logger?.Log( "Trace", $"new MailFactory({target})" );
 		if ( MailRegistryHelper.HasValue( RegistryHive.CurrentUser, "Software\\Tallatix\\MailClient", "fallbackOldMailComponent" ) )
 		//if fallback is true then use old mailer
 		{
@@ -146,12 +147,22 @@ public class MailFactory : IMailFactory {
 	/// This setting allows to trigger the behavior of the SendDirect method. If set to true, the dll is allowed to open a own preview window for the user if the mail client needs this. 
 	/// If set to false, the DLL tries to send the mail transparently to the user. 
 	/// </summary>
-	public bool AllowOwnPreviewWindow { get; set; }
+	public bool AllowOwnPreviewWindow {
+		get => _allowOwnPreviewWindow;
+		// On the fallback path the older component reads its own copy when it picks a connector.
+		set { _allowOwnPreviewWindow = value; if ( _oldMailFactory != null ) _oldMailFactory.AllowOwnPreviewWindow = value; }
+	}
+	private bool _allowOwnPreviewWindow;
 
 	/// <summary>
 	/// The default BCC Addressevery mail to send should have
 	/// </summary>
-	public string DefaultBccAddress { get; set; }
+	public string DefaultBccAddress {
+		get => _defaultBccAddress;
+		// On the fallback path the older component adds it to the mails it generates.
+		set { _defaultBccAddress = value; if ( _oldMailFactory != null ) _oldMailFactory.DefaultBccAddress = value; }
+	}
+	private string _defaultBccAddress;
 
 	/// <summary>
 	/// Sends the previously payloaded mail without to use the Connector.
@@ -185,7 +196,7 @@ public class MailFactory : IMailFactory {
 		// left unchanged.
 		if (_overrideMailSenderType == MailSenderType.SmtpMailSenderType)
 		{
-			var from = mail.From.Address;
+			var from = mail.From?.Address;
 			// SingleOrDefault throws if more than one stored account has this address.
 			if (MailAccountStorage.AccountList.SingleOrDefault(acc => acc.MailAddress.Equals(from)) is OAuthMailAccount)
 			{

@@ -1,5 +1,4 @@
 using Lannetra.Components.Mail.Factory;
-using Lannetra.Components.Mail.MailSender.Basic;
 using Lannetra.Components.Mail.Shared.Enums;
 using Lannetra.Components.Mail.Shared.Exceptions;
 using Lannetra.Components.Mail.Shared.Helper;
@@ -67,7 +66,8 @@ namespace Lannetra.Components.Mail.MailSender.GenericOnlineMail
 
         internal async override Task LogoutAsync()
         {
-            await ((dynamic)_mailSender).LogoutAsync().ConfigureAwait(false);
+            if (_mailSender != null)
+                await ((dynamic)_mailSender).LogoutAsync().ConfigureAwait(false);
         }
 
         internal override void AdditionalValidateMailSteps(IMailMessage message)
