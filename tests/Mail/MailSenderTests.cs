@@ -3,6 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Lannetra.Components.Mail.Factory;
+using Lannetra.Components.Mail.Helper;
+using Lannetra.Components.Mail.MailSender.OAuth2;
+using Lannetra.Components.Mail.MailSender.Smapi;
+using GraphStandIn;
 using Lannetra.Components.Mail.Shared.Enums;
 using Lannetra.Components.Mail.Shared.Exceptions;
 using Lannetra.Components.Mail.Shared.Implementations;
@@ -141,16 +145,11 @@ namespace Tests.Mail
 
             // On a 32-bit system MAPI is called in process.
             var mapi = new MapiAnswering { Result = 0 };
-            InProcessSimpleMapi(mapi).SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
+            new SimpleMapiMailSender(mapi, true).SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
             Assert.Equal("Rechnung 4711", mapi.Message.Subject);
             Assert.Equal(2, mapi.Message.RecipientCount);
             Assert.Equal(1, mapi.Message.FileCount);
         }
-
-        /// <summary>SimpleMapiMailSender as on a 32-bit system: MAPI in process.</summary>
-        private static IMailSender InProcessSimpleMapi(IMapiService mapi) =>
-            (IMailSender)Activator.CreateInstance(typeof(MailSenderFactory).Assembly.GetType("Lannetra.Components.Mail.MailSender.Smapi.SimpleMapiMailSender"),
-                BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { mapi, true }, null);
 
         private class MapiAnswering : IMapiService
         {
@@ -167,8 +166,70 @@ namespace Tests.Mail
         [Fact]
         public void SimpleMapiReportsACodeMissingFromItsTable()
         {
-            var e = Assert.Throws<TallatixMailException>(() => InProcessSimpleMapi(new MapiAnswering()).SendMail(Message(From, "ben@example.org"), false));
+            var e = Assert.Throws<TallatixMailException>(() => new SimpleMapiMailSender(new MapiAnswering(), true).SendMail(Message(From, "ben@example.org"), false));
             Assert.Equal("Error while sending mail: MAPI error 99", e.Message);
+        }
+
+        /// <summary>Runs the test with the sign-in and Graph stand-ins in place of Microsoft's.</summary>
+        private void WithGraphStandIn(int port, Action<string> test)
+        {
+            var folder = Path.Combine(Folder, "graph");
+            var credential = OAuth2MailSender.CredentialFunc;
+            using (var graph = new GraphStandInServer(port, From, folder))
+            {
+                SetUserValue(@"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "graphBaseUrl", graph.BaseUrl);
+                SetUserValue(@"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "clientId", "11111111-2222-3333-4444-555555555555");
+                OAuth2MailSender.CredentialFunc = options => new StandInCredential(options.LoginHint);
+                try
+                {
+                    test(folder);
+                }
+                finally
+                {
+                    OAuth2MailSender.CredentialFunc = credential;
+                }
+            }
+        }
+
+        [Fact]
+        public void GraphRouteSendsThroughGraphUnlessSwitchedOff()
+        {
+            SaveAccounts(new OAuthMailAccount { MailAddress = From, UserName = From, IsDefault = true });
+            WithGraphStandIn(17621, folder =>
+            {
+                var sender = new MailSenderFactory().GetMailSender(MailSenderType.MicrosoftGraph);
+                Assert.Equal(new[] { From }, sender.GetAccountNames());
+                sender.SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
+
+                var json = File.ReadAllText(Assert.Single(Directory.GetFiles(folder)));
+                Assert.Contains("\"subject\":\"Rechnung 4711\"", json);
+                Assert.Contains("\"address\":\"carl@example.org\"", json);
+                Assert.Contains("\"name\":\"Rechnung.txt\"", json);
+                var noRecipient = Assert.Throws<MailMessageNotValidException>(() => sender.SendMail(Message(From), false));
+                Assert.Equal("no recipients defined in the mail message", noRecipient.Message);
+            });
+
+            var helpFile = Path.Combine(Folder, "help.xml");
+            File.WriteAllText(helpFile, "<items><helpitem><dialogid>Lannetra.Components.MicrosoftGraph.StopSwitch</dialogid></helpitem></items>");
+            SetEnvironment("LXCONTEXTHELP_FILES", helpFile);
+            var e = Assert.Throws<TallatixMailException>(() => new MailSenderFactory().GetMailSender(MailSenderType.MicrosoftGraph));
+            Assert.Equal("OAuth2 with Microsoft Graph was deactivated by stop switch", e.Message);
+        }
+
+        [Fact]
+        public void GraphSenderStartsWithTheHelpItemMock()
+        {
+            var managerFunc = typeof(ContextHelpHelper).GetField("_getManagerFunc", BindingFlags.NonPublic | BindingFlags.Static);
+            var saved = managerFunc.GetValue(null);
+            ContextHelpHelper.UseMock = true;
+            try
+            {
+                Assert.IsAssignableFrom<IMailSender>(new MailSenderFactory().GetMailSender(MailSenderType.MicrosoftGraph));
+            }
+            finally
+            {
+                managerFunc.SetValue(null, saved);
+            }
         }
 
         [Fact]
@@ -183,6 +244,14 @@ namespace Tests.Mail
 
             var e = Assert.Throws<TallatixMailException>(() => sender.SendMail(Message("carl@example.org", "ben@example.org"), false));
             Assert.Equal("could not send mail. From address must be SMTP or OAuth2", e.Message);
+
+            SaveAccounts(new OAuthMailAccount { MailAddress = From, UserName = From, IsDefault = true });
+            WithGraphStandIn(17622, folder =>
+            {
+                sender.SendMail(Message(From, "ben@example.org", "carl@example.org"), false);
+                Assert.Contains("\"address\":\"carl@example.org\"", File.ReadAllText(Assert.Single(Directory.GetFiles(folder))));
+            });
+            Assert.Single(Server.Mails);
         }
     }
 }
