@@ -5,6 +5,7 @@ using System.Reflection;
 using Lannetra.Components.Mail.Factory;
 using Lannetra.Components.Mail.Helper;
 using Lannetra.Components.Mail.MailSender.OAuth2;
+using Lannetra.Components.Mail.MailSender.Outlook;
 using Lannetra.Components.Mail.MailSender.Smapi;
 using GraphStandIn;
 using Lannetra.Components.Mail.Shared.Enums;
@@ -124,6 +125,14 @@ namespace Tests.Mail
 
             var e = Assert.Throws<TallatixMailException>(() => sender.SendMail(Message("carl@example.org", "ben@example.org"), false));
             Assert.Equal("could not find outlook profile for address carl@example.org", e.Message);
+
+            // An Outlook handed in is the one asked for its default account.
+            var outlook = new Microsoft.Office.Interop.Outlook.ApplicationClass();
+            SetEnvironment("OUTLOOK_STANDIN_DIR", null);
+            var handedIn = new OutlookMailSender(() => outlook);
+            Assert.Equal(From, handedIn.GetDefaultAccountName());
+            handedIn.SendMail(Message(From, "ben@example.org"), true);
+            Assert.Single(Directory.GetFiles(Path.Combine(store, From, "Entwürfe")));
         }
 
         [Fact]
