@@ -330,7 +330,7 @@ namespace Tallatix.InternetUpdate.BL
             this.WaitForExit = this.GetStringValue("WaitForExit");
 
             string method = this.GetStringValue("DownloadMethod");
-            this.DownloadMethod = method == "InstallationService" ? DownloadItemMethod.InstallationService : DownloadItemMethod.Lisa;
+            this.DownloadMethod = method == "InstallationService" ? DownloadItemMethod.MethodInstallationService : DownloadItemMethod.MethodLisaIntegrated;
 
             // Only an exact yyyyMMdd date is accepted, for example "20240131". Anything else gives
             // MaxValue.

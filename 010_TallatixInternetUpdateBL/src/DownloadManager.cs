@@ -1,20 +1,14 @@
 using Hmg.InstallationService.Client;
 using Hmg.InstallationService.Common;
+using Lannetra.Common.Log;
+using Tallatix.InternetUpdate.BL.Enumerations;
 using Tallatix.Components.LxWebAccess;
 using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.ErrorHandling;
 using Tallatix.InternetUpdate.BL.Feedback;
 using Tallatix.InternetUpdate.BL.General;
-using Tallatix.InternetUpdate.BL.Licence;
 using Tallatix.InternetUpdate.BL.PropertyStore;
 using Tallatix.InternetUpdate.BL.ProxyHandling;
-using Tallatix.InternetUpdate.BL.SpecialServices;
-using Tallatix.Lisa.BLInterfaces;
-using Tallatix.Lisa.Common;
-using Tallatix.Lisa.Common.Configuration;
-using Tallatix.Lisa.Common.WinForms;
-using Tallatix.Lisa.Components.Context;
-using Tallatix.LisaFramework;
 using LxInfoService.General;
 using System;
 using System.Collections.Concurrent;
@@ -32,7 +26,6 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using System.Xml;
-using UpdateLdcs;
 using System.Runtime.CompilerServices;
 using System.Security.Principal;
 namespace Tallatix.InternetUpdate.BL;
@@ -143,7 +136,7 @@ public class DownloadManager : IDownloadManager
 
     public event BeforeDownloadsStartedHandler BeforeDownloadsStarted;
 
-    public event LastDownloadCompleteHandler LastDownloadComplete;
+    public event AfterLastDownloadHandler LastDownloadComplete;
 
     public event EventHandler<NoTallatixCustomerServerConnectionArgs> NoTallatixCustomerServerConnection;
 
@@ -1238,7 +1231,7 @@ public class DownloadManager : IDownloadManager
     private IEnumerable<IDownloadItem> GetFilteredDownloadItems(LDCDownloadItem ldcItem, bool checkAssi)
     {
         Logger.Info("ldcItem-Url = {0}", ldcItem.Url);
-        var updatesString = InternetUpdateAssistent.GetUpdates(ldcItem.LDCBackupPath, ldcItem.LDCFilename, false, true, checkAssi);
+        var updatesString = new UpdatePreperation(ldcItem.LDCBackupPath, ldcItem.LDCFilename).GetUpdates(checkAssi);
         var allUpdateItems = GetAllDownloadItems(ldcItem, updatesString).ToList();
 
         try
@@ -1784,7 +1777,7 @@ public class DownloadManager : IDownloadManager
     {
         Logger.Debug(string.Format("Enter; Args: strProduct:'{0}'; pushOnly:'{1}'; regBase:'{2}'",strProduct,pushOnly,regBase));
 
-        string ldcToDownload = InternetUpdateAssistent.GetLdcToDownload3(strProduct, pushOnly, regBase);
+        string ldcToDownload = UpdatePreperation.GetLdcToDowmload(strProduct, pushOnly, regBase).OuterXml;
 
         XmlDocument doc1 = new XmlDocument();
         doc1.LoadXml(ldcToDownload);

@@ -3,16 +3,8 @@ using System.IO;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Lannetra.Common.Log;
-using Valvavel.InstallationService.Common.InternetServices;
-using Interop.UPLOADLib;
-using Tallatix.Components.LxUpdate;
-using Tallatix.Components.LxUpdate.CheckUpdates;
 using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.ErrorHandling;
-using Tallatix.InternetUpdate.BL.PiaUpload;
-using Tallatix.InternetUpdate.BL.ServerLog;
-using Tallatix.InternetUpdate.PL.Update;
 using NLog;
 using LogManager = NLog.LogManager;
 

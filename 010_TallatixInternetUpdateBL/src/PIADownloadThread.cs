@@ -6,7 +6,6 @@ using Lannetra.Common.Log;
 using Tallatix.Components.LxWebAccess;
 using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.ErrorHandling;
-using Tallatix.InternetUpdate.BL.LisaAdapter;
 using NLog;
 using LogManager = NLog.LogManager;
 

@@ -12,18 +12,18 @@ using System.Text.RegularExpressions;
 using System;
 using System.Windows.Forms;
 using NLog;
-using Valvavel.InstallationService.Client;
-using Valvavel.InstallationService.Common;
-using Tallatix.Client;
+using Hmg.InstallationService.Client;
+using Hmg.InstallationService.Common;
+using Lannetra.Common.Log;
+using Tallatix.InternetUpdate.BL.Enumerations;
+using ActionResult = Hmg.InstallationService.Common.ActionResult;
 using Tallatix.Components.LxWebAccess;
 using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.ErrorHandling;
 using Tallatix.InternetUpdate.BL.Feedback;
 using Tallatix.InternetUpdate.BL.General;
-using Tallatix.InternetUpdate.Communication;
 using System.Globalization;
 using Lannetra.Components.Telemetry;
-using Tallatix.Lisa.Interfaces.Math.InternetUpdate;
 
 namespace Tallatix.InternetUpdate.BL
 {
@@ -1167,7 +1167,7 @@ namespace Tallatix.InternetUpdate.BL
 
             logger.Info("IsItemInstallable, checkItemVersion = " + checkItemVersion);
 
-            bool installiertConditionMatched = InternetUpdateAssistent.IsItemInstallable(downloadItem.LDCFilename,
+            bool installiertConditionMatched = UpdatePreperation.CheckInstalledCondition(downloadItem.LDCFilename,
                                                                                          downloadItem.Section);
 
             try

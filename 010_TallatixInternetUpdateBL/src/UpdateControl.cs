@@ -15,7 +15,7 @@ using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.ErrorHandling;
 using Tallatix.InternetUpdate.BL.INet;
 using Tallatix.InternetUpdate.BL.Properties;
-using Tallatix.Lisa.Interfaces;
+using Lannetra.Common.Log;
 using NLog;
 
 namespace Tallatix.InternetUpdate.BL {

@@ -140,7 +140,7 @@ namespace Tallatix.InternetUpdate.BL
                     ldcFile = LdcFileName;
                 }
                 DownloadSuccess = downloadSuccess;
-                LdcFileHelper.WriteKeyValuePair(sectionname: Section, key: "Download", value: downloadSuccess.ToString(), ldcfilename: ldcFile);
+                LdcFileHelper.WriteKeyValuePair(lpAppName: Section, lpKeyName: "Download", lpString: downloadSuccess.ToString(), lpFileName: ldcFile);
             }
 
             internal void MarkAsUpdated(string ldcFile, bool isUpToDate = true)
@@ -152,7 +152,7 @@ namespace Tallatix.InternetUpdate.BL
                 }
                 IsUpToDate = isUpToDate;
                
-                LdcFileHelper.WriteKeyValuePair(sectionname: Section, key: "Update", value: isUpToDate.ToString(), ldcfilename: ldcFile);
+                LdcFileHelper.WriteKeyValuePair(lpAppName: Section, lpKeyName: "Update", lpString: isUpToDate.ToString(), lpFileName: ldcFile);
 
                 
             }

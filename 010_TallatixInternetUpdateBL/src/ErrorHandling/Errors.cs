@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Tallatix.InternetUpdate.BL.Configuration;
-using Tallatix.WizardFramework;
 using NLog;
 
 namespace Tallatix.InternetUpdate.BL.ErrorHandling

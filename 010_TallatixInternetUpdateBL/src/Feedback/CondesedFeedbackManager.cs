@@ -139,7 +139,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
         /// </summary>
         internal const string DataTimeStampFormat = "o";
 
-        internal static DateTime ToDateTime(string timeStamp)
+        internal static DateTime ToDateTime(this string timeStamp)
         {
             return DateTime.ParseExact(timeStamp, DataTimeStampFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
         }

@@ -9,8 +9,6 @@ using Tallatix.InternetUpdate.BL.Feedback;
 using Tallatix.InternetUpdate.BL.General;
 using Tallatix.InternetUpdate.BL.Marketing;
 using Tallatix.InternetUpdate.BL.Properties;
-using Tallatix.InternetUpdate.BL.SpecialServices;
-using Tallatix.Lisa.Interfaces;
 using NLog;
 
 namespace Tallatix.InternetUpdate.BL.INet

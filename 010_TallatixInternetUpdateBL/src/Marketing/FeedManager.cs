@@ -8,8 +8,6 @@ using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.ErrorHandling;
 using Tallatix.InternetUpdate.BL.INet;
 using Tallatix.InternetUpdate.BL.Properties;
-using Tallatix.InternetUpdate.BL.SpecialServices;
-using Tallatix.Lisa.Interfaces;
 using LxInfoService.General;
 using System.Collections.Generic;
 using NLog;
