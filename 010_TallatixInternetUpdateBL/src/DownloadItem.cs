@@ -319,7 +319,7 @@ namespace Tallatix.InternetUpdate.BL
             // them.
             var ldcFile = new FileInfo(ldcFilename);
 
-            this.DownloadPath = ldcFile.DirectoryName + @"\download";
+            this.DownloadPath = Path.Combine(ldcFile.DirectoryName, "download");
 
             this.Version = this.GetStringValue("Version");
 
@@ -377,7 +377,7 @@ namespace Tallatix.InternetUpdate.BL
                 {
                     var downloadPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Tallatix");
                     string s = url.Substring(tallatixDe + "tallatix.de/pub/".Length);
-                    s = s.Replace('/', '\\');
+                    s = s.Replace('/', Path.DirectorySeparatorChar);
                     string target = Path.Combine(downloadPath, s);
                     // Rejects paths with ".." that would lead out of the base folder. The
                     // exception is only logged below, so the item keeps the folder next to the LDC

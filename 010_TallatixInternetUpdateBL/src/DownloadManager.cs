@@ -121,7 +121,26 @@ public class DownloadManager : IDownloadManager
 
 	public IInstallationManager InstallationManager { get; }
 
-	public IInstallationServiceClient InstallationService => _installationService;
+	/// <summary>
+	/// If the client could not be created at start (service not reachable), each access tries again and
+	/// raises the connection notice; while it still fails, InstallServiceClientException is thrown.
+	/// </summary>
+	public IInstallationServiceClient InstallationService
+	{
+		get
+		{
+			if (_installationService == null)
+			{
+				InitializeInstallationService();
+				if (_installationService == null)
+				{
+					throw new InstallServiceClientException("Der Tallatix Update Service ist nicht erreichbar.");
+				}
+				InstallationManager?.SubscribeToInstallationEvents();
+			}
+			return _installationService;
+		}
+	}
 
     public static IDownloadManager Instance => lazy.Value;
     public event DownloadModifiedHandler DownloadModified;
@@ -157,9 +176,9 @@ public class DownloadManager : IDownloadManager
         Logger.Info("Start InitializeInstallationService");
         try
         {
-            // If the client cannot be created, _installationService stays null and only the
-            // connection-lost notification reports it. Every later call through
-            // InstallationService depends on this having succeeded.
+            // If the client cannot be created, _installationService stays null and the
+            // connection-lost notification reports it. InstallationService tries again on its
+            // next access.
             _installationService = new InstallationServiceClient(true);
             _installationService.DownloadProgress += IscDownloadProgress;
             _installationService.DownloadComplete += IscDownloadComplete;
@@ -825,10 +844,10 @@ public class DownloadManager : IDownloadManager
                 // resets that flag to none.
                 if(itemToDownload.Cancel == CancelMode.none)
                 {
-                    StartAsyncDownload(itemToDownload);
-                    // The state is set after the request, so a start error reported through
-                    // OnDownloadError can be overwritten here with the downloading state.
+                    // The state is set before the request, so a start error reported through
+                    // OnDownloadError or a quick completion sets the final state.
                     itemToDownload.SetState(DOWNLOAD_ITEM_STATE.STATE_DOWNLOADING);
+                    StartAsyncDownload(itemToDownload);
                 }
                     
             }
@@ -936,7 +955,7 @@ public class DownloadManager : IDownloadManager
                             if (uri.Scheme == "file")
                             {
                                 Logger.Debug(string.Format("Copying file from '{0}' to '{1}'", uri, DownloadLDC));
-                                File.Copy(url, DownloadLDC, true);
+                                File.Copy(uri.LocalPath, DownloadLDC, true);
                             }
                             else
                             {
@@ -1536,7 +1555,7 @@ public class DownloadManager : IDownloadManager
         {
             string logRequestMessage = $"I.S.REQUEST: InstallationService.UpdateGuaranteeModel PARAMS: setupCode:{downloadItem.WixBundleOrMSIProductCode}";
             Logger.Info(logRequestMessage);
-            var isCurrentUpdateGuaranteeModel = _installationService.UpdateGuaranteeModel(downloadItem.WixBundleOrMSIProductCode);
+            var isCurrentUpdateGuaranteeModel = InstallationService.UpdateGuaranteeModel(downloadItem.WixBundleOrMSIProductCode);
             string logResponseMessage = $"I.S.RESPONSE: {isCurrentUpdateGuaranteeModel}";
             Logger.Info(logResponseMessage);
 
@@ -1546,7 +1565,7 @@ public class DownloadManager : IDownloadManager
             {
                 logRequestMessage = $"I.S.REQUEST: InstallationService.GetEndOfUpdateGuarantee PARAMS: setupCode:{downloadItem.WixBundleOrMSIProductCode}";
                 Logger.Info(logRequestMessage);
-                DateTime? guaranteeLimitDate = _installationService.GetEndOfUpdateGuarantee(downloadItem.WixBundleOrMSIProductCode);
+                DateTime? guaranteeLimitDate = InstallationService.GetEndOfUpdateGuarantee(downloadItem.WixBundleOrMSIProductCode);
                 logResponseMessage = $"I.S.RESPONSE: {guaranteeLimitDate}";
                 Logger.Info(logResponseMessage);
                 if (guaranteeLimitDate != null)
@@ -1671,8 +1690,8 @@ public class DownloadManager : IDownloadManager
         var logRequestMessage = $"I.S.REQUEST: 'InstallationService.GetInstalledVersion', PARAMS: wixBundleCode:{downloadItem.WixBundleCode} setupCode:{downloadItem.MSIProductCode}";
         Logger.Debug(logRequestMessage);
         Version installedVersion = downloadItem.WixBundleCode != Guid.Empty
-            ? _installationService.GetInstalledVersionWixBundle(downloadItem.WixBundleCode)
-            : _installationService.GetInstalledVersion(downloadItem.MSIProductCode);
+            ? InstallationService.GetInstalledVersionWixBundle(downloadItem.WixBundleCode)
+            : InstallationService.GetInstalledVersion(downloadItem.MSIProductCode);
         var downloadItemVersion = new Version(downloadItem.Version);
 
         Logger.Info($"Installed version '{installedVersion}', item version: '{downloadItemVersion}', RunWhenNotInstalled: '{downloadItem.RunWhenNotInstalled}'");
@@ -1695,7 +1714,7 @@ public class DownloadManager : IDownloadManager
             Logger.Info(CultureInfo.InvariantCulture, "CheckIfItemIsAllowedToBeInstalled: TargetGroupd = {0}", targetGroup);
             var logMessage = $"I.S.REQUEST: 'InstallationService.UpdateGuaranteeModel', PARAMS: wixBundleCode:{downloadItem.WixBundleCode} setupCode:{downloadItem.MSIProductCode}";
             Logger.Debug(logMessage);
-            bool isCurrentUpdateGuaranteeModel = _installationService.UpdateGuaranteeModel(downloadItem.WixBundleOrMSIProductCode);
+            bool isCurrentUpdateGuaranteeModel = InstallationService.UpdateGuaranteeModel(downloadItem.WixBundleOrMSIProductCode);
             bool requiredUpdateGuaranteeModel = targetGroup == TargetGroupEnum.UpdateGuaranteeModel;
             // The item is included when the product's current guarantee model matches the target
             // group. Example: a product without the guarantee model and a target group other than
@@ -1825,7 +1844,7 @@ public class DownloadManager : IDownloadManager
             if (regSubPathNode != null)
             {
                 string regsub = regSubPathNode.InnerText;
-                regSubPath = RegUtil.GetRegString(Path.Combine(Path.Combine(regBase, regsub), "reg"));
+                regSubPath = RegUtil.GetRegString(@"HKLM\" + Path.Combine(Path.Combine(regBase, regsub), "reg"));
             }
 
             if (!redirUrl.EndsWith("/"))
@@ -1931,7 +1950,7 @@ public class DownloadManager : IDownloadManager
     /// <summary>
     /// Sets the cancel flag on every DownloadItem. The service is only asked to cancel for Athos
     /// items that use the installation service, and only the first tracked download of the item, by
-    /// its product code. Always returns false.
+    /// its request id. Always returns false.
     /// </summary>
     public virtual bool CancelDownload(IDownloadItem item)
     {
@@ -1952,7 +1971,7 @@ public class DownloadManager : IDownloadManager
                             {
                                 string logMessage = $"I.S.REQUEST: InstallationService.CancelDownload PARAMS: downloadID:{kvp.Key}";
                                 Logger.Info(logMessage);
-                                InstallationService.CancelDownload(kvp.Value.WixBundleOrMSIProductCode);
+                                InstallationService.CancelDownload(kvp.Key);
                             }
                             catch (InstallServiceClientException iscException)
                             {

@@ -51,11 +51,12 @@ namespace Tallatix.InternetUpdate.BL
         /// </summary>
         private AutoResetEvent _installationCanBeStarted = new AutoResetEvent(true);
         /// <summary>
-        /// Auto-reset: set by the service's complete or failed handler and consumed by the single
-        /// waiter in InstallSingleDownloadNewMethod. A signal that arrives while nobody is waiting
-        /// stays set and releases the next wait immediately.
+        /// Auto-reset: set by the service's complete or failed handler for the update that
+        /// InstallSingleDownloadNewMethod waits for (_awaitedUpdateId), and consumed by that waiter.
+        /// Completions of installs nobody waits for (pushed by the service) do not set it.
         /// </summary>
         private AutoResetEvent _WaitForEndOfNewInstallation = new AutoResetEvent(false);
+        private Guid _awaitedUpdateId;
         /// <summary>
         /// Shared by progress and completion handlers: progress events that find it held are
         /// dropped, while the completion handler blocks until it gets it, so a completion is never
@@ -105,6 +106,7 @@ namespace Tallatix.InternetUpdate.BL
             if (_downloadManager != null)
             {
                 lock (_subscribeLock)
+                try
                 {
                     logger.Info("Subscribing to InstallationEvents of InstallationServiceClient");
                     // Sometimes the ISC is in a state where it keeps the subscriptions (observer pattern) after HitMatrix crashes.
@@ -116,6 +118,11 @@ namespace Tallatix.InternetUpdate.BL
                     _downloadManager.InstallationService.InstallationProgress += IscInstallationProgress;
                     _downloadManager.InstallationService.InstallationComplete += IscInstallationFailedOrCompleted;
                     _downloadManager.InstallationService.InstallationFailed += IscInstallationFailedOrCompleted;
+                }
+                catch (InstallServiceClientException e)
+                {
+                    // Subscribed later, when the download manager reaches the service.
+                    logger.Warn("Subscribing to InstallationEvents failed: " + e.ErrorMessage);
                 }
             }
 
@@ -1079,6 +1086,7 @@ namespace Tallatix.InternetUpdate.BL
                     {
                         logger.Info($"I.S.REQUEST: InstallationService.InstallUpdate, PARAMS: updateId: {update.UpdateId}");
 
+                        _awaitedUpdateId = update.UpdateId;
                         _downloadManager.InstallationService.InstallUpdate(update.UpdateId);
 
                         // Start waiting for event signaling the end of the installation.
@@ -1413,7 +1421,11 @@ namespace Tallatix.InternetUpdate.BL
             finally
             {
                 Monitor.Exit(_progressLock);
-                _WaitForEndOfNewInstallation.Set();
+                if (e.Update != null && e.Update.UpdateId == _awaitedUpdateId)
+                {
+                    _awaitedUpdateId = Guid.Empty;
+                    _WaitForEndOfNewInstallation.Set();
+                }
             }
         }
 

@@ -458,6 +458,12 @@ namespace Tallatix.InternetUpdate.BL {
                         continue;
                 }
 
+                // Download takes only available items: a repeated or retried download starts
+                // from there; marked items are already on their way.
+                if (item.State != DOWNLOAD_ITEM_STATE.STATE_MARKED_FOR_DOWNLOAD)
+                {
+                    _downloadManager.SetState(item, DOWNLOAD_ITEM_STATE.STATE_AVAILABLE);
+                }
                 items.Add(item);
             }
             return items;

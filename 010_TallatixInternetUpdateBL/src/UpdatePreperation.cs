@@ -140,7 +140,7 @@ namespace Tallatix.InternetUpdate.BL
                     ldcFile = LdcFileName;
                 }
                 DownloadSuccess = downloadSuccess;
-                LdcFileHelper.WriteKeyValuePair(lpAppName: Section, lpKeyName: "Download", lpString: downloadSuccess.ToString(), lpFileName: ldcFile);
+                LdcFileHelper.WriteKeyValuePair(lpAppName: Section, lpKeyName: "Download", lpString: Convert.ToInt32(downloadSuccess).ToString(), lpFileName: ldcFile);
             }
 
             internal void MarkAsUpdated(string ldcFile, bool isUpToDate = true)
@@ -152,7 +152,7 @@ namespace Tallatix.InternetUpdate.BL
                 }
                 IsUpToDate = isUpToDate;
                
-                LdcFileHelper.WriteKeyValuePair(lpAppName: Section, lpKeyName: "Update", lpString: isUpToDate.ToString(), lpFileName: ldcFile);
+                LdcFileHelper.WriteKeyValuePair(lpAppName: Section, lpKeyName: "Update", lpString: Convert.ToInt32(isUpToDate).ToString(), lpFileName: ldcFile);
 
                 
             }
@@ -411,7 +411,8 @@ namespace Tallatix.InternetUpdate.BL
         /// <summary>
         /// Lists every registered application whose update file exists and has a Header RedirURL. A
         /// blank productShortName lists all of them. Otherwise the app's subkey must appear inside
-        /// the lower-cased product name, so the subkey "ab" matches the product "xabx".
+        /// the lower-cased product name, so the subkey "ab" matches the product "xabx". With pushOnly
+        /// only files whose header has a non-zero Push value are listed.
         /// </summary>
         public static XmlDocument GetLdcToDowmload(string productShortName, bool pushOnly, string baseRegPath)
         {
@@ -430,6 +431,11 @@ namespace Tallatix.InternetUpdate.BL
                         {
                             string redirUrl = Ldc.Read("Header", "RedirURL", appRegInfo.AppLDCFile, string.Empty);
                             if (string.IsNullOrWhiteSpace(redirUrl))
+                            {
+                                continue;
+                            }
+
+                            if (pushOnly && !(int.TryParse(Ldc.Read("Header", "Push", appRegInfo.AppLDCFile, "0"), out int push) && push != 0))
                             {
                                 continue;
                             }
@@ -841,7 +847,8 @@ namespace Tallatix.InternetUpdate.BL
 
         /// <summary>
         /// Header, Dnload and Konfiguration are not packages, and the comparison ignores case. This
-        /// also excludes the assistant section "Dnload" from the merge.
+        /// also excludes the assistant section "Dnload" from the merge. Sections without DateVer and
+        /// FileURL, such as the ~LDC_Start and ~LDC_End markers, are no packages either.
         /// </summary>
         private bool IsValidDownloadItem(CDownloadItem item)
         {
@@ -849,7 +856,7 @@ namespace Tallatix.InternetUpdate.BL
             {
                 return false;
             }
-            return true;
+            return item.IsValidSection();
         }
 
         private List<CDownloadItem> GetDownloadItemsFromLdc(string ldcPath)
@@ -858,12 +865,12 @@ namespace Tallatix.InternetUpdate.BL
 
             CDownloadItem updateInformation = null;
 
-            // Sections start at a "[name]" line and end at a blank line. A section without a
-            // trailing blank line is added after the loop. A missing file throws rather than
-            // giving an empty list.
+            // Sections start at a "[name]" line and end at the next one; blank lines inside a
+            // section are skipped. The last section is added after the loop. A missing file throws
+            // rather than giving an empty list.
             if (File.Exists(ldcPath))
             {
-                string[] lines = File.ReadAllLines(ldcPath, Encoding.Default);
+                string[] lines = File.ReadAllLines(ldcPath, Encoding.GetEncoding("iso-8859-1"));
                 updateInformation = new CDownloadItem();
                 foreach (string str in lines)
                 {
@@ -871,6 +878,10 @@ namespace Tallatix.InternetUpdate.BL
 
                     if (line.StartsWith("[") && line.EndsWith("]"))
                     {
+                        if (updateInformation?.Section != null)
+                        {
+                            result.Add(updateInformation);
+                        }
                         updateInformation = new CDownloadItem();
                         updateInformation.Section = line.Trim(new[] { '[', ']' });
                         updateInformation.LdcFileName = ldcPath;
@@ -878,19 +889,12 @@ namespace Tallatix.InternetUpdate.BL
                     }
                     else if (string.IsNullOrWhiteSpace(line))
                     {
-                        //when a line is empty -> it means that the current section is ready inserted into the result
-                        if (updateInformation != null)
-                        {
-                            result.Add(updateInformation);
-                            updateInformation = null;
-                        }
                     }
                     else //inside a section. Read the information and write it into the CDownloadItem
                     {
-                        // With RemoveEmptyEntries, only the text between the first and the second
-                        // '=' is kept. "k=a=b" yields "a", and "k=" gives no value, so the key is
-                        // ignored.
-                        string[] keyValuePair = line.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                        // Split at the first '=' only, like Ldc.Read and LdcFileHelper: "k=a=b"
+                        // yields "a=b".
+                        string[] keyValuePair = line.Split(new[] { '=' }, 2);
                         string key = string.Empty;
                         string value = string.Empty;
 
@@ -1064,7 +1068,7 @@ namespace Tallatix.InternetUpdate.BL
                 throw new FileNotFoundException("Ldc-File " + ldcPath + " does not exist.");
             }
 
-            if (updateInformation != null)
+            if (updateInformation?.Section != null)
             {
                 result.Add(updateInformation);
             }
@@ -1092,7 +1096,7 @@ namespace Tallatix.InternetUpdate.BL
             if (arr.Length >= 1)
             {
                 //Get the contents of the registry value
-                string registryValue = RegUtil.GetRegString(potentialRegistryPath.Substring(2));
+                string registryValue = RegUtil.GetRegString(arr[0].Substring(2));
 
                 if (string.IsNullOrEmpty(registryValue))
                 {

@@ -11,7 +11,9 @@ namespace Security.WinTrust
         public static bool VerifyEmbeddedSignature(string fileName)
         {
             var deformatter = new AuthenticodeDeformatter(fileName);
-            return deformatter.IsTrusted();
+            // IsTrusted covers the chain; Reason stays non-zero when the file hash does not match.
+            bool trusted = deformatter.IsTrusted();
+            return trusted && deformatter.Reason == 0;
         }
     }
 }

@@ -52,12 +52,11 @@ namespace Tallatix.InternetUpdate.BL.General
             try
             {
                 var xmlDocument1Lower = new XmlDocument();
-                // Lower-casing and stripping all whitespace makes the comparison ignore case and
-                // formatting, but also spaces inside text and attribute values, e.g. "a b" equals
-                // "ab".
-                xmlDocument1Lower.LoadXml(RemoveWhitespace(xml1.OuterXml.ToLower()));
+                // Lower-casing makes the comparison ignore case; loading drops the formatting
+                // whitespace between elements.
+                xmlDocument1Lower.LoadXml(xml1.OuterXml.ToLower());
                 var xmlDocument2Lower = new XmlDocument();
-                xmlDocument2Lower.LoadXml(RemoveWhitespace(xml2.OuterXml.ToLower()));
+                xmlDocument2Lower.LoadXml(xml2.OuterXml.ToLower());
 
                 var root1 = XElement.Load(new XmlNodeReader(xmlDocument1Lower));
 
@@ -105,12 +104,6 @@ namespace Tallatix.InternetUpdate.BL.General
                 Logger.Fatal("Exception while comparing xml. Exc: " + e);
                 return false;
             }
-        }
-
-        private static string RemoveWhitespace(this string str)
-        {
-            // A null separator array splits on every whitespace character.
-            return string.Join("", str.Split((string[])null, StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }

@@ -207,11 +207,6 @@ namespace Tallatix.InternetUpdate.BL.INet
 								logger.Info("Starte Perform Check");
 								PerformCheck();
 								logger.Info("Ende Perform Check");
-								// when WaitAny equals 0 forcedCheck is initialized to default
-                                if (signaledHandle == 0)
-								{
-									ResetForceCheck();
-								}
 							}
 							finally
 							{
@@ -220,6 +215,12 @@ namespace Tallatix.InternetUpdate.BL.INet
 								_downloadManager.ManualOrAutomatic.ReleaseMutex();
 							}
 						}
+					}
+					// when WaitAny equals 0 forcedCheck is initialized to default, also when the
+					// check was skipped
+					if (signaledHandle == 0)
+					{
+						ResetForceCheck();
 					}
 				} while (signaledHandle != 1);
 			}
