@@ -360,7 +360,7 @@ namespace Tallatix.InternetUpdate.BL.INet
 		{
 			try
 			{
-				var webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("https://updates.example/FileForReachablityTest/LiveDownloadBucketIsReachbale.json");
+				var webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(ResourcesEx.ReachabilityTestUrl);
 				// HEAD fetches only headers, keeping this probe cheap.
 				webRequest.Method = "HEAD";
 				using (var webResponse = ((System.Net.HttpWebResponse)webRequest.GetResponse()))

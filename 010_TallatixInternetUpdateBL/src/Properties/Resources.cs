@@ -429,6 +429,13 @@ namespace Tallatix.InternetUpdate.BL.Properties {
             }
         }
 
+        internal static string ReachabilityTestUrl {
+            get {
+                // File whose answer to a HEAD request shows that the internet is reachable.
+                return GetValueFromAppConfig("reachabilitytesturl", "https://updates.example/FileForReachablityTest/LiveDownloadBucketIsReachbale.json");
+            }
+        }
+
         internal static string ChannelName {
             get {
                 return GetValueFromAppConfig("channelname", "LxIUUM_CmdLine");
