@@ -319,7 +319,7 @@ namespace Tallatix.InternetUpdate.BL
             // them.
             var ldcFile = new FileInfo(ldcFilename);
 
-            this.DownloadPath = ldcFile.DirectoryName + @"\download";
+            this.DownloadPath = Path.Combine(ldcFile.DirectoryName, "download");
 
             this.Version = this.GetStringValue("Version");
 
@@ -330,7 +330,7 @@ namespace Tallatix.InternetUpdate.BL
             this.WaitForExit = this.GetStringValue("WaitForExit");
 
             string method = this.GetStringValue("DownloadMethod");
-            this.DownloadMethod = method == "InstallationService" ? DownloadItemMethod.InstallationService : DownloadItemMethod.Lisa;
+            this.DownloadMethod = method == "InstallationService" ? DownloadItemMethod.MethodInstallationService : DownloadItemMethod.MethodLisaIntegrated;
 
             // Only an exact yyyyMMdd date is accepted, for example "20240131". Anything else gives
             // MaxValue.
@@ -377,7 +377,7 @@ namespace Tallatix.InternetUpdate.BL
                 {
                     var downloadPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Tallatix");
                     string s = url.Substring(tallatixDe + "tallatix.de/pub/".Length);
-                    s = s.Replace('/', '\\');
+                    s = s.Replace('/', Path.DirectorySeparatorChar);
                     string target = Path.Combine(downloadPath, s);
                     // Rejects paths with ".." that would lead out of the base folder. The
                     // exception is only logged below, so the item keeps the folder next to the LDC
