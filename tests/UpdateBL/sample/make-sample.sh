@@ -33,7 +33,7 @@ rm -f signed/setup.exe.bak
 certmgr -add -c Trust root.cer >/dev/null </dev/null
 
 # packages: zip files; the service packages carry the update description update.xml
-UNINSTALL='HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall'
+UNINSTALL='HKLM/SOFTWARE/Microsoft/Windows/CurrentVersion/Uninstall'
 python3 - "$ROOT" "$UNINSTALL" <<'PY'
 import sys, zipfile
 root, uninstall = sys.argv[1], sys.argv[2]
@@ -44,7 +44,7 @@ def pack(name, setup, update=None):
             z.writestr("update.xml", update)
 def update(name, section, code, kind):
     return (f'<update name="{name}" ldcsection="{section}" setupcode="{{{code}}}" setupcodetype="{kind}" file="setup.exe" '
-            f'installparameter="{uninstall}\\{{{code}}} DisplayVersion 2.0.0.0" version="2.0.0.0"/>')
+            f'installparameter="{uninstall}/{{{code}}} DisplayVersion 2.0.0.0" version="2.0.0.0"/>')
 pack("demo-1-1.zip", "signed")
 pack("demo-zusatz.zip", "unsigned")
 pack("demo-dienst.zip", "signed", update("Tallatix Demo Dienst 2.0", "Demo_Dienst", "6f1d2a10-0000-4000-8000-000000000001", "MsiProductCode"))
@@ -60,7 +60,7 @@ mono unsigned/setup.exe \
   'HKLM\Software\Tallatix\Installiert\Demo' ZUSATZ 1.0 \
   'HKLM\Software\Tallatix\Installiert\Kasse' Name 'Tallatix Kasse' \
   'HKLM\Software\Tallatix\Installiert\Kasse' LDC "$ROOT/install/kasse/kasse.ldc" \
-  "$UNINSTALL\\{6f1d2a10-0000-4000-8000-000000000001}" DisplayVersion 1.0.0.0 \
-  "$UNINSTALL\\{6f1d2a10-0000-4000-8000-000000000002}" DisplayVersion 1.0.0.0 \
+  "$UNINSTALL/{6f1d2a10-0000-4000-8000-000000000001}" DisplayVersion 1.0.0.0 \
+  "$UNINSTALL/{6f1d2a10-0000-4000-8000-000000000002}" DisplayVersion 1.0.0.0 \
   'HKLM\SOFTWARE\Tallatix\Tallatix Update Service\UpdateGuarantee' '{6f1d2a10-0000-4000-8000-000000000002}' 1
 echo "sample installation in $ROOT, update server root $ROOT/server (port $PORT)"

@@ -1,6 +1,7 @@
 // Beispiel-Setup der Beispielinstallation: "installiert", indem es Registry-Werte (HKLM) einträgt,
 // wie es ein echtes Setup für die installierte Version tut.
 // Aufruf: setup.exe SCHLÜSSEL NAME WERT [SCHLÜSSEL NAME WERT ...] [/exit:CODE]
+// (SCHLÜSSEL mit '/' oder '\' getrennt, z.B. HKLM/Software/Tallatix/Installiert/Demo)
 using System;
 using Microsoft.Win32;
 
@@ -17,7 +18,8 @@ static class Setup
         }
         for (int i = 0; i + 2 < values.Count; i += 3)
         {
-            var key = values[i].StartsWith(@"HKLM\") ? values[i].Substring(5) : values[i];
+            var key = values[i].Replace('/', '\\');
+            key = key.StartsWith(@"HKLM\") ? key.Substring(5) : key;
             using (var k = Registry.LocalMachine.CreateSubKey(key))
             {
                 k.SetValue(values[i + 1], values[i + 2]);

@@ -1,0 +1,167 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Tallatix.InternetUpdate.BL;
+using Xunit;
+
+namespace Tests.UpdateBL
+{
+    /// <summary>Update window, download and installation with the sample installation.</summary>
+    [Collection("UpdateBL")]
+    public class UpdateInstallTests
+    {
+        private readonly SampleInstallation _sample;
+        private static IDownloadManager Manager => SampleInstallation.Manager;
+
+        public UpdateInstallTests(SampleInstallation sample)
+        {
+            _sample = sample;
+            // an installation of the test before ends on its own thread
+            SampleInstallation.WaitFor(() => !Manager.InstallationManager.IsInstallationInProgress());
+            _sample.Reset();
+            Manager.CheckForUpdates("demo", SampleInstallation.Automatic);
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        private static DataGridViewRow Row(DataGridView grid, string section)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Single(r => ((IDownloadItem)r.DataBoundItem).Section == section);
+        }
+
+        private static string Registry(string key, string name)
+        {
+            using (var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key))
+            {
+                return k?.GetValue(name) as string;
+            }
+        }
+
+        [Fact]
+        public void UpdateWindowDownloadsAndInstallsBothWays()
+        {
+            int started = 0, progress = 0, finished = 0, lastDownload = 0;
+            InstallationStartedHandler onStarted = (s, e) => started++;
+            InstallationProgressHandler onProgress = (i, p, a) => progress++;
+            InstallationFinishedHandler onFinished = (s, e) => finished++;
+            AfterLastDownloadHandler onLastDownload = s => lastDownload++;
+            Manager.InstallationManager.InstallationStarted += onStarted;
+            Manager.InstallationManager.InstallationProgress += onProgress;
+            Manager.InstallationManager.InstallationFinished += onFinished;
+            Manager.LastDownloadComplete += onLastDownload;
+            var form = new UpdateForm();
+            try
+            {
+                form.Init();
+                form.Show();
+                var control = Field<UpdateControl>(form, "_updateControl");
+                var grid = Field<DataGridView>(control, "_updatesGrid");
+                SampleInstallation.WaitFor(() => grid.Rows.Count == 4);
+                Assert.Equal(UpdatePage.Download, control.GetPreferredPage());
+
+                Row(grid, "Demo_Zusatz").Cells["_selectionCol"].Value = false;
+                control.DownloadSelectedItems();
+                var legacy = _sample.Item("Demo_1_1");
+                var service = _sample.Item("Demo_Dienst");
+                SampleInstallation.WaitFor(() => legacy.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED && service.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+                Assert.Equal(Path.Combine(_sample.Root, "install", "demo", "download"), legacy.DownloadPath);
+                Assert.True(File.Exists(Path.Combine(legacy.UnzipFolder, "setup.exe")));
+                Assert.True(File.Exists(Path.Combine(service.UnzipFolder, "update.xml")));
+                Assert.NotNull(Manager.FindUpdateForDownloadItem(service));
+                SampleInstallation.WaitFor(() => lastDownload > 0);
+
+                form.SelectPage((int)UpdatePage.Install);
+                SampleInstallation.WaitFor(() => grid.Rows.Count == 2);
+                control.InstallSelectedItems();
+                SampleInstallation.WaitFor(() => legacy.State == DOWNLOAD_ITEM_STATE.STATE_INSTALLED && service.State == DOWNLOAD_ITEM_STATE.STATE_INSTALLED, 60);
+                Assert.Equal("2.0", Registry(@"Software\Tallatix\Installiert\Demo", "VERSION"));
+                Assert.Equal("2.0.0.0", Registry(SampleInstallation.Uninstall + "{6f1d2a10-0000-4000-8000-000000000001}", "DisplayVersion"));
+                Assert.Equal(2, started);
+                Assert.True(progress > 0);
+                Assert.Equal(2, finished);
+            }
+            finally
+            {
+                form.Close();
+                Manager.InstallationManager.InstallationStarted -= onStarted;
+                Manager.InstallationManager.InstallationProgress -= onProgress;
+                Manager.InstallationManager.InstallationFinished -= onFinished;
+                Manager.LastDownloadComplete -= onLastDownload;
+            }
+        }
+
+        [Fact]
+        public void SetupWithoutValidSignatureIsRefused()
+        {
+            var unsigned = _sample.Item("Demo_Zusatz");
+            Assert.True(Manager.Download(new[] { unsigned }, SampleInstallation.Automatic));
+            SampleInstallation.WaitFor(() => unsigned.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+
+            Manager.InstallationManager.InstallUpdates(new[] { unsigned }, true);
+            SampleInstallation.WaitFor(() => unsigned.State == DOWNLOAD_ITEM_STATE.STATE_INSTALL_ERROR);
+            Assert.Contains("keine gültige Signatur", unsigned.ErrorText);
+            Assert.Equal("1.0", Registry(@"Software\Tallatix\Installiert\Demo", "ZUSATZ"));
+        }
+
+        [Fact]
+        public void InstallationPushedByTheServiceUpdatesTheList()
+        {
+            var service = _sample.Item("Demo_Dienst");
+            Manager.Download(new[] { service }, SampleInstallation.Automatic);
+            SampleInstallation.WaitFor(() => service.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+
+            bool finished = false;
+            InstallationFinishedHandler onFinished = (s, e) => finished = e.Item == service && e.Succeeded;
+            Manager.InstallationManager.InstallationFinished += onFinished;
+            try
+            {
+                Manager.InstallationService.InstallUpdate(Manager.FindUpdateForDownloadItem(service).UpdateId);
+                SampleInstallation.WaitFor(() => finished);
+                Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_INSTALLED, service.State);
+            }
+            finally
+            {
+                Manager.InstallationManager.InstallationFinished -= onFinished;
+            }
+        }
+
+        [Fact]
+        public void DeleteKeyCancelsARunningDownloadAndResetsTheEntry()
+        {
+            _sample.SlowPath = "/demo/demo-dienst.zip";
+            var form = new UpdateForm();
+            try
+            {
+                form.Init();
+                form.Show();
+                var control = Field<UpdateControl>(form, "_updateControl");
+                var grid = Field<DataGridView>(control, "_updatesGrid");
+                SampleInstallation.WaitFor(() => grid.Rows.Count == 4);
+                Row(grid, "Demo_1_1").Cells["_selectionCol"].Value = false;
+                Row(grid, "Demo_Zusatz").Cells["_selectionCol"].Value = false;
+                control.DownloadSelectedItems();
+                var service = _sample.Item("Demo_Dienst");
+                Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_DOWNLOADING, service.State);
+
+                Row(grid, "Demo_Dienst").Selected = true;
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new KeyEventArgs(Keys.Delete) });
+                Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_AVAILABLE, service.State);
+
+                var end = DateTime.Now.AddSeconds(4);
+                SampleInstallation.WaitFor(() => DateTime.Now > end);
+                Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_AVAILABLE, service.State);
+                Assert.False(File.Exists(service.FullName));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+    }
+}
