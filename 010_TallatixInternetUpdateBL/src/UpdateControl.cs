@@ -15,7 +15,7 @@ using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.ErrorHandling;
 using Tallatix.InternetUpdate.BL.INet;
 using Tallatix.InternetUpdate.BL.Properties;
-using Tallatix.Lisa.Interfaces;
+using Lannetra.Common.Log;
 using NLog;
 
 namespace Tallatix.InternetUpdate.BL {
@@ -458,6 +458,12 @@ namespace Tallatix.InternetUpdate.BL {
                         continue;
                 }
 
+                // Download takes only available items: a repeated or retried download starts
+                // from there; marked items are already on their way.
+                if (item.State != DOWNLOAD_ITEM_STATE.STATE_MARKED_FOR_DOWNLOAD)
+                {
+                    _downloadManager.SetState(item, DOWNLOAD_ITEM_STATE.STATE_AVAILABLE);
+                }
                 items.Add(item);
             }
             return items;
@@ -840,6 +846,9 @@ namespace Tallatix.InternetUpdate.BL {
                     _updateSource.Add(item);
                 }
             }
+            // Mono bindet die Spalten nur beim Setzen der Datenquelle an ihre DataPropertyName.
+            _updatesGrid.DataSource = null;
+            _updatesGrid.DataSource = _updateSource;
 
             PreselectAllItems();
         }

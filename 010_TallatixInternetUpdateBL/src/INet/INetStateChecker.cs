@@ -9,8 +9,6 @@ using Tallatix.InternetUpdate.BL.Feedback;
 using Tallatix.InternetUpdate.BL.General;
 using Tallatix.InternetUpdate.BL.Marketing;
 using Tallatix.InternetUpdate.BL.Properties;
-using Tallatix.InternetUpdate.BL.SpecialServices;
-using Tallatix.Lisa.Interfaces;
 using NLog;
 
 namespace Tallatix.InternetUpdate.BL.INet
@@ -209,11 +207,6 @@ namespace Tallatix.InternetUpdate.BL.INet
 								logger.Info("Starte Perform Check");
 								PerformCheck();
 								logger.Info("Ende Perform Check");
-								// when WaitAny equals 0 forcedCheck is initialized to default
-                                if (signaledHandle == 0)
-								{
-									ResetForceCheck();
-								}
 							}
 							finally
 							{
@@ -222,6 +215,12 @@ namespace Tallatix.InternetUpdate.BL.INet
 								_downloadManager.ManualOrAutomatic.ReleaseMutex();
 							}
 						}
+					}
+					// when WaitAny equals 0 forcedCheck is initialized to default, also when the
+					// check was skipped
+					if (signaledHandle == 0)
+					{
+						ResetForceCheck();
 					}
 				} while (signaledHandle != 1);
 			}
@@ -361,7 +360,7 @@ namespace Tallatix.InternetUpdate.BL.INet
 		{
 			try
 			{
-				var webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("https://updates.example/FileForReachablityTest/LiveDownloadBucketIsReachbale.json");
+				var webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(ResourcesEx.ReachabilityTestUrl);
 				// HEAD fetches only headers, keeping this probe cheap.
 				webRequest.Method = "HEAD";
 				using (var webResponse = ((System.Net.HttpWebResponse)webRequest.GetResponse()))
