@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Tallatix.InternetUpdate.BL.Configuration;
 
 namespace Tallatix.InternetUpdate
 {
@@ -16,7 +17,11 @@ namespace Tallatix.InternetUpdate
 
         private ButtonDefinition[] Buttons { get; set; }
 
-        public bool ShutdownAfterInstallation { get; set; }
+        public bool ShutdownAfterInstallation
+        {
+            get { return ConfigManager.Instance.ShutdownOnComplete; }
+            set { ConfigManager.Instance.ShutdownOnComplete = value; }
+        }
         /// <summary>
         /// Getter-only and always set to true in the constructor, so the checkbox is always shown.
         /// </summary>

@@ -137,7 +137,7 @@ namespace Tallatix.InternetUpdate
 			var okButton = new ButtonNotification.ButtonDefinition(
 				buttonText,
 				(sender, args) => {
-					if (_coreForm != null && _coreForm.IsActivated)
+					if (_coreForm != null)
 					{
 						_coreForm.ShowPage(pageToShow);
 					}
