@@ -1,7 +1,6 @@
 using Tallatix.InternetUpdate.BL;
 using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.Marketing;
-using Tallatix.Lisa.Interfaces;
 using NLog;
 using System;
 using System.Text;

@@ -12,7 +12,6 @@ using Tallatix.InternetUpdate.BL;
 using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.ErrorHandling;
 using Tallatix.InternetUpdate.BL.Marketing;
-using Tallatix.InternetUpdate.BL.SpecialServices;
 using Tallatix.InternetUpdate.Communication;
 
 using Lannetra.Components.Telemetry;

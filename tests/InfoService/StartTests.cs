@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Tallatix.InternetUpdate;
+using Tallatix.InternetUpdate.Communication;
+using Xunit;
+
+namespace Tests.InfoService
+{
+    [Collection("InfoService")]
+    public class StartTests
+    {
+        private readonly InfoServiceFixture _fixture;
+
+        public StartTests(InfoServiceFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private static string ChannelFolder => Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CopyData", CommunicationForm.channelName);
+
+        private static int Listeners => Directory.Exists(ChannelFolder) ? Directory.GetFiles(ChannelFolder).Length : 0;
+
+        [Fact]
+        public void SecondStart_HandsItsArgumentsToTheRunningCopy_AndExitEndsIt()
+        {
+            int listeners = Listeners;
+            using (var first = _fixture.Start("/autostart"))
+            {
+                InfoServiceFixture.WaitFor(() => Listeners > listeners, 60);
+
+                var received = new List<string>();
+                using (var probe = new CopyData())
+                {
+                    probe.Channels.Add(CommunicationForm.channelName);
+                    probe.DataReceived += (s, e) => { lock (received) received.Add(string.Join(" ", (string[])e.Data)); };
+
+                    _fixture.Run("/restart", "x");
+                    _fixture.Run("/autostart");
+                    Assert.False(first.HasExited);
+                    _fixture.Run("/exit");
+
+                    Assert.True(first.WaitForExit(30000), "the running copy did not end on /exit");
+                    lock (received)
+                    {
+                        // the /autostart start ends without handing anything over
+                        Assert.Equal(new[] { "/restart x", "/exit" }, received);
+                    }
+                }
+            }
+            var log = File.ReadAllText(_fixture.LogFile);
+            Assert.Contains("Kommandozeile empfangen: /restart---x", log);
+            Assert.Contains("Ende: after Run", log);
+        }
+
+        [Fact]
+        public void FirstStart_WithExitOrStop_DoesNotRun()
+        {
+            _fixture.Run("/exit");
+            _fixture.Run("/stop");
+        }
+
+        [Fact]
+        public void CoreForm_EndsTheMessageLoopItself()
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    // the context has no MainForm: only CoreForm can end Application.Run
+                    using (var context = new MyApplicationContext(new[] { "/stop" }, true))
+                        Application.Run(context);
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromSeconds(30)), "the message loop did not end");
+            Assert.Null(error);
+        }
+    }
+}
