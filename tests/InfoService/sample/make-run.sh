@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
-# Prepares a run of the Info Service (MileRo.exe, part 011) in RUN, with the update server on 127.0.0.1:PORT:
-#   RUN/bin/        MileRo.exe with its libraries and the TelemetryUploader stand-in; MileRo.exe.config points
-#                   the configuration file and the log files into RUN
+# Prepares a run of the Info Service (MileRo.exe, part 011) and LisaRunner (009) in RUN, with the update server on 127.0.0.1:PORT:
+#   RUN/bin/        MileRo.exe and LisaRunner.exe with their libraries and the TelemetryUploader stand-in; their
+#                   .exe.config point the configuration file and the log files into RUN
 #   RUN/sample/     the sample installation of the update search (tests/UpdateBL/sample/make-sample.sh); its
 #                   server root RUN/sample/server also serves the feeds (feeds/news.xml, feeds/kontexthilfe.zip)
 #   RUN/feeds/      one .feed file per kind (LxFeed news.feed, LxContextHelp kontexthilfe.feed)
@@ -9,7 +9,7 @@
 #   RUN/telemetry/  the telemetry folder (HKCU Software\Lannetra\Telemetry\Folder)
 #   registry (HKLM under $MONO_REGISTRY_PATH, HKCU under $HOME): feed folder and destinations, the
 #   Update Manager's installation (exe), telemetry folder and consent
-# Build first: dotnet build 011_TallatixInternetUpdate/MileRo.csproj; dotnet build stubs/TelemetryUploader/TelemetryUploader.csproj
+# Build first: dotnet build 011_TallatixInternetUpdate/MileRo.csproj; dotnet build 009_LisaRunner/LisaRunner.csproj; dotnet build stubs/TelemetryUploader/TelemetryUploader.csproj
 # Usage: make-run.sh RUN PORT   then: python3 -m http.server --bind 127.0.0.1 PORT -d RUN/sample/server
 set -euo pipefail
 RUN=$(realpath -m "$1"); PORT=$2
@@ -19,7 +19,7 @@ HERE=$(cd "$(dirname "$0")" && pwd); REPO=$(cd "$HERE/../../.." && pwd)
 rm -rf "$RUN"; mkdir -p "$RUN"/{bin,feeds,news,kontexthilfe,telemetry,config}
 bash "$REPO/tests/UpdateBL/sample/make-sample.sh" "$RUN/sample" "$PORT" >/dev/null
 
-cp -r "$REPO/011_TallatixInternetUpdate/bin/Debug/." "$RUN/bin/"
+cp -r "$REPO/011_TallatixInternetUpdate/bin/Debug/." "$REPO/009_LisaRunner/bin/Debug/." "$RUN/bin/"
 cp "$REPO/stubs/TelemetryUploader/bin/Debug/TelemetryUploader.exe" "$RUN/bin/"
 cat > "$RUN/bin/MileRo.exe.config" <<XML
 <?xml version="1.0" encoding="utf-8"?>
@@ -32,6 +32,7 @@ cat > "$RUN/bin/MileRo.exe.config" <<XML
   </appSettings>
 </configuration>
 XML
+cp "$RUN/bin/MileRo.exe.config" "$RUN/bin/LisaRunner.exe.config"
 # first automatic check 20 s after the start
 cat > "$RUN/config/updatemanager-config.xml" <<XML
 <?xml version="1.0" encoding="utf-8"?>
