@@ -38,6 +38,9 @@ namespace Tallatix.InternetUpdate
 		private readonly EventManager _eventManager;
 		private readonly INetStateChecker _netStateChecker;
 		private UpdateForm _updateForm;
+		private readonly UpdatesAvailableHandler _updatesAvailable;
+		private readonly AfterLastDownloadHandler _lastDownloadComplete;
+		private readonly AfterLastInstallationHandler _afterLastInstallation;
 
 		public CoreForm(bool autoStart)
 		{
@@ -67,19 +70,42 @@ namespace Tallatix.InternetUpdate
 			_communicationForm.CommandLineReceived += ParseArgs;
 
 			_eventManager = new EventManager(this);
-			var downloadManager = DownloadManager.Instance;
-			downloadManager.UpdatesAvailable += (s, e) => BeginInvoke(new Action(() => _eventManager.UpdatesAvailableEvent(e.UpdateCount)));
-			downloadManager.LastDownloadComplete += s => _eventManager.DownloadsComplete();
-			var installationManager = downloadManager.InstallationManager;
-			installationManager.AfterLastInstallation += (s, e) => _eventManager.AfterLastInstallation(e);
-			var progressNotification = InstallationProgressNotification.Instance;
-			installationManager.InstallationStarted += progressNotification.OnInstallationStarted;
-			installationManager.InstallationProgress += progressNotification.OnInstallationProgress;
-			installationManager.InstallationFinished += progressNotification.OnInstallationFinished;
+			_updatesAvailable = (s, e) => BeginInvoke(new Action(() => _eventManager.UpdatesAvailableEvent(e.UpdateCount)));
+			_lastDownloadComplete = s => _eventManager.DownloadsComplete();
+			_afterLastInstallation = (s, e) => _eventManager.AfterLastInstallation(e);
+			Subscribe(true);
 
-			_netStateChecker = new INetStateChecker(FeedManager.Instance, downloadManager);
+			_netStateChecker = new INetStateChecker(FeedManager.Instance, DownloadManager.Instance);
 			_netStateChecker.StartChecking();
 			_logger.Info("CoreForm gestartet (autostart: {0})", autoStart);
+		}
+
+		/// <summary>
+		/// Verbindet die Hinweise mit den Ereignissen der Geschäftslogik oder löst sie wieder.
+		/// </summary>
+		private void Subscribe(bool subscribe)
+		{
+			var downloadManager = DownloadManager.Instance;
+			var installationManager = downloadManager.InstallationManager;
+			var progressNotification = InstallationProgressNotification.Instance;
+			if (subscribe)
+			{
+				downloadManager.UpdatesAvailable += _updatesAvailable;
+				downloadManager.LastDownloadComplete += _lastDownloadComplete;
+				installationManager.AfterLastInstallation += _afterLastInstallation;
+				installationManager.InstallationStarted += progressNotification.OnInstallationStarted;
+				installationManager.InstallationProgress += progressNotification.OnInstallationProgress;
+				installationManager.InstallationFinished += progressNotification.OnInstallationFinished;
+			}
+			else
+			{
+				downloadManager.UpdatesAvailable -= _updatesAvailable;
+				downloadManager.LastDownloadComplete -= _lastDownloadComplete;
+				installationManager.AfterLastInstallation -= _afterLastInstallation;
+				installationManager.InstallationStarted -= progressNotification.OnInstallationStarted;
+				installationManager.InstallationProgress -= progressNotification.OnInstallationProgress;
+				installationManager.InstallationFinished -= progressNotification.OnInstallationFinished;
+			}
 		}
 
 		public string PopupTitle => ResourcesEx.ProgramTitle;
@@ -195,6 +221,7 @@ namespace Tallatix.InternetUpdate
 				return;
 			_exiting = true;
 			_logger.Info("Info Service wird beendet");
+			Subscribe(false);
 			_netStateChecker.Terminate();
 			_notifyIcon.Visible = false;
 			_communicationForm.Dispose();
@@ -221,6 +248,11 @@ namespace Tallatix.InternetUpdate
 		{
 			if (disposing)
 			{
+				if (!_exiting)
+				{
+					Subscribe(false);
+					_netStateChecker.Terminate();
+				}
 				_notifyIcon.Dispose();
 				_trayMenu.Dispose();
 				_communicationForm.Dispose();

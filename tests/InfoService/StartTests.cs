@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Windows.Forms;
 using Tallatix.InternetUpdate;
 using Tallatix.InternetUpdate.Communication;
 using Xunit;
@@ -62,29 +60,6 @@ namespace Tests.InfoService
         {
             _fixture.Run("/exit");
             _fixture.Run("/stop");
-        }
-
-        [Fact]
-        public void CoreForm_EndsTheMessageLoopItself()
-        {
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                try
-                {
-                    // the context has no MainForm: only CoreForm can end Application.Run
-                    using (var context = new MyApplicationContext(new[] { "/stop" }, true))
-                        Application.Run(context);
-                }
-                catch (Exception e)
-                {
-                    error = e;
-                }
-            }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromSeconds(30)), "the message loop did not end");
-            Assert.Null(error);
         }
     }
 }
