@@ -1,7 +1,6 @@
 using Tallatix.InternetUpdate.BL;
 using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.Marketing;
-using Tallatix.Lisa.Interfaces;
 using NLog;
 using System;
 using System.Text;
@@ -137,7 +136,7 @@ namespace Tallatix.InternetUpdate
 			var okButton = new ButtonNotification.ButtonDefinition(
 				buttonText,
 				(sender, args) => {
-					if (_coreForm != null && _coreForm.IsActivated)
+					if (_coreForm != null)
 					{
 						_coreForm.ShowPage(pageToShow);
 					}
