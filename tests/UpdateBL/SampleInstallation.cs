@@ -27,6 +27,7 @@ namespace Tests.UpdateBL
         public const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
         public readonly string Root;
         private readonly HttpListener _listener = new HttpListener();
+        private readonly string _path = Environment.GetEnvironmentVariable("PATH");
 
         /// <summary>Requests for this path (e.g. "/demo/demo-dienst.zip") are answered after two seconds.</summary>
         public volatile string SlowPath;
@@ -45,7 +46,14 @@ namespace Tests.UpdateBL
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
             ConfigManager.Instance.CreateWebAccess();
+
+            // the stand-in shutdown (stubs/shutdown) comes first on PATH: ShutdownUtil must never reach the machine's own
+            var shutdown = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateBL", "shutdown");
+            Process.Start("chmod", $"+x \"{shutdown}/shutdown\"").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", shutdown + Path.PathSeparator + _path);
         }
+
+        public static string ShutdownLog => Path.Combine(Environment.GetEnvironmentVariable("HOME"), "shutdown.log");
 
         public string Server => Path.Combine(Root, "server");
 
@@ -151,6 +159,7 @@ namespace Tests.UpdateBL
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("PATH", _path);
             _listener.Close();
         }
     }

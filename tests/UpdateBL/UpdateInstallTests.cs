@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Tallatix.InternetUpdate.BL;
+using Tallatix.InternetUpdate.BL.Configuration;
 using Xunit;
 
 namespace Tests.UpdateBL
@@ -119,14 +120,21 @@ namespace Tests.UpdateBL
             bool finished = false;
             InstallationFinishedHandler onFinished = (s, e) => finished = e.Item == service && e.Succeeded;
             Manager.InstallationManager.InstallationFinished += onFinished;
+            ConfigManager.Instance.ShutdownOnComplete = true;
+            File.Delete(SampleInstallation.ShutdownLog);
             try
             {
                 Manager.InstallationService.InstallUpdate(Manager.FindUpdateForDownloadItem(service).UpdateId);
                 SampleInstallation.WaitFor(() => finished);
                 Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_INSTALLED, service.State);
+                Assert.Equal("2.0.0.0", Registry(SampleInstallation.Uninstall + "{6f1d2a10-0000-4000-8000-000000000001}", "DisplayVersion"));
+                // the last installation ends with the shutdown the user asked for
+                SampleInstallation.WaitFor(() => File.Exists(SampleInstallation.ShutdownLog));
+                Assert.Contains("shutdown /sg /t 60", File.ReadAllText(SampleInstallation.ShutdownLog));
             }
             finally
             {
+                ConfigManager.Instance.ShutdownOnComplete = false;
                 Manager.InstallationManager.InstallationFinished -= onFinished;
             }
         }
