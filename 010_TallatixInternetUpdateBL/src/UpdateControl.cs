@@ -1104,6 +1104,7 @@ namespace Tallatix.InternetUpdate.BL {
                         this._dateCol,
                         this._sizeCol,
                         this._stateCol});
+            this._updateSource.DataSource = typeof(Tallatix.InternetUpdate.BL.DownloadItem);
             this._updatesGrid.DataSource = this._updateSource;
             this._updatesGrid.Location = new System.Drawing.Point(0, 0);
             this._updatesGrid.MultiSelect = false;
@@ -1132,6 +1133,7 @@ namespace Tallatix.InternetUpdate.BL {
             this._titleCol.HeaderText = "Titel";
             this._titleCol.MinimumWidth = 6;
             this._titleCol.Name = "_titleCol";
+            this._titleCol.DataPropertyName = "Name";
             this._titleCol.ReadOnly = true;
             //
             // _dateCol
@@ -1140,6 +1142,7 @@ namespace Tallatix.InternetUpdate.BL {
             this._dateCol.HeaderText = "Datum";
             this._dateCol.MinimumWidth = 6;
             this._dateCol.Name = "_dateCol";
+            this._dateCol.DataPropertyName = "DateVer";
             this._dateCol.ReadOnly = true;
             //
             // _sizeCol
@@ -1148,6 +1151,7 @@ namespace Tallatix.InternetUpdate.BL {
             this._sizeCol.HeaderText = "Größe";
             this._sizeCol.MinimumWidth = 6;
             this._sizeCol.Name = "_sizeCol";
+            this._sizeCol.DataPropertyName = "Size";
             this._sizeCol.ReadOnly = true;
             //
             // _stateCol
@@ -1156,6 +1160,7 @@ namespace Tallatix.InternetUpdate.BL {
             this._stateCol.HeaderText = "Status";
             this._stateCol.MinimumWidth = 6;
             this._stateCol.Name = "_stateCol";
+            this._stateCol.DataPropertyName = "State";
             this._stateCol.ReadOnly = true;
             //
             // _dsUpdateList

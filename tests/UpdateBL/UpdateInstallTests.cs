@@ -65,6 +65,8 @@ namespace Tests.UpdateBL
                 var grid = Field<DataGridView>(control, "_updatesGrid");
                 SampleInstallation.WaitFor(() => grid.Rows.Count == 4);
                 Assert.Equal(UpdatePage.Download, control.GetPreferredPage());
+                Assert.Equal("Tallatix Demo 1.1 Übersicht", Row(grid, "Demo_1_1").Cells["_titleCol"].FormattedValue);
+                Assert.Equal("Gesperrt", Row(grid, "Demo_Plus").Cells["_stateCol"].FormattedValue);
 
                 Row(grid, "Demo_Zusatz").Cells["_selectionCol"].Value = false;
                 control.DownloadSelectedItems();
