@@ -94,6 +94,10 @@ namespace Tallatix.InternetUpdate
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
+			// so hoch, dass die ganze Beschreibung zu sehen ist
+			int missing = _descriptionLabel.GetPreferredSize(new Size(_descriptionLabel.Width, 0)).Height - _descriptionLabel.Height;
+			if (missing > 0)
+				Height += missing;
 			Location = NotificationStack.NextLocation(this);
 		}
 
