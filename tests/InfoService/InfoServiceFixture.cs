@@ -93,7 +93,10 @@ $@"<?xml version=""1.0"" encoding=""utf-8""?>
         public void Dispose()
         {
             using (var key = Registry.LocalMachine.CreateSubKey(DirectoriesKey))
+            {
                 key.DeleteValue("Daten", false);
+                key.DeleteValue("News", false);
+            }
         }
     }
 }
