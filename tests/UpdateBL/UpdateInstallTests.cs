@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Tallatix.InternetUpdate.BL;
+using Tallatix.InternetUpdate.BL.Configuration;
 using Xunit;
 
 namespace Tests.UpdateBL
@@ -64,6 +65,8 @@ namespace Tests.UpdateBL
                 var grid = Field<DataGridView>(control, "_updatesGrid");
                 SampleInstallation.WaitFor(() => grid.Rows.Count == 4);
                 Assert.Equal(UpdatePage.Download, control.GetPreferredPage());
+                Assert.Equal("Tallatix Demo 1.1 Übersicht", Row(grid, "Demo_1_1").Cells["_titleCol"].FormattedValue);
+                Assert.Equal("Gesperrt", Row(grid, "Demo_Plus").Cells["_stateCol"].FormattedValue);
 
                 Row(grid, "Demo_Zusatz").Cells["_selectionCol"].Value = false;
                 control.DownloadSelectedItems();
@@ -119,14 +122,21 @@ namespace Tests.UpdateBL
             bool finished = false;
             InstallationFinishedHandler onFinished = (s, e) => finished = e.Item == service && e.Succeeded;
             Manager.InstallationManager.InstallationFinished += onFinished;
+            ConfigManager.Instance.ShutdownOnComplete = true;
+            File.Delete(SampleInstallation.ShutdownLog);
             try
             {
                 Manager.InstallationService.InstallUpdate(Manager.FindUpdateForDownloadItem(service).UpdateId);
                 SampleInstallation.WaitFor(() => finished);
                 Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_INSTALLED, service.State);
+                Assert.Equal("2.0.0.0", Registry(SampleInstallation.Uninstall + "{6f1d2a10-0000-4000-8000-000000000001}", "DisplayVersion"));
+                // the last installation ends with the shutdown the user asked for
+                SampleInstallation.WaitFor(() => File.Exists(SampleInstallation.ShutdownLog));
+                Assert.Contains("shutdown /sg /t 60", File.ReadAllText(SampleInstallation.ShutdownLog));
             }
             finally
             {
+                ConfigManager.Instance.ShutdownOnComplete = false;
                 Manager.InstallationManager.InstallationFinished -= onFinished;
             }
         }
