@@ -91,14 +91,46 @@ namespace Tests.UpdateBL
             return Manager.GetDownloadItems().Single(i => i.Section == section);
         }
 
-        /// <summary>Waits for the condition, pumping the WinForms message loop of this thread.</summary>
+        /// <summary>
+        /// Shows the update window on a UI thread of its own (STA) inside its message loop, as a program does,
+        /// runs the test body from its Shown event and closes it; the test runner's thread never pumps WinForms
+        /// messages (under Mono that spoils later message loops of other threads).
+        /// </summary>
+        public static void WithUpdateWindow(Action<UpdateForm> body)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                var form = new UpdateForm();
+                form.Shown += (sender, e) =>
+                {
+                    try { body(form); }
+                    catch (Exception ex) { error = ex; }
+                    finally { form.Close(); }
+                };
+                form.Init();
+                Application.Run(form);
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "UI thread did not end");
+            if (error != null)
+            {
+                throw new Exception(error.Message, error);
+            }
+        }
+
+        /// <summary>Waits for the condition, pumping the WinForms message loop on a UI thread (OnUiThread).</summary>
         public static void WaitFor(Func<bool> condition, int seconds = 30)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
             {
                 Assert.True(DateTime.Now < end, "timed out");
-                Application.DoEvents();
+                if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
+                {
+                    Application.DoEvents();
+                }
                 Thread.Sleep(50);
             }
         }

@@ -47,56 +47,55 @@ namespace Tests.UpdateBL
         [Fact]
         public void UpdateWindowDownloadsAndInstallsBothWays()
         {
-            int started = 0, progress = 0, finished = 0, lastDownload = 0;
-            InstallationStartedHandler onStarted = (s, e) => started++;
-            InstallationProgressHandler onProgress = (i, p, a) => progress++;
-            InstallationFinishedHandler onFinished = (s, e) => finished++;
-            AfterLastDownloadHandler onLastDownload = s => lastDownload++;
-            Manager.InstallationManager.InstallationStarted += onStarted;
-            Manager.InstallationManager.InstallationProgress += onProgress;
-            Manager.InstallationManager.InstallationFinished += onFinished;
-            Manager.LastDownloadComplete += onLastDownload;
-            var form = new UpdateForm();
-            try
+            SampleInstallation.WithUpdateWindow(form =>
             {
-                form.Init();
-                form.Show();
-                var control = Field<UpdateControl>(form, "_updateControl");
-                var grid = Field<DataGridView>(control, "_updatesGrid");
-                SampleInstallation.WaitFor(() => grid.Rows.Count == 4);
-                Assert.Equal(UpdatePage.Download, control.GetPreferredPage());
-                Assert.Equal("Tallatix Demo 1.1 Übersicht", Row(grid, "Demo_1_1").Cells["_titleCol"].FormattedValue);
-                Assert.Equal("Gesperrt", Row(grid, "Demo_Plus").Cells["_stateCol"].FormattedValue);
+                int started = 0, progress = 0, finished = 0, lastDownload = 0;
+                InstallationStartedHandler onStarted = (s, e) => started++;
+                InstallationProgressHandler onProgress = (i, p, a) => progress++;
+                InstallationFinishedHandler onFinished = (s, e) => finished++;
+                AfterLastDownloadHandler onLastDownload = s => lastDownload++;
+                Manager.InstallationManager.InstallationStarted += onStarted;
+                Manager.InstallationManager.InstallationProgress += onProgress;
+                Manager.InstallationManager.InstallationFinished += onFinished;
+                Manager.LastDownloadComplete += onLastDownload;
+                try
+                {
+                    var control = Field<UpdateControl>(form, "_updateControl");
+                    var grid = Field<DataGridView>(control, "_updatesGrid");
+                    SampleInstallation.WaitFor(() => grid.Rows.Count == 4);
+                    Assert.Equal(UpdatePage.Download, control.GetPreferredPage());
+                    Assert.Equal("Tallatix Demo 1.1 Übersicht", Row(grid, "Demo_1_1").Cells["_titleCol"].FormattedValue);
+                    Assert.Equal("Gesperrt", Row(grid, "Demo_Plus").Cells["_stateCol"].FormattedValue);
 
-                Row(grid, "Demo_Zusatz").Cells["_selectionCol"].Value = false;
-                control.DownloadSelectedItems();
-                var legacy = _sample.Item("Demo_1_1");
-                var service = _sample.Item("Demo_Dienst");
-                SampleInstallation.WaitFor(() => legacy.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED && service.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
-                Assert.Equal(Path.Combine(_sample.Root, "install", "demo", "download"), legacy.DownloadPath);
-                Assert.True(File.Exists(Path.Combine(legacy.UnzipFolder, "setup.exe")));
-                Assert.True(File.Exists(Path.Combine(service.UnzipFolder, "update.xml")));
-                Assert.NotNull(Manager.FindUpdateForDownloadItem(service));
-                SampleInstallation.WaitFor(() => lastDownload > 0);
+                    Row(grid, "Demo_Zusatz").Cells["_selectionCol"].Value = false;
+                    control.DownloadSelectedItems();
+                    var legacy = _sample.Item("Demo_1_1");
+                    var service = _sample.Item("Demo_Dienst");
+                    SampleInstallation.WaitFor(() => legacy.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED && service.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+                    Assert.Equal(Path.Combine(_sample.Root, "install", "demo", "download"), legacy.DownloadPath);
+                    Assert.True(File.Exists(Path.Combine(legacy.UnzipFolder, "setup.exe")));
+                    Assert.True(File.Exists(Path.Combine(service.UnzipFolder, "update.xml")));
+                    Assert.NotNull(Manager.FindUpdateForDownloadItem(service));
+                    SampleInstallation.WaitFor(() => lastDownload > 0);
 
-                form.SelectPage((int)UpdatePage.Install);
-                SampleInstallation.WaitFor(() => grid.Rows.Count == 2);
-                control.InstallSelectedItems();
-                SampleInstallation.WaitFor(() => legacy.State == DOWNLOAD_ITEM_STATE.STATE_INSTALLED && service.State == DOWNLOAD_ITEM_STATE.STATE_INSTALLED, 60);
-                Assert.Equal("2.0", Registry(@"Software\Tallatix\Installiert\Demo", "VERSION"));
-                Assert.Equal("2.0.0.0", Registry(SampleInstallation.Uninstall + "{6f1d2a10-0000-4000-8000-000000000001}", "DisplayVersion"));
-                Assert.Equal(2, started);
-                Assert.True(progress > 0);
-                Assert.Equal(2, finished);
-            }
-            finally
-            {
-                form.Close();
-                Manager.InstallationManager.InstallationStarted -= onStarted;
-                Manager.InstallationManager.InstallationProgress -= onProgress;
-                Manager.InstallationManager.InstallationFinished -= onFinished;
-                Manager.LastDownloadComplete -= onLastDownload;
-            }
+                    form.SelectPage((int)UpdatePage.Install);
+                    SampleInstallation.WaitFor(() => grid.Rows.Count == 2);
+                    control.InstallSelectedItems();
+                    SampleInstallation.WaitFor(() => legacy.State == DOWNLOAD_ITEM_STATE.STATE_INSTALLED && service.State == DOWNLOAD_ITEM_STATE.STATE_INSTALLED, 60);
+                    Assert.Equal("2.0", Registry(@"Software\Tallatix\Installiert\Demo", "VERSION"));
+                    Assert.Equal("2.0.0.0", Registry(SampleInstallation.Uninstall + "{6f1d2a10-0000-4000-8000-000000000001}", "DisplayVersion"));
+                    Assert.Equal(2, started);
+                    Assert.True(progress > 0);
+                    Assert.Equal(2, finished);
+                }
+                finally
+                {
+                    Manager.InstallationManager.InstallationStarted -= onStarted;
+                    Manager.InstallationManager.InstallationProgress -= onProgress;
+                    Manager.InstallationManager.InstallationFinished -= onFinished;
+                    Manager.LastDownloadComplete -= onLastDownload;
+                }
+            });
         }
 
         [Fact]
@@ -145,11 +144,8 @@ namespace Tests.UpdateBL
         public void DeleteKeyCancelsARunningDownloadAndResetsTheEntry()
         {
             _sample.SlowPath = "/demo/demo-dienst.zip";
-            var form = new UpdateForm();
-            try
+            SampleInstallation.WithUpdateWindow(form =>
             {
-                form.Init();
-                form.Show();
                 var control = Field<UpdateControl>(form, "_updateControl");
                 var grid = Field<DataGridView>(control, "_updatesGrid");
                 SampleInstallation.WaitFor(() => grid.Rows.Count == 4);
@@ -167,11 +163,7 @@ namespace Tests.UpdateBL
                 SampleInstallation.WaitFor(() => DateTime.Now > end);
                 Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_AVAILABLE, service.State);
                 Assert.False(File.Exists(service.FullName));
-            }
-            finally
-            {
-                form.Close();
-            }
+            });
         }
     }
 }
