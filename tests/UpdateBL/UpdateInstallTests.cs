@@ -165,5 +165,24 @@ namespace Tests.UpdateBL
                 Assert.False(File.Exists(service.FullName));
             });
         }
+
+        [Fact]
+        public void RetryOfAFailedDownloadFetchesItAgain()
+        {
+            var legacy = _sample.Item("Demo_1_1");
+            Manager.SetState(legacy, DOWNLOAD_ITEM_STATE.STATE_DOWNLOAD_ERROR);
+            SampleInstallation.WithUpdateWindow(form =>
+            {
+                var control = Field<UpdateControl>(form, "_updateControl");
+                var grid = Field<DataGridView>(control, "_updatesGrid");
+                SampleInstallation.WaitFor(() => grid.Rows.Count == 4);
+                Row(grid, "Demo_Zusatz").Cells["_selectionCol"].Value = false;
+                Row(grid, "Demo_Dienst").Cells["_selectionCol"].Value = false;
+                Row(grid, "Demo_1_1").Cells["_selectionCol"].Value = true;
+                control.DownloadSelectedItems();
+                SampleInstallation.WaitFor(() => legacy.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+                Assert.True(File.Exists(Path.Combine(legacy.UnzipFolder, "setup.exe")));
+            });
+        }
     }
 }
