@@ -924,7 +924,7 @@ namespace Tallatix.InternetUpdate.BL {
                 }
                 bool messageRequiresRedColor = downloadItem != null && (downloadItem.BlockedUpdate || downloadItem.BlockedByAdmin || downloadItem.BlockedByDBMigration || !String.IsNullOrEmpty(downloadItem.ErrorText));
                 _description.ForeColor = messageRequiresRedColor ? Color.Red : Color.Black;
-                _description.Text = GetItemDescription(downloadItem);
+                _description.Text = downloadItem != null ? GetItemDescription(downloadItem) : string.Empty;
             }
             else
             {
