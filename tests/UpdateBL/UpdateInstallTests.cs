@@ -67,6 +67,8 @@ namespace Tests.UpdateBL
                     Assert.Equal("Tallatix Demo 1.1 Übersicht", Row(grid, "Demo_1_1").Cells["_titleCol"].FormattedValue);
                     Assert.Equal("Gesperrt", Row(grid, "Demo_Plus").Cells["_stateCol"].FormattedValue);
 
+                    // as a click on its box: the current cell stays on the row while the list is reloaded
+                    grid.CurrentCell = Row(grid, "Demo_Zusatz").Cells["_selectionCol"];
                     Row(grid, "Demo_Zusatz").Cells["_selectionCol"].Value = false;
                     control.DownloadSelectedItems();
                     var legacy = _sample.Item("Demo_1_1");
