@@ -846,9 +846,6 @@ namespace Tallatix.InternetUpdate.BL {
                     _updateSource.Add(item);
                 }
             }
-            // Mono bindet die Spalten nur beim Setzen der Datenquelle an ihre DataPropertyName.
-            _updatesGrid.DataSource = null;
-            _updatesGrid.DataSource = _updateSource;
 
             PreselectAllItems();
         }
