@@ -19,7 +19,7 @@ HERE=$(cd "$(dirname "$0")" && pwd); REPO=$(cd "$HERE/../../.." && pwd)
 rm -rf "$RUN"; mkdir -p "$RUN"/{bin,feeds,news,kontexthilfe,telemetry,config}
 bash "$REPO/tests/UpdateBL/sample/make-sample.sh" "$RUN/sample" "$PORT" >/dev/null
 
-cp -r "$REPO/011_TallatixInternetUpdate/bin/Debug/." "$REPO/009_LisaRunner/bin/Debug/." "$RUN/bin/"
+cp -r "$REPO/009_LisaRunner/bin/Debug/." "$REPO/011_TallatixInternetUpdate/bin/Debug/." "$RUN/bin/"
 cp "$REPO/stubs/TelemetryUploader/bin/Debug/TelemetryUploader.exe" "$RUN/bin/"
 cat > "$RUN/bin/MileRo.exe.config" <<XML
 <?xml version="1.0" encoding="utf-8"?>
