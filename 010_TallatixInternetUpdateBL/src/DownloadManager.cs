@@ -1181,7 +1181,7 @@ public class DownloadManager : IDownloadManager
 
                 if (!doDownload)
                 {
-                    string message = Properties.Resources.ErrorWhenDownloadingLdc;
+                    string message = string.Format(Properties.Resources.ErrorWhenDownloadingLdc, DownloadLDC, Path.GetDirectoryName(DownloadLDC));
                     string trySuffix = string.Format(", (Versuch Nr. {0} von {1})", i + 1, downloadTryCount);
                     Logger.Error(message + trySuffix);
 

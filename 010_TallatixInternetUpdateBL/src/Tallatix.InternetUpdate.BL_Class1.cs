@@ -221,7 +221,11 @@ namespace Tallatix.InternetUpdate.BL
 
             logger.Info(CultureInfo.InvariantCulture, "Installation finished received, item state = {0}", item.State);
             InstallationFinished?.Invoke(this, e);
+            EndBatchIfNoInstallationIsRunningOrPending();
+        }
 
+        private void EndBatchIfNoInstallationIsRunningOrPending()
+        {
             // Shutdown and reboot are only considered after the last pending installation has
             // finished.
             if (!CheckAndInformIfNoInstallationAreRunningOrPending())
@@ -694,6 +698,10 @@ namespace Tallatix.InternetUpdate.BL
                         {
                             _openApplications.Add(processDisplayNameResult.ProcessDisplayName);
                             logger.Warn("Not starting update since process '" + processDisplayNameResult.ProcessDisplayName + "' needs to be stopped before");
+                            lock (_installationList)
+                            {
+                                _installationList.Remove(item);
+                            }
                             continue;
                         }
 
@@ -708,6 +716,13 @@ namespace Tallatix.InternetUpdate.BL
                             _installationList.Remove(item);
                         }
                     }
+                }
+
+                // A blocked update raises no finished event: when it was the last of the batch,
+                // the batch ends here.
+                if (_openApplications.Count > 0)
+                {
+                    EndBatchIfNoInstallationIsRunningOrPending();
                 }
             }
             catch (ThreadAbortException)

@@ -64,6 +64,7 @@ namespace Tallatix.InternetUpdate.BL {
             _downloadManager = downloadManager;
 
             _downloadManager.DownloadModified += DownloadModified;
+            _downloadManager.DownloadAndUnzipCompleted += DownloadAndUnzipCompleted;
             _downloadManager.DownloadError += DownloadError;
             _downloadManager.InstallationManager.InstallationProgress += InstallationManager_InstallationProgress;
             _downloadManager.InstallationManager.InstallationFinished += InstallationFinished;
@@ -714,6 +715,24 @@ namespace Tallatix.InternetUpdate.BL {
                 InternalSetItemProgress(e);
             }
         }
+
+        /// <summary>
+        /// The 100 percent report comes before the item is marked downloaded; dropping its
+        /// percentage afterwards repaints the row with the new state.
+        /// </summary>
+        private void DownloadAndUnzipCompleted(object sender, DownloadCompleteEventArgs e)
+        {
+            if (IsDisposed) return;
+            try
+            {
+                if (IsHandleCreated) { BeginInvoke(new Action(() => { InternalSetItemProgress(e.DownloadItem, -1); })); }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Exception in DownloadAndUnzipCompleted");
+            }
+        }
+
         private void InternalSetItemProgress(DownloadModifiedEventArgs e)
         {
             try

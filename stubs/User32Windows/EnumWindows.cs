@@ -1,5 +1,6 @@
 // Stand-in for the user32 EnumWindows wrapper (window titles of running programs); there is no
-// user32 here. It lists what it can: the main window titles of the running processes (none under Mono).
+// user32 here. It lists what it can: the main window titles of the running processes, leaving out
+// empty titles and the text "null" that Mono gives for a process without one (so none under Mono).
 using System.Collections.Generic;
 using System.Diagnostics;
 
@@ -26,14 +27,15 @@ namespace Tallatix.InternetUpdate.BL.General
             {
                 try
                 {
-                    if (!string.IsNullOrEmpty(process.MainWindowTitle))
+                    string title = process.MainWindowTitle;
+                    if (!string.IsNullOrEmpty(title) && title != "null")
                     {
-                        Items.Add(new EnumWindowsItem(process.MainWindowTitle));
+                        Items.Add(new EnumWindowsItem(title));
                     }
                 }
                 catch
                 {
-                    // Prozess beendet oder nicht lesbar
+                    // process ended or not readable
                 }
             }
         }

@@ -143,6 +143,40 @@ namespace Tests.UpdateBL
         }
 
         [Fact]
+        public void BatchWithABlockedLastUpdateEndsAndNamesTheProgram()
+        {
+            var legacy = _sample.Item("Demo_1_1");
+            var service = _sample.Item("Demo_Dienst");
+            Assert.True(Manager.Download(new[] { legacy, service }, SampleInstallation.Automatic));
+            SampleInstallation.WaitFor(() => legacy.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED && service.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+            // the last update of the batch waits for a running program (close=<exe name> in its LDC section)
+            var latin1 = System.Text.Encoding.GetEncoding("iso-8859-1");
+            File.WriteAllText(service.LDCFilename, File.ReadAllText(service.LDCFilename, latin1).Replace("[Demo_Dienst]", "[Demo_Dienst]\nclose=sleep"), latin1);
+
+            string[] openApplications = null;
+            AfterLastInstallationHandler onLast = (s, e) => openApplications = e.OpenApplications.ToArray();
+            Manager.InstallationManager.AfterLastInstallation += onLast;
+            ConfigManager.Instance.ShutdownOnComplete = true;
+            File.Delete(SampleInstallation.ShutdownLog);
+            var blocker = System.Diagnostics.Process.Start("sleep", "120");
+            try
+            {
+                Manager.InstallationManager.InstallUpdates(new[] { legacy, service }, true);
+                SampleInstallation.WaitFor(() => openApplications != null, 60);
+                Assert.Equal(new[] { blocker.MainWindowTitle }, openApplications);
+                Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_INSTALLED, legacy.State);
+                Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED, service.State);
+                SampleInstallation.WaitFor(() => File.Exists(SampleInstallation.ShutdownLog));
+            }
+            finally
+            {
+                blocker.Kill();
+                ConfigManager.Instance.ShutdownOnComplete = false;
+                Manager.InstallationManager.AfterLastInstallation -= onLast;
+            }
+        }
+
+        [Fact]
         public void DeleteKeyCancelsARunningDownloadAndResetsTheEntry()
         {
             _sample.SlowPath = "/demo/demo-dienst.zip";
