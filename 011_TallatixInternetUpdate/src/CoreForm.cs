@@ -41,6 +41,7 @@ namespace Tallatix.InternetUpdate
 		private readonly UpdatesAvailableHandler _updatesAvailable;
 		private readonly AfterLastDownloadHandler _lastDownloadComplete;
 		private readonly AfterLastInstallationHandler _afterLastInstallation;
+		private readonly InstallationStartedHandler _installationStarted;
 
 		public CoreForm(bool autoStart)
 		{
@@ -73,6 +74,8 @@ namespace Tallatix.InternetUpdate
 			_updatesAvailable = (s, e) => BeginInvoke(new Action(() => _eventManager.UpdatesAvailableEvent(e.UpdateCount)));
 			_lastDownloadComplete = s => _eventManager.DownloadsComplete();
 			_afterLastInstallation = (s, e) => _eventManager.AfterLastInstallation(e);
+			// queued after the notification's own handler, so its description is set when it is shown
+			_installationStarted = (s, e) => BeginInvoke(new Action(() => { if (!IsUpdateFormVisible()) InstallationProgressNotification.Instance.Show(); }));
 			Subscribe(true);
 
 			_netStateChecker = new INetStateChecker(FeedManager.Instance, DownloadManager.Instance);
@@ -96,6 +99,7 @@ namespace Tallatix.InternetUpdate
 				installationManager.InstallationStarted += progressNotification.OnInstallationStarted;
 				installationManager.InstallationProgress += progressNotification.OnInstallationProgress;
 				installationManager.InstallationFinished += progressNotification.OnInstallationFinished;
+				installationManager.InstallationStarted += _installationStarted;
 			}
 			else
 			{
@@ -105,6 +109,7 @@ namespace Tallatix.InternetUpdate
 				installationManager.InstallationStarted -= progressNotification.OnInstallationStarted;
 				installationManager.InstallationProgress -= progressNotification.OnInstallationProgress;
 				installationManager.InstallationFinished -= progressNotification.OnInstallationFinished;
+				installationManager.InstallationStarted -= _installationStarted;
 			}
 		}
 
@@ -165,6 +170,8 @@ namespace Tallatix.InternetUpdate
 				{
 					_activated = false;
 					UpdateExclamationMode();
+					// an installation still running goes on in the progress notification
+					InstallationProgressNotification.Instance.Show();
 				};
 				_updateForm.Show();
 			}

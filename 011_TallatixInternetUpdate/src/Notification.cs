@@ -94,8 +94,9 @@ namespace Tallatix.InternetUpdate
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			// so hoch, dass die ganze Beschreibung zu sehen ist
-			int missing = _descriptionLabel.GetPreferredSize(new Size(_descriptionLabel.Width, 0)).Height - _descriptionLabel.Height;
+			// tall enough for the whole description, one pixel more: Mono draws no line that exactly
+			// fills the label
+			int missing = _descriptionLabel.GetPreferredSize(new Size(_descriptionLabel.Width, 0)).Height + 1 - _descriptionLabel.Height;
 			if (missing > 0)
 				Height += missing;
 			Location = NotificationStack.NextLocation(this);

@@ -3,7 +3,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Tallatix.InternetUpdate;
+using Tallatix.InternetUpdate.BL;
 using Tallatix.InternetUpdate.BL.Configuration;
+using Tests.UpdateBL;
 using Xunit;
 
 namespace Tests.InfoService
@@ -39,6 +41,71 @@ namespace Tests.InfoService
             thread.Start();
             Assert.True(thread.Join(TimeSpan.FromSeconds(30)));
             Assert.Null(error);
+        }
+    }
+    /// <summary>The installation-progress notification of the Info Service, with the sample installation of the update search.</summary>
+    [Collection("UpdateBL")]
+    public class ProgressNotificationTests
+    {
+        private readonly SampleInstallation _sample;
+
+        public ProgressNotificationTests(SampleInstallation sample)
+        {
+            _sample = sample;
+        }
+
+        [Fact]
+        public void InstallationStartingWhileTheUpdateWindowIsClosed_ShowsTheProgress()
+        {
+            var manager = SampleInstallation.Manager;
+            SampleInstallation.WaitFor(() => !manager.InstallationManager.IsInstallationInProgress());
+            _sample.Reset();
+            manager.CheckForUpdates("demo", SampleInstallation.Automatic);
+            var service = _sample.Item("Demo_Dienst");
+            manager.Download(new[] { service }, SampleInstallation.Automatic);
+            SampleInstallation.WaitFor(() => service.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+
+            var shown = new ManualResetEventSlim();
+            string description = null;
+            bool hidden = false;
+            // the installation waits at its start until the notification is shown (10 s at most)
+            InstallationStartedHandler hold = (s, e) => shown.Wait(10000);
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    using (new CoreForm(true))
+                    {
+                        var notification = InstallationProgressNotification.Instance;
+                        notification.VisibleChanged += (s, e) =>
+                        {
+                            if (notification.Visible) { description = notification.Description; shown.Set(); }
+                            else hidden = shown.IsSet;
+                        };
+                        manager.InstallationManager.InstallationStarted += hold;
+                        // pushed by the installation service, no update window open
+                        manager.InstallationService.InstallUpdate(manager.FindUpdateForDownloadItem(service).UpdateId);
+                        SampleInstallation.WaitFor(() => hidden);
+                        // its window belongs to this thread, which ends here; it must not stay among the open forms
+                        notification.Dispose();
+                    }
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                finally
+                {
+                    manager.InstallationManager.InstallationStarted -= hold;
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(1)));
+            Assert.Null(error);
+            Assert.Equal("Tallatix Demo Dienst 2.0", description);
+            Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_INSTALLED, service.State);
         }
     }
 }
