@@ -1,8 +1,8 @@
 // Stand-in for the Microsoft sign-in and for the Microsoft Graph service, which this machine cannot
-// reach. StandInCredential signs in without a browser as the account the run names;
-// GraphStandInServer answers GET /v1.0/me with that account and keeps each POST /v1.0/me/sendMail
-// body as a .json file in the folder the run names (answering 202 as Graph does). It listens on
-// 127.0.0.1 only.
+// reach. StandInCredential signs in without a browser as the account the run names and issues a
+// token naming it; GraphStandInServer refuses (401) a request without such a bearer token, answers
+// GET /v1.0/me with the account the token names and keeps each POST /v1.0/me/sendMail body as a
+// .json file in the folder the run names (answering 202 as Graph does). It listens on 127.0.0.1 only.
 using System;
 using System.IO;
 using System.Net;
@@ -22,9 +22,11 @@ namespace GraphStandIn
             _account = account;
         }
 
+        public const string TokenPrefix = "standin-";
+
         public override AccessToken GetToken(TokenRequestContext requestContext, CancellationToken cancellationToken)
         {
-            return new AccessToken("standin-" + _account, DateTimeOffset.Now.AddHours(1));
+            return new AccessToken(TokenPrefix + _account, DateTimeOffset.Now.AddHours(1));
         }
 
         public override ValueTask<AccessToken> GetTokenAsync(TokenRequestContext requestContext, CancellationToken cancellationToken)
@@ -36,14 +38,12 @@ namespace GraphStandIn
     public sealed class GraphStandInServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
-        private readonly string _account;
         private readonly string _folder;
         private int _count;
 
-        /// <summary>Serves http://127.0.0.1:{port}/v1.0 for the signed-in account.</summary>
-        public GraphStandInServer(int port, string account, string folder)
+        /// <summary>Serves http://127.0.0.1:{port}/v1.0 for the account each request's token names.</summary>
+        public GraphStandInServer(int port, string folder)
         {
-            _account = account;
             _folder = folder;
             BaseUrl = "http://127.0.0.1:" + port + "/v1.0";
             Directory.CreateDirectory(folder);
@@ -75,9 +75,16 @@ namespace GraphStandIn
         {
             var path = context.Request.Url.AbsolutePath.TrimEnd('/');
             var response = context.Response;
-            if (context.Request.HttpMethod == "GET" && path == "/v1.0/me")
+            const string bearer = "Bearer " + StandInCredential.TokenPrefix;
+            var authorization = context.Request.Headers["Authorization"];
+            if (authorization == null || !authorization.StartsWith(bearer, StringComparison.Ordinal))
             {
-                Write(response, 200, "{\"id\":\"" + Guid.NewGuid() + "\",\"mail\":\"" + _account + "\",\"userPrincipalName\":\"" + _account + "\"}");
+                Write(response, 401, "{\"error\":{\"code\":\"InvalidAuthenticationToken\",\"message\":\"Access token is empty or not issued by the sign-in.\"}}");
+            }
+            else if (context.Request.HttpMethod == "GET" && path == "/v1.0/me")
+            {
+                var account = authorization.Substring(bearer.Length);
+                Write(response, 200, "{\"id\":\"" + Guid.NewGuid() + "\",\"mail\":\"" + account + "\",\"userPrincipalName\":\"" + account + "\"}");
             }
             else if (context.Request.HttpMethod == "POST" && path == "/v1.0/me/sendMail")
             {

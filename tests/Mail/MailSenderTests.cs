@@ -184,7 +184,7 @@ namespace Tests.Mail
         {
             var folder = Path.Combine(Folder, "graph");
             var credential = OAuth2MailSender.CredentialFunc;
-            using (var graph = new GraphStandInServer(port, From, folder))
+            using (var graph = new GraphStandInServer(port, folder))
             {
                 SetUserValue(@"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "graphBaseUrl", graph.BaseUrl);
                 SetUserValue(@"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "clientId", "11111111-2222-3333-4444-555555555555");

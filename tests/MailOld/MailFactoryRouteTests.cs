@@ -91,7 +91,7 @@ namespace Tests.MailOld
         {
             var credential = MicrosoftGraphConnector.CredentialFunc;
             using (var env = new MailOldEnvironment())
-            using (var graph = new GraphStandInServer(17502, "anna@example.org", Path.Combine(env.Folder, "graph")))
+            using (var graph = new GraphStandInServer(17502, Path.Combine(env.Folder, "graph")))
             {
                 try
                 {

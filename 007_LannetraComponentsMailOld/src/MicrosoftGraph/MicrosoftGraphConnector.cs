@@ -94,14 +94,18 @@ namespace Lannetra.Components.MailOld.MicrosoftGraph
             }
 
             var interactiveCredential = CredentialFunc(options);
+            // The token goes to the host of the configured Graph address; without one, to
+            // Microsoft's Graph hosts.
+            var authenticationProvider = new Microsoft.Graph.Authentication.AzureIdentityAuthenticationProvider(interactiveCredential,
+                string.IsNullOrEmpty(_graphBaseUrl) ? null : new[] { new Uri(_graphBaseUrl).Host }, null, true, scopes);
             // Windows sends through WinHTTP; where that is missing (Mono on Unix), through the
             // managed HTTP handler.
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 var httpClient = GraphClientFactory.Create(finalHandler: new System.Net.Http.HttpClientHandler());
-                return new GraphServiceClient(httpClient, new Microsoft.Graph.Authentication.AzureIdentityAuthenticationProvider(interactiveCredential, null, null, true, scopes), _graphBaseUrl);
+                return new GraphServiceClient(httpClient, authenticationProvider, _graphBaseUrl);
             }
-            return new GraphServiceClient(interactiveCredential, scopes, _graphBaseUrl);
+            return new GraphServiceClient(authenticationProvider, _graphBaseUrl);
         }
 
         private async Task SendMailAsync(IMailItem mail)

@@ -175,14 +175,17 @@ namespace Lannetra.Components.Mail.MailSender.OAuth2
             // Graph service address; null is Microsoft's. A per-user registry value beside the
             // client id override points it elsewhere.
             MailRegistryHelper.TryGetValue(Microsoft.Win32.RegistryHive.CurrentUser, @"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "graphBaseUrl", out string graphBaseUrl);
+            // The token goes to the host of that address; without one, to Microsoft's Graph hosts.
+            var authenticationProvider = new Microsoft.Graph.Authentication.AzureIdentityAuthenticationProvider(interactiveCredential,
+                string.IsNullOrEmpty(graphBaseUrl) ? null : new[] { new Uri(graphBaseUrl).Host }, null, true, scopes);
             // Windows sends through WinHTTP; where that is missing (Mono on Unix), through the
             // managed HTTP handler.
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 var httpClient = GraphClientFactory.Create(finalHandler: new System.Net.Http.HttpClientHandler());
-                return new GraphServiceClient(httpClient, new Microsoft.Graph.Authentication.AzureIdentityAuthenticationProvider(interactiveCredential, null, null, true, scopes), graphBaseUrl);
+                return new GraphServiceClient(httpClient, authenticationProvider, graphBaseUrl);
             }
-            return new GraphServiceClient(interactiveCredential, scopes, graphBaseUrl);
+            return new GraphServiceClient(authenticationProvider, graphBaseUrl);
         }
 
         private static EmailAddress ParseMailAddressWithSquareBrackets(IMailAddress address)
