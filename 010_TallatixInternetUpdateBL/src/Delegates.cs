@@ -21,7 +21,7 @@ namespace Tallatix.InternetUpdate.BL
     public delegate void InstallationRebootPossibleHandler(Object sender, InstallationRebootPossibleEventArgs e);
 
     /// <summary>
-    /// Fortschritt beim Entpacken (0..100) eines Downloads.
+    /// Progress (0..100) of unzipping a download.
     /// </summary>
     public delegate void UnzipProgressHandler(IDownloadItem item, int percent);
 }

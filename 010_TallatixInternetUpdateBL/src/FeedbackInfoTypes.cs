@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 
-// Die übrigen Typen des Feedback-Schemas (LISA-LEUMUND_V1.0), im Stil der xsd-Klassen in FeedbackInfo.cs.
+// The remaining types of the feedback schema (LISA-LEUMUND_V1.0), in the style of the xsd classes in FeedbackInfo.cs.
 
 [System.SerializableAttribute()]
 [System.ComponentModel.DesignerCategoryAttribute("code")]
@@ -11,7 +11,7 @@ public class FeedbackInfoFeedbackData {
     private System.Xml.XmlElement[] anyField;
     
     /// <summary>
-    /// Der Inhalt der Rückmeldung, z.B. das Element LisaFeedback.
+    /// The content of the feedback, e.g. the element LisaFeedback.
     /// </summary>
     [System.Xml.Serialization.XmlAnyElementAttribute()]
     public System.Xml.XmlElement[] Any {

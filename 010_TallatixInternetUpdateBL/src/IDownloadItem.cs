@@ -4,7 +4,7 @@ using Tallatix.InternetUpdate.BL.Enumerations;
 namespace Tallatix.InternetUpdate.BL
 {
     /// <summary>
-    /// Ein Update aus einer LDC-Datei, das geladen und installiert werden kann (siehe DownloadItem).
+    /// An update from an LDC file that can be downloaded and installed (see DownloadItem).
     /// </summary>
     public interface IDownloadItem
     {

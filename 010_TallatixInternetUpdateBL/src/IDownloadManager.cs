@@ -7,7 +7,7 @@ using Hmg.InstallationService.Common;
 namespace Tallatix.InternetUpdate.BL
 {
     /// <summary>
-    /// Sucht, lädt und verwaltet die Updates (siehe DownloadManager).
+    /// Searches, downloads and manages the updates (see DownloadManager).
     /// </summary>
     public interface IDownloadManager
     {

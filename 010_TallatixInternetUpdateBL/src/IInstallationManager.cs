@@ -5,7 +5,7 @@ using System.Threading;
 namespace Tallatix.InternetUpdate.BL
 {
     /// <summary>
-    /// Installiert geladene Updates (siehe InstallationManager).
+    /// Installs downloaded updates (see InstallationManager).
     /// </summary>
     public interface IInstallationManager
     {

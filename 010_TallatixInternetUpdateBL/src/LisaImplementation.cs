@@ -10,18 +10,18 @@ using Tallatix.InternetUpdate.BL.Properties;
 namespace Tallatix.InternetUpdate.BL
 {
 	/// <summary>
-	/// Update-Suche für ein einzelnes installiertes Produkt (LisaRunner "/LxInstalliert=...").
-	/// Das Produkt ist der Registry-Eintrag unter RegBaseEx, dessen LDC-Datei im Ordner des Programms liegt.
+	/// Update search for a single installed product (LisaRunner "/LxInstalliert=...").
+	/// The product is the registry entry under RegBaseEx whose LDC file is in the program's folder.
 	/// </summary>
 	public class LisaImplementation
 	{
 		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
 		/// <summary>
-		/// Sucht die Updates des unter lxInstalliert installierten Produkts und liefert ihre Anzahl.
+		/// Searches the updates of the product installed at lxInstalliert and returns their count.
 		/// </summary>
-		/// <param name="lxInstalliert">Pfad des Programms (lx.exe) des Produkts</param>
-		/// <param name="hWnd">Fenster für Rückfragen und Meldungen</param>
+		/// <param name="lxInstalliert">Path of the product's program (lx.exe)</param>
+		/// <param name="hWnd">Window for questions and messages</param>
 		public int GetUpdatesCountIntern(string lxInstalliert, IntPtr hWnd)
 		{
 			Logger.Info("Update-Suche für '{0}'", lxInstalliert);
@@ -52,7 +52,7 @@ namespace Tallatix.InternetUpdate.BL
 		}
 
 		/// <summary>
-		/// Registry-Unterschlüssel des Produkts, dessen LDC-Datei im Ordner von lxInstalliert liegt, sonst null.
+		/// Registry subkey of the product whose LDC file is in the folder of lxInstalliert, else null.
 		/// </summary>
 		private static string FindProduct(string lxInstalliert)
 		{

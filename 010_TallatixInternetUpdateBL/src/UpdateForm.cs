@@ -7,8 +7,8 @@ using Tallatix.InternetUpdate.BL.General;
 namespace Tallatix.InternetUpdate.BL
 {
 	/// <summary>
-	/// Update-Fenster: die Seiten Herunterladen, Installieren und Bericht über dem UpdateControl, mit den
-	/// Schaltflächen zum Laden und Installieren der ausgewählten Updates. Entf setzt den markierten Eintrag zurück.
+	/// Update window: the pages Herunterladen, Installieren and Bericht above the UpdateControl, with the
+	/// buttons to download and install the selected updates. Del resets the selected entry.
 	/// </summary>
 	public class UpdateForm : Form
 	{
@@ -60,7 +60,7 @@ namespace Tallatix.InternetUpdate.BL
 		}
 
 		/// <summary>
-		/// Verbindet das Fenster mit dem DownloadManager und wählt die Seite, auf der es etwas zu tun gibt.
+		/// Connects the window to the DownloadManager and selects the page where there is something to do.
 		/// </summary>
 		public void Init()
 		{
@@ -69,7 +69,7 @@ namespace Tallatix.InternetUpdate.BL
 		}
 
 		/// <summary>
-		/// Seite 0 Herunterladen, 1 Installieren, 2 Bericht (UpdatePage)
+		/// Page 0 Herunterladen, 1 Installieren, 2 Bericht (UpdatePage)
 		/// </summary>
 		public void SelectPage(int page)
 		{

@@ -1,7 +1,7 @@
 namespace Tallatix.InternetUpdate.BL
 {
 	/// <summary>
-	/// Seiten des Update-Fensters; die Werte sind die Seitennummern von SetPage/SelectPage.
+	/// Pages of the update window; the values are the page numbers of SetPage/SelectPage.
 	/// </summary>
 	public enum UpdatePage
 	{

@@ -11,17 +11,17 @@ using NLog;
 namespace Tallatix.InternetUpdate
 {
 	/// <summary>
-	/// Unsichtbares Hauptfenster des Info Service: trägt das Tray-Symbol mit seinem Menü, empfängt die
-	/// Kommandozeile weiterer Starts, verbindet die Ereignisse der Geschäftslogik mit den Hinweisen
-	/// und startet die regelmäßige Prüfung. Es beendet die Nachrichtenschleife selbst, denn der
-	/// ApplicationContext setzt kein MainForm.
+	/// Invisible main window of the Info Service: holds the tray icon with its menu, receives the
+	/// command line of further starts, joins the business layer's events to the notifications and
+	/// starts the periodic check. It ends the message loop itself, since the ApplicationContext sets
+	/// no MainForm.
 	/// </summary>
 	public class CoreForm : Form
 	{
 		private static Logger _logger = LogManager.GetCurrentClassLogger();
 
 		/// <summary>
-		/// Sekunden, die der Hinweis auf neue Updates sichtbar bleibt.
+		/// Seconds the notification about new updates stays visible.
 		/// </summary>
 		private const int BalloonSeconds = 30;
 
@@ -48,7 +48,7 @@ namespace Tallatix.InternetUpdate
 			_autoStart = autoStart;
 			Text = PopupTitle;
 			ShowInTaskbar = false;
-			// Der Handle entsteht jetzt, damit Ereignisse aus anderen Threads hierher finden.
+			// The handle is created now, so events from other threads can be posted here.
 			CreateHandle();
 
 			_trayIcon = CreatePlaceholderIcon(Color.SteelBlue);
@@ -84,7 +84,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Verbindet die Hinweise mit den Ereignissen der Geschäftslogik oder löst sie wieder.
+		/// Joins the notifications to the business layer's events, or detaches them again.
 		/// </summary>
 		private void Subscribe(bool subscribe)
 		{
@@ -116,19 +116,14 @@ namespace Tallatix.InternetUpdate
 		public string PopupTitle => ResourcesEx.ProgramTitle;
 
 		/// <summary>
-		/// true, solange das Update-Fenster des Info Service aktiv (im Vordergrund) ist.
+		/// true while the Info Service's update window is active (in the foreground).
 		/// </summary>
 		public bool IsActivated => _activated;
 
 		/// <summary>
-		/// Das Tray-Menü, wie es ein Rechtsklick auf das Symbol öffnet.
-		/// </summary>
-		internal ContextMenuStrip TrayMenu => _trayMenu;
-
-		/// <summary>
-		/// Kommandozeile des eigenen Starts oder eines weiteren Starts: /exit und /stop beenden den
-		/// Info Service, /autostart und /restart lassen ihn still im Tray; sonst öffnet sich das
-		/// Update-Fenster. Beim eigenen Start durch den Autostart bleibt es ebenfalls zu.
+		/// Command line of this start or of a further start: /exit and /stop end the Info Service,
+		/// /autostart and /restart keep it quietly in the tray; otherwise the update window opens. It
+		/// also stays closed on this process's own start by the autostart.
 		/// </summary>
 		public void ParseArgs(string[] args)
 		{
@@ -186,8 +181,8 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Zeigt einen Hinweis über dem Tray; ein Klick darauf öffnet das Update-Fenster. Ein offener
-		/// Hinweis mit demselben Schlüssel wird ersetzt.
+		/// Shows a notification above the tray; a click on it opens the update window. An open
+		/// notification with the same key is replaced.
 		/// </summary>
 		public void ShowBalloonText(string text, string key)
 		{
@@ -202,7 +197,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Tray-Symbol und Tooltip zeigen, ob Updates bereitstehen.
+		/// Tray icon and tooltip show whether updates are ready.
 		/// </summary>
 		public void UpdateExclamationMode()
 		{
@@ -212,7 +207,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Sucht sofort nach Updates und Feeds (Menüpunkt "Jetzt nach Updates suchen").
+		/// Checks for updates and feeds at once (menu item "Jetzt nach Updates suchen").
 		/// </summary>
 		public void CheckNow()
 		{
@@ -220,7 +215,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Räumt Tray-Symbol, Kanal und Prüfung ab und beendet die Nachrichtenschleife.
+		/// Removes the tray icon, the channel and the check, and ends the message loop.
 		/// </summary>
 		public void ExitInfoService()
 		{
@@ -234,12 +229,12 @@ namespace Tallatix.InternetUpdate
 			_communicationForm.Dispose();
 			if (_updateForm != null && !_updateForm.IsDisposed)
 				_updateForm.Close();
-			// Über die Nachrichtenschleife, damit es auch vor Application.Run wirkt.
+			// Through the message loop, so that it also works before Application.Run.
 			BeginInvoke(new Action(Application.ExitThread));
 		}
 
 		/// <summary>
-		/// Leeres Symbol in einer Farbe, solange die Tray-Bilder fehlen.
+		/// Blank icon in one colour, while the tray images are missing.
 		/// </summary>
 		private static Icon CreatePlaceholderIcon(Color color)
 		{

@@ -6,9 +6,9 @@ using NLog;
 namespace Tallatix.InternetUpdate
 {
 	/// <summary>
-	/// Randloses Hinweisfenster unten rechts über der Taskleiste, mit Titel, Beschreibung und einem
-	/// Bereich (extraContentPanel) für die Inhalte der abgeleiteten Fenster. Mehrere offene Hinweise
-	/// stapeln sich übereinander (NotificationStack).
+	/// Borderless notification window at the bottom right above the taskbar, with title, description
+	/// and an area (extraContentPanel) for the contents of derived windows. Several open
+	/// notifications stack above each other (NotificationStack).
 	/// </summary>
 	public class Notification : Form
 	{
@@ -20,7 +20,7 @@ namespace Tallatix.InternetUpdate
 		private Timer _closeTimer;
 
 		/// <summary>
-		/// Klick auf Titel oder Beschreibung.
+		/// Click on the title or the description.
 		/// </summary>
 		public event EventHandler ContentClicked;
 
@@ -43,7 +43,7 @@ namespace Tallatix.InternetUpdate
 			Controls.Add(extraContentPanel);
 			Controls.Add(_titleLabel);
 
-			// Der Handle entsteht im UI-Thread, damit Dispatch aus anderen Threads dorthin findet.
+			// The handle is created on the UI thread, so Dispatch from other threads finds its way there.
 			CreateHandle();
 		}
 
@@ -60,7 +60,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Führt die Aktion im UI-Thread des Fensters aus.
+		/// Runs the action on the window's UI thread.
 		/// </summary>
 		protected void Dispatch(Action action)
 		{
@@ -73,7 +73,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Zeigt den Hinweis und schließt ihn nach seconds Sekunden.
+		/// Shows the notification and closes it after the given seconds.
 		/// </summary>
 		public void Show(int seconds)
 		{

@@ -6,15 +6,15 @@ using System.Windows.Forms;
 namespace Tallatix.InternetUpdate
 {
 	/// <summary>
-	/// Die offenen Hinweise: unter einem Schlüssel gemerkte (etwa "update" für den Hinweis auf neue
-	/// Updates) lassen sich gezielt schließen; jeder neue Hinweis erscheint über den schon offenen.
+	/// The open notifications: those stored under a key (such as "update" for the notification of new
+	/// updates) can be closed by that key; each new notification appears above those already open.
 	/// </summary>
 	internal static class NotificationStack
 	{
 		private static readonly Dictionary<string, Notification> _keyed = new Dictionary<string, Notification>();
 
 		/// <summary>
-		/// Merkt den Hinweis unter key; ein offener Hinweis mit demselben Schlüssel wird geschlossen.
+		/// Stores the notification under key; an open notification with the same key is closed.
 		/// </summary>
 		internal static void Add(string key, Notification notification)
 		{
@@ -28,7 +28,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Schließt den unter key gemerkten Hinweis, falls er offen ist.
+		/// Closes the notification stored under key, if it is open.
 		/// </summary>
 		internal static void Close(string key)
 		{
@@ -41,7 +41,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Position unten rechts im Arbeitsbereich, über allen anderen sichtbaren Hinweisen.
+		/// Position at the bottom right of the working area, above all other visible notifications.
 		/// </summary>
 		internal static Point NextLocation(Notification notification)
 		{

@@ -4,8 +4,8 @@ using System.Drawing;
 namespace Tallatix.InternetUpdate
 {
 	/// <summary>
-	/// Darstellung der Benachrichtigungen: flach im Windows-10-Stil ab Windows 10, sonst mit den
-	/// Standard-Steuerelementen.
+	/// Look of the notifications: flat in Windows 10 style from Windows 10 on, otherwise with the
+	/// standard controls.
 	/// </summary>
 	internal static class OsStyle
 	{

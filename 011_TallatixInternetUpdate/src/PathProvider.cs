@@ -5,8 +5,8 @@ using Tallatix.InternetUpdate.Properties;
 namespace Tallatix.InternetUpdate
 {
 	/// <summary>
-	/// Ordner der Logdateien: unterhalb von CommonApplicationData (ProgramData), oder der in
-	/// logfolder/logarchive eingetragene absolute Pfad.
+	/// Folders of the log files: below CommonApplicationData (ProgramData), or the absolute path set
+	/// in logfolder/logarchive.
 	/// </summary>
 	internal static class PathProvider
 	{

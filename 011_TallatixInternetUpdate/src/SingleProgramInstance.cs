@@ -9,10 +9,10 @@ using NLog;
 namespace Tallatix.InternetUpdate
 {
 	/// <summary>
-	/// Sorgt dafür, dass nur ein Info Service auf dem Rechner läuft. Statt einer benannten Mutex (die
-	/// unter Mono nicht prozessübergreifend gilt) hält die erste Instanz eine gesperrte Datei im
-	/// Temp-Ordner; die Sperre endet mit Dispose oder mit dem Prozess. In der Datei steht die
-	/// Prozess-Id des Besitzers, damit eine spätere Instanz ihn nach vorn holen kann.
+	/// Makes sure that only one Info Service runs on the machine. Instead of a named mutex (which
+	/// does not work across processes under Mono), the first instance holds a locked file in the
+	/// temp folder; the lock ends with Dispose or with the process. The file holds the
+	/// process id of the owner, so that a later instance can bring it to the front.
 	/// </summary>
 	public class SingleProgramInstance : IDisposable
 	{
@@ -21,7 +21,7 @@ namespace Tallatix.InternetUpdate
 		private FileStream _lockFile;
 
 		/// <summary>
-		/// true, wenn dieser Prozess die Sperre hält.
+		/// true if this process holds the lock.
 		/// </summary>
 		public bool IsSingleInstance => _lockFile != null;
 
@@ -29,15 +29,15 @@ namespace Tallatix.InternetUpdate
 			Path.Combine(Path.GetTempPath(), ResourcesEx.MutexAssembly + "_" + ResourcesEx.MutexIdentifier + ".lock");
 
 		/// <summary>
-		/// Versucht die Sperre zu nehmen. Hält ein anderer Prozess sie, bleibt IsSingleInstance false.
-		/// Gehört die Sperrdatei einem anderen Benutzer, fliegt UnauthorizedAccessException.
+		/// Tries to take the lock. If another process holds it, IsSingleInstance stays false.
+		/// If the lock file belongs to another user, UnauthorizedAccessException is thrown.
 		/// </summary>
 		public void CreateMutex()
 		{
 			FileStream fs = null;
 			try
 			{
-				// FileShare.None gilt im selben Prozess, Lock (fcntl) zwischen Prozessen.
+				// FileShare.None applies within this process, Lock (fcntl) between processes.
 				fs = new FileStream(LockFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
 				fs.Lock(0, 1);
 			}
@@ -55,7 +55,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Holt die laufende Instanz in den Vordergrund: erlaubt ihr, ihr Fenster nach vorn zu bringen.
+		/// Brings the running instance to the foreground: allows it to bring its window to the front.
 		/// </summary>
 		public void RaiseOtherProcess()
 		{
@@ -75,7 +75,7 @@ namespace Tallatix.InternetUpdate
 			}
 			catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
 			{
-				// Ohne user32 holt sich die laufende Instanz beim Anzeigen selbst nach vorn.
+				// Without user32 the running instance brings itself to the front when it shows.
 				_logger.Info("AllowSetForegroundWindow nicht verfügbar, Prozess " + pid);
 			}
 		}

@@ -6,15 +6,15 @@ using NLog;
 namespace Tallatix.InternetUpdate
 {
 	/// <summary>
-	/// Behandelt Ausnahmen, die niemand gefangen hat: im UI-Thread (Application.ThreadException) und
-	/// in allen übrigen Threads (AppDomain.UnhandledException).
+	/// Handles exceptions that nobody caught: on the UI thread (Application.ThreadException) and
+	/// on all other threads (AppDomain.UnhandledException).
 	/// </summary>
 	internal static class ThreadExceptionHandler
 	{
 		private static Logger _logger = LogManager.GetCurrentClassLogger();
 
 		/// <summary>
-		/// Ausnahme im UI-Thread: wird protokolliert und angezeigt, das Programm läuft weiter.
+		/// Exception on the UI thread: it is logged and shown, and the program keeps running.
 		/// </summary>
 		internal static void Application_WinFormsException(object sender, ThreadExceptionEventArgs e)
 		{
@@ -30,7 +30,7 @@ namespace Tallatix.InternetUpdate
 		}
 
 		/// <summary>
-		/// Ausnahme in einem anderen Thread: das Programm endet danach, deshalb nur protokollieren.
+		/// Exception on another thread: the program ends afterwards, so it is only logged.
 		/// </summary>
 		internal static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
 		{

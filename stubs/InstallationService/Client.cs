@@ -46,10 +46,10 @@ namespace Hmg.InstallationService.Client
         event EventHandler<InstallationCompleteEventArgs> InstallationComplete;
         event EventHandler<InstallationCompleteEventArgs> InstallationFailed;
 
-        /// <summary>Startet den Download und liefert die Anfrage-Id, mit der die Ereignisse kommen.</summary>
+        /// <summary>Starts the download and returns the request id that the events carry.</summary>
         Guid DownloadFileAsync(Uri source, string destination);
         void RestartDownloadFileAsync(Guid requestId);
-        /// <summary>Bricht den Download mit der Anfrage-Id ab.</summary>
+        /// <summary>Cancels the download with the request id.</summary>
         void CancelDownload(Guid requestId);
         void AddUpdate(string updateFolder, bool emergencyUpdate, UpdateRight updateRight, UserInteraction userInteraction);
         void AddPotentialUpdate(Guid setupCode, string name);
@@ -393,7 +393,7 @@ namespace Hmg.InstallationService.Client
             }
         }
 
-        /// <summary>Wie ein Lizenzserver, der ablehnt: die Garantie ist vor jedem Build abgelaufen.</summary>
+        /// <summary>Like a licence server that refuses: the guarantee ended before any build.</summary>
         public DateTime? GetEndOfUpdateGuarantee(Guid setupCode)
         {
             return DateTime.MinValue;

@@ -5,7 +5,7 @@ using System.Net;
 
 namespace Hmg.InstallationService.Common
 {
-    /// <summary>Ergebnis einer Aktion des Dienstes; die Dateien nennen einige Werte unter zwei Namen.</summary>
+    /// <summary>Result of an action of the service; the files name some values under two names.</summary>
     public enum ActionResult
     {
         Success,
@@ -111,7 +111,7 @@ namespace Hmg.InstallationService.Common
 
         public Guid Id { get; }
         public Uri Url { get; }
-        /// <summary>Vom Empfänger gesetzt; der Dienst verwendet sie beim Neustart des Downloads.</summary>
+        /// <summary>Set by the receiver; the service uses them when it restarts the download.</summary>
         public NetworkCredential ProxyCredentials { get; set; }
     }
 

@@ -7,7 +7,7 @@ namespace Lannetra.Common.Log
 {
     public static class Util
     {
-        /// <summary>Alle öffentlichen Eigenschaften eines Objekts als "Name=Wert" für das Log.</summary>
+        /// <summary>All public properties of an object as "Name=Value", for the log.</summary>
         public static string PrintR(this object obj)
         {
             if (obj == null) return "null";
@@ -23,14 +23,14 @@ namespace Lannetra.Common.Log
             return obj.GetType().Name + " {" + string.Join(", ", values) + "}";
         }
 
-        /// <summary>Die Einträge einer Liste mit ToString, durch Komma getrennt.</summary>
+        /// <summary>The entries of a list with ToString, separated by commas.</summary>
         public static string PrintAll(this IEnumerable list)
         {
             if (list == null) return "null";
             return "[" + string.Join(", ", list.Cast<object>().Select(o => o?.ToString() ?? "null")) + "]";
         }
 
-        /// <summary>Die Einträge einer Liste mit PrintR.</summary>
+        /// <summary>The entries of a list with PrintR.</summary>
         public static string PrintAllR(this IEnumerable list)
         {
             if (list == null) return "null";

@@ -13,7 +13,7 @@ namespace LxUpload
 
     public interface UploadManager
     {
-        /// <summary>fileList: Dateien, durch ';' getrennt.</summary>
+        /// <summary>fileList: files, separated by ';'.</summary>
         void UploadFileList(string fileList, int report, int flags);
     }
 

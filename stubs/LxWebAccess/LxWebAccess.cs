@@ -14,7 +14,7 @@ namespace Tallatix.Components.LxWebAccess
         UseDefaultProxyConnection = 1
     }
 
-    /// <summary>Fehlercodes der Komponente (HRESULT-Werte in COMException.ErrorCode).</summary>
+    /// <summary>Error codes of the component (HRESULT values in COMException.ErrorCode).</summary>
     public enum LxWebAccessError
     {
         HTTPErrorClientBadRequest = unchecked((int)0x80040190),
@@ -91,8 +91,8 @@ namespace Tallatix.Components.LxWebAccess
         public ILxHttpHeaders Headers => _headers;
 
         /// <summary>
-        /// Liefert auch Antworten mit Fehlerstatus als Ergebnis (kein Wurf), wie die Komponente.
-        /// Verbindungsfehler werfen WebException.
+        /// Returns responses with an error status as a result too (no throw), as the component does.
+        /// Connection errors throw WebException.
         /// </summary>
         public ILxWebResult Execute()
         {

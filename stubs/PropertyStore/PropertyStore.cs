@@ -22,7 +22,7 @@ namespace Lannetra.Components.PropertyStore
 
     public interface IPropertyStore
     {
-        /// <summary>Null, wenn die Eigenschaft nicht gespeichert ist.</summary>
+        /// <summary>Null if the property is not stored.</summary>
         IProperty GetProperty(string name);
     }
 
@@ -30,7 +30,7 @@ namespace Lannetra.Components.PropertyStore
     {
         private static readonly Dictionary<string, IPropertyStore> Instances = new Dictionary<string, IPropertyStore>();
 
-        /// <summary>Öffnet die Instanz; fehlt ihre Datei, wirft ArgumentNullException (kein Store vorhanden).</summary>
+        /// <summary>Opens the instance; if its file is missing, throws ArgumentNullException (no store there).</summary>
         public static IPropertyStore CreateInstance(string instanceName, string folder)
         {
             var file = Path.Combine(folder, instanceName + ".xml");

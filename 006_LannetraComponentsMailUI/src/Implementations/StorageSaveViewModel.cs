@@ -3,7 +3,7 @@ using Lannetra.Components.Mail.Shared.Interface;
 namespace Lannetra.Components.Mail.UI.Implementations;
 
 /// <summary>
-/// Bestätigungsseite nach dem Speichern eines Mailkontos (StorageSaveControl).
+/// Confirmation page after a mail account is saved (StorageSaveControl).
 /// </summary>
 public class StorageSaveViewModel : IMailAccountViewModel
 {

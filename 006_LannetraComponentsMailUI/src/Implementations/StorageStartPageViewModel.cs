@@ -3,7 +3,7 @@ using Lannetra.Components.Mail.Shared.Interface;
 namespace Lannetra.Components.Mail.UI.Implementations;
 
 /// <summary>
-/// Startseite der Kontenverwaltung, solange noch kein Mailkonto ausgewählt ist (StorageStartPageControl).
+/// Start page of the account management while no mail account is selected yet (StorageStartPageControl).
 /// </summary>
 public class StorageStartPageViewModel : IMailAccountViewModel
 {

@@ -11,7 +11,7 @@ using System.Windows;
 namespace Lannetra.Components.Mail.UI.ViewModel
 {
     /// <summary>
-    /// ViewModel des MailAccountConfigurationWindow: die Mailkonten der Firma aus dem MailAccountStorage.
+    /// ViewModel of the MailAccountConfigurationWindow: the company's mail accounts from the MailAccountStorage.
     /// </summary>
     public partial class MailAccountConfigurationViewModel : ObservableObject
     {
@@ -25,7 +25,7 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         {
             _getSenderFunc = getSenderFunc;
 
-            // Kopien, damit nicht gespeicherte Änderungen nicht in der Liste des Storage landen.
+            // Copies, so that unsaved changes do not end up in the storage's list.
             foreach (IMailAccount account in MailAccountStorage.AccountList)
                 AddAccountViewModel(new BaseAccountViewModel((IMailAccount)account.Clone(), SaveAccounts, _getSenderFunc, false));
 
@@ -33,7 +33,7 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         }
 
         /// <summary>
-        /// Legt ein neues, noch unvollständiges Konto an; das erste Konto wird das Standardkonto.
+        /// Adds a new, still incomplete account; the first account becomes the default account.
         /// </summary>
         [RelayCommand]
         private void AddMailAccount()
@@ -50,7 +50,7 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         }
 
         /// <summary>
-        /// Es gibt nur ein Standardkonto: die anderen Konten verlieren die Markierung.
+        /// There is only one default account: the other accounts lose the mark.
         /// </summary>
         private void OnDefaultActivated(object sender)
         {
@@ -59,8 +59,8 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         }
 
         /// <summary>
-        /// Speichert Kopien aller Konten mit Mailadresse im MailAccountStorage, damit spätere
-        /// Eingaben erst mit dem nächsten Speichern dort ankommen.
+        /// Saves copies of all accounts with a mail address in the MailAccountStorage, so that later
+        /// input only reaches it with the next save.
         /// </summary>
         private void SaveAccounts()
         {
@@ -70,7 +70,7 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         }
 
         /// <summary>
-        /// Fragt bei geänderten Kontodaten, ob sie gespeichert werden sollen; sonst werden sie verworfen.
+        /// Asks whether changed account data should be saved; otherwise it is discarded.
         /// </summary>
         public void AskForUnsavedChanges(BaseAccountViewModel accountViewModel)
         {
@@ -88,7 +88,7 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         }
 
         /// <summary>
-        /// Beim Wechsel der Auswahl werden die Änderungen des bisher gewählten Kontos abgefragt.
+        /// When the selection changes, the user is asked about the changes of the previously selected account.
         /// </summary>
         partial void OnSelectedMailAccountChanging(BaseAccountViewModel value)
         {

@@ -7,16 +7,16 @@ using System.Windows;
 namespace Lannetra.Components.Mail.UI.ViewModel
 {
     /// <summary>
-    /// ViewModel der MailPreview: zeigt Absender, Empfänger, Betreff und Text der Mail.
-    /// Die Änderungen gehen erst beim Senden in die Mail;
-    /// Abbrechen (IsCancel) schließt die Vorschau mit DialogResult false.
+    /// ViewModel of the MailPreview: shows sender, recipients, subject and text of the mail.
+    /// The changes only go into the mail on sending;
+    /// Cancel (IsCancel) closes the preview with DialogResult false.
     /// </summary>
     public partial class MailPreviewViewModel : ObservableObject
     {
         public MailMessage Mail { get; }
 
         /// <summary>
-        /// Z. B. "Diese Mail wird mit SMTP gesendet".
+        /// E.g. "Diese Mail wird mit SMTP gesendet" (this mail is sent with SMTP).
         /// </summary>
         public string Tooltip { get; }
 
@@ -39,7 +39,7 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         }
 
         /// <summary>
-        /// Übernimmt die Änderungen in die Mail und schließt die Vorschau mit DialogResult true (Parameter: das Fenster).
+        /// Applies the changes to the mail and closes the preview with DialogResult true (parameter: the window).
         /// </summary>
         [RelayCommand]
         private void Send(object window)
@@ -47,7 +47,7 @@ namespace Lannetra.Components.Mail.UI.ViewModel
             Mail.To = To;
             Mail.Cc = Cc;
             Mail.Subject = Subject;
-            // Nur der Text wird angezeigt und bearbeitet; ein geänderter Text ersetzt den HTML-Text.
+            // Only the plain text is shown and edited; a changed text replaces the HTML text.
             if (Message != Mail.Message)
             {
                 Mail.Message = Message;
@@ -58,7 +58,7 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         }
 
         /// <summary>
-        /// Die MailPreview übergibt sich selbst als CommandParameter.
+        /// The MailPreview passes itself as CommandParameter.
         /// </summary>
         private static void CloseWindow(object window, bool dialogResult)
         {

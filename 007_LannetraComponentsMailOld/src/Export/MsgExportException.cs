@@ -4,8 +4,8 @@ using Lannetra.Components.MailOld.Generic;
 namespace Lannetra.Components.MailOld.Export
 {
     /// <summary>
-    /// Fehler beim Export einer E-Mail als .msg-Datei; ExportError sagt, ob der Export abgebrochen
-    /// wurde oder fehlgeschlagen ist.
+    /// Error while exporting a mail as .msg file; ExportError tells whether the export was cancelled
+    /// or failed.
     /// </summary>
     public class MsgExportException : MailException
     {

@@ -3,12 +3,12 @@ using Lannetra.Components.Mail.Interfaces;
 namespace Lannetra.Components.MailOld.Generic
 {
     /// <summary>
-    /// E-Mail-Adresse mit Anzeigenamen; ToString liefert "Name &lt;adresse&gt;".
+    /// Mail address with display name; ToString returns "Name &lt;address&gt;".
     /// </summary>
     public class GenericMailAddress : IMailAddress
     {
         /// <summary>
-        /// Liest "adresse" oder "Name &lt;adresse&gt;"; eine ungültige Adresse wirft eine FormatException.
+        /// Parses "address" or "Name &lt;address&gt;"; an invalid address throws a FormatException.
         /// </summary>
         public GenericMailAddress(string address)
         {

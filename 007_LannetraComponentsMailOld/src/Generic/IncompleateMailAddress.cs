@@ -3,7 +3,7 @@ using Lannetra.Components.Mail.Interfaces;
 namespace Lannetra.Components.MailOld.Generic
 {
     /// <summary>
-    /// Adresse, von der nur ein Teil bekannt ist (etwa nur der Name eines nicht aufgelösten Empfängers).
+    /// Address of which only a part is known (e.g. only the name of an unresolved recipient).
     /// </summary>
     public class IncompleateMailAddress : IMailAddress
     {

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace Lannetra.Components.MailOld.Generic
 {
     /// <summary>
-    /// Ein E-Mail-Konto für den Versand über SMTP oder (mit OAuth2) über Microsoft Graph.
+    /// A mail account for sending via SMTP or (with OAuth2) via Microsoft Graph.
     /// </summary>
     public class MailAccount : INotifyPropertyChanged
     {
@@ -22,10 +22,10 @@ namespace Lannetra.Components.MailOld.Generic
         public string SecureMethod { get => _secureMethod; set => Set(ref _secureMethod, value); }
         public bool IsDefault { get => _isDefault; set => Set(ref _isDefault, value); }
 
-        /// <summary>Versand über Microsoft Graph statt SMTP.</summary>
+        /// <summary>Send via Microsoft Graph instead of SMTP.</summary>
         public bool IsOAuth2Activated { get => _isOAuth2Activated; set => Set(ref _isOAuth2Activated, value); }
 
-        /// <summary>Der Provider des Kontos erlaubt die Anmeldung über OAuth2.</summary>
+        /// <summary>The account's provider allows sign-in via OAuth2.</summary>
         public bool IsOAuth2Available { get => _isOAuth2Available; set => Set(ref _isOAuth2Available, value); }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -3,7 +3,7 @@ using System;
 namespace Lannetra.Components.MailOld.Generic
 {
     /// <summary>
-    /// Fehler der Mail-Komponente; die Meldung ist für den Benutzer bestimmt.
+    /// Error of the mail component; the message is meant for the user.
     /// </summary>
     public class MailException : Exception
     {

@@ -5,7 +5,7 @@ using Lannetra.Components.Mail.Interfaces;
 namespace Lannetra.Components.MailOld.Generic
 {
     /// <summary>
-    /// Eine gelesene E-Mail; Identifier ist die Kennung des Mailprogramms (bei Outlook die EntryID).
+    /// A read mail; Identifier is the mail client's id (the EntryID for Outlook).
     /// </summary>
     public class MailReceived : IMailItem
     {

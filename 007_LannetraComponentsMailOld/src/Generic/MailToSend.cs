@@ -9,8 +9,8 @@ using Lannetra.Components.Mail.Interfaces;
 namespace Lannetra.Components.MailOld.Generic
 {
     /// <summary>
-    /// Eine zu sendende E-Mail. Adresslisten und Anhänge werden als durch ';' getrennte Texte
-    /// übergeben.
+    /// A mail to send. Address lists and attachments are passed as texts separated by
+    /// ';'.
     /// </summary>
     public class MailToSend : IMailToSend
     {
@@ -98,7 +98,7 @@ namespace Lannetra.Components.MailOld.Generic
         }
 
         /// <summary>
-        /// Eine E-Mail ohne Empfänger kann nicht gesendet werden.
+        /// A mail without recipients cannot be sent.
         /// </summary>
         public void CheckIsValidForSend()
         {
@@ -109,7 +109,7 @@ namespace Lannetra.Components.MailOld.Generic
         }
 
         /// <summary>
-        /// Merkt eine temporäre Datei vor, die nach dem Senden mit CleanUp gelöscht wird.
+        /// Registers a temporary file that CleanUp deletes after sending.
         /// </summary>
         public void AddFileToDelete(string path)
         {

@@ -4,7 +4,7 @@ using Lannetra.Components.Mail.Interfaces;
 namespace Lannetra.Components.MailOld.Generic
 {
     /// <summary>
-    /// Anhang aus einer Datei; die Datei wird erst beim Senden gelesen.
+    /// Attachment from a file; the file is read only on sending.
     /// </summary>
     public class SendMailAttachment : IMailAttachment
     {

@@ -5,15 +5,15 @@ using Microsoft.Win32;
 namespace Lannetra.Components.MailOld.Helper
 {
     /// <summary>
-    /// Liest aus der Registry, welche Mailprogramme installiert und als Standard eingetragen sind.
+    /// Reads from the registry which mail clients are installed and registered as default.
     /// </summary>
     internal static class MailRegistryHelper
     {
         private const string ClientsMail = @"SOFTWARE\Clients\Mail";
 
         /// <summary>
-        /// Name des Standard-Mailprogramms (z.B. "Microsoft Outlook"), zuerst des Benutzers, dann des
-        /// Rechners; ein leerer Text, wenn keines eingetragen ist.
+        /// Name of the default mail client (e.g. "Microsoft Outlook"), first the user's, then the
+        /// machine's; an empty string if none is registered.
         /// </summary>
         public static string GetDefaultMailClient()
         {
@@ -38,7 +38,7 @@ namespace Lannetra.Components.MailOld.Helper
         }
 
         /// <summary>
-        /// Die Outlook-App (UWP) trägt nur ihren App-Pfad für den Benutzer ein.
+        /// The Outlook app (UWP) only registers its app path for the user.
         /// </summary>
         public static bool HasOutlookUwpApp()
         {
@@ -52,7 +52,7 @@ namespace Lannetra.Components.MailOld.Helper
         }
 
         /// <summary>
-        /// Ein 64-Bit-Thunderbird trägt seine Version als "… (x64 …)" in der 64-Bit-Registry ein.
+        /// A 64-bit Thunderbird registers its version as "… (x64 …)" in the 64-bit registry.
         /// </summary>
         public static bool IsThunderbird64()
         {

@@ -18,8 +18,8 @@ namespace Lannetra.Components.MailOld.Helper
         private static extern int SetWindowLong(IntPtr hwnd, int index, int value);
 
         /// <summary>
-        /// Entfernt die Schaltflächen Minimieren und Maximieren aus der Titelleiste; das Fenster
-        /// braucht dafür schon sein Handle.
+        /// Removes the minimize and maximize buttons from the title bar; the window
+        /// must already have its handle for this.
         /// </summary>
         public static void HideMinimizeAndMaximizeBoxes(Window window)
         {

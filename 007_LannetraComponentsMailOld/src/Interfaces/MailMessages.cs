@@ -1,8 +1,8 @@
 namespace Lannetra.Components.MailOld.Interfaces
 {
     /// <summary>
-    /// Meldungstexte der Mail-Komponente. Texte mit {0} werden mit string.Format gefüllt, Texte mit
-    /// Doppelpunkt am Ende bekommen die Fehlermeldung angehängt.
+    /// Message texts of the mail component. Texts with {0} are filled with string.Format, texts with
+    /// a colon at the end get the error message appended.
     /// </summary>
     public static class MailMessages
     {

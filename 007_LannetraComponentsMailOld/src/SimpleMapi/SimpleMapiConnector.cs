@@ -6,8 +6,8 @@ using SharedMessage = Lannetra.Components.Mail.Shared.Implementations.MailMessag
 namespace Lannetra.Components.MailOld.SimpleMapi
 {
     /// <summary>
-    /// Versand über Simple MAPI des Standard-Mailprogramms. Im 32-Bit-Windows ruft sie MAPI32.DLL
-    /// selbst auf, im 64-Bit-Windows wie der Tb64Connector über das Brückenprogramm.
+    /// Sending via Simple MAPI of the default mail client. On 32-bit Windows it calls MAPI32.DLL
+    /// itself, on 64-bit Windows it goes through the bridge program like the Tb64Connector.
     /// </summary>
     public class SimpleMapiConnector : Tb64Connector
     {
@@ -28,7 +28,7 @@ namespace Lannetra.Components.MailOld.SimpleMapi
             }
 
             var session = IntPtr.Zero;
-            // MAPI_LOGON_UI (0x1), damit das Mailprogramm ein Profil wählen lassen kann.
+            // MAPI_LOGON_UI (0x1), so that the mail client can let the user choose a profile.
             var logon = NativeMethods.MAPILogon(_hwnd, _profileName, null, 0x1, 0, ref session);
             if (logon != 0)
             {

@@ -3,24 +3,24 @@ using Microsoft.Win32;
 namespace Lannetra.Components.MailOld.SimpleMapi
 {
     /// <summary>
-    /// Optionen für die Wahl der Mail-Schnittstelle. Die Werte stehen als "1" unter
-    /// HKCU\Software\Tallatix\Tallatix\Optionen, wie die Optionen des .msg-Exports.
+    /// Options for choosing the mail interface. The values are stored as "1" under
+    /// HKCU\Software\Tallatix\Tallatix\Optionen, like the options of the .msg export.
     /// </summary>
     public static class SimpleMapiOptions
     {
         private const string RegPath = @"Software\Tallatix\Tallatix\Optionen";
 
-        /// <summary>Simple MAPI statt Outlook verwenden, wenn Outlook nicht virtualisiert ist.</summary>
+        /// <summary>Use Simple MAPI instead of Outlook if Outlook is not virtualized.</summary>
         public static bool UseSMapiFallback => GetOption("UseSMapiFallback");
 
-        /// <summary>Simple MAPI immer verwenden.</summary>
+        /// <summary>Always use Simple MAPI.</summary>
         public static bool ForceSMapiFallback => GetOption("ForceSMapiFallback");
 
-        /// <summary>Versand über ein gespeichertes SMTP-Konto bevorzugen.</summary>
+        /// <summary>Prefer sending via a saved SMTP account.</summary>
         public static bool PrefereSmtp => GetOption("PrefereSmtp");
 
         /// <summary>
-        /// Ein virtualisiertes Outlook (Click-to-Run) bietet Simple MAPI nicht an.
+        /// A virtualized Outlook (Click-to-Run) does not offer Simple MAPI.
         /// </summary>
         public static bool IsVirtualOutlook
         {

@@ -16,8 +16,8 @@ using VALVAVEL.Core.Diagnostics.LoggingV4;
 namespace Lannetra.Components.MailOld.Smtp
 {
     /// <summary>
-    /// Sendet über ein gespeichertes E-Mail-Konto per SMTP (MailKit). Ohne vorgegebenes Konto wird das
-    /// Konto des Absenders genommen, sonst das Standardkonto.
+    /// Sends via a saved mail account over SMTP (MailKit). Without a given account the sender's
+    /// account is used, otherwise the default account.
     /// </summary>
     public class SmtpConnector : IMailConnector
     {
@@ -40,7 +40,7 @@ namespace Lannetra.Components.MailOld.Smtp
         private static MailAccount[] SmtpAccounts => SmtpSettingsStorage.AccountList.Where(acc => !acc.IsOAuth2Activated).ToArray();
 
         /// <summary>
-        /// Meldet sich am Server des Kontos an; ohne gespeichertes Konto geschieht nichts.
+        /// Logs on to the account's server; without a saved account nothing happens.
         /// </summary>
         public Task LoginToAccountAsync()
         {

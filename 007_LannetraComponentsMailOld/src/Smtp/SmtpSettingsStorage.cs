@@ -7,8 +7,8 @@ using Lannetra.Components.MailOld.Generic;
 namespace Lannetra.Components.MailOld.Smtp
 {
     /// <summary>
-    /// Die E-Mail-Konten der alten Schnittstelle. Sie liegen im selben Speicher je Firma wie die der
-    /// neuen Mail-Komponente (MailAccountStorage), sodass beide dieselben Konten sehen.
+    /// The mail accounts of the old interface. They are kept in the same per-company storage as those of the
+    /// new mail component (MailAccountStorage), so both see the same accounts.
     /// </summary>
     public static class SmtpSettingsStorage
     {
@@ -17,7 +17,7 @@ namespace Lannetra.Components.MailOld.Smtp
         public static MailAccount SelectedAccount { get; set; }
 
         /// <summary>
-        /// Adresse des Standardkontos, ein leerer Text wenn es keines gibt.
+        /// Address of the default account, an empty string if there is none.
         /// </summary>
         public static string DefaultMailAccount => AccountList.FirstOrDefault(acc => acc.IsDefault)?.MailAddress ?? "";
 
@@ -27,7 +27,7 @@ namespace Lannetra.Components.MailOld.Smtp
         }
 
         /// <summary>
-        /// Liest die gespeicherten Konten neu ein.
+        /// Reloads the saved accounts.
         /// </summary>
         public static void UpdateList()
         {
@@ -56,7 +56,7 @@ namespace Lannetra.Components.MailOld.Smtp
         }
 
         /// <summary>
-        /// Speichert AccountList; Konten mit aktivem OAuth2 werden als OAuth2-Konten gespeichert.
+        /// Saves AccountList; accounts with OAuth2 activated are saved as OAuth2 accounts.
         /// </summary>
         public static void SaveList()
         {

@@ -16,9 +16,9 @@ using SharedMessage = Lannetra.Components.Mail.Shared.Implementations.MailMessag
 namespace Lannetra.Components.MailOld.Tb64
 {
     /// <summary>
-    /// Simple MAPI für einen 64-Bit-Thunderbird: die E-Mail geht über das Brückenprogramm
-    /// Lannetra.Components.Mail.SimpleMapi64Bridge.exe, das MAPISendMail im 64-Bit-Prozess aufruft.
-    /// Simple MAPI kennt weder HTML noch eine Antwortadresse.
+    /// Simple MAPI for a 64-bit Thunderbird: the mail goes through the bridge program
+    /// Lannetra.Components.Mail.SimpleMapi64Bridge.exe, which calls MAPISendMail in a 64-bit process.
+    /// Simple MAPI supports neither HTML nor a reply-to address.
     /// </summary>
     public class Tb64Connector : IMailConnector
     {
@@ -30,7 +30,7 @@ namespace Lannetra.Components.MailOld.Tb64
         }
 
         /// <summary>
-        /// Zeigt die E-Mail im Fenster des Mailprogramms an (Dialog-Flag von MAPISendMail).
+        /// Shows the mail in the mail client's window (dialog flag of MAPISendMail).
         /// </summary>
         public void DisplayMail(IMailItem mail)
         {
@@ -70,7 +70,7 @@ namespace Lannetra.Components.MailOld.Tb64
         }
 
         /// <summary>
-        /// Startet das Brückenprogramm aus dem Programmordner; es gibt den MAPI-Rückgabewert aus.
+        /// Starts the bridge program from the program folder; it outputs the MAPI return value.
         /// </summary>
         private static uint SendWithBridge(SharedMessage message, bool display)
         {

@@ -5,8 +5,8 @@ namespace Lannetra.Components.MailOld.UserInterface
     using ViewModel;
 
     /// <summary>
-    /// Eigene Vorschau einer E-Mail für Mailprogramme ohne eigenes Fenster; "Senden" übernimmt die
-    /// Änderungen in die E-Mail und schließt mit DialogResult true.
+    /// Separate mail preview for mail clients without a window of their own; "Senden" (send) applies the
+    /// changes to the mail and closes with DialogResult true.
     /// </summary>
     public partial class MailPreview : Window
     {

@@ -13,7 +13,7 @@ using NLog;
 namespace Tallatix.InternetUpdate.BL.Configuration
 {
 	/// <summary>
-	/// Einstellungsmodus der Update-Suche
+	/// Setting mode of the update search
 	/// </summary>
 	public enum UpdateMode
 	{
@@ -24,10 +24,10 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 	}
 
 	/// <summary>
-	/// Konfiguration des Update Managers über der Datei updatemanager-config.xml
-	/// (ResourcesEx.ConfigFileSubPath unter CommonApplicationData; Umgebungsvariablen in der Angabe werden aufgelöst).
-	/// Fehlt die Datei, wird sie aus der mitgelieferten Vorgabe angelegt. Gespeicherte Werte (Daten, Modus) werden
-	/// sofort in die Datei geschrieben.
+	/// Configuration of the Update Manager from the file updatemanager-config.xml
+	/// (ResourcesEx.ConfigFileSubPath under CommonApplicationData; environment variables in the path are expanded).
+	/// If the file is missing, it is created from the shipped default. Stored values (dates, mode) are
+	/// written to the file at once.
 	/// </summary>
 	public class ConfigManager
 	{
@@ -37,7 +37,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		private const string UpdateManagerRegKey = @"Software\Tallatix\Gemeinsame Dateien\Update Manager";
 
 		/// <summary>
-		/// Der statische Start öffnet die Konfigurationsdatei; er wirft LisaException oder IOException.
+		/// The static initialization opens the configuration file; it throws LisaException or IOException.
 		/// </summary>
 		private static readonly ConfigManager _instance = new ConfigManager();
 
@@ -70,7 +70,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Liest die Konfigurationsdatei (neu) ein und legt sie bei Bedarf aus der Vorgabe an.
+		/// (Re)reads the configuration file and creates it from the default if needed.
 		/// </summary>
 		public void OpenConfigFile()
 		{
@@ -100,7 +100,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Gibt die Konfigurationsdatei frei; ein späterer Zugriff liest sie wieder ein.
+		/// Releases the configuration file; a later access reads it again.
 		/// </summary>
 		public void CloseXml()
 		{
@@ -171,7 +171,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Legt den Webzugriff neu an und übernimmt so die aktuellen Proxy-Einstellungen.
+		/// Creates the web access anew, so it picks up the current proxy settings.
 		/// </summary>
 		public void CreateWebAccess()
 		{
@@ -190,7 +190,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		#region Einstellungen
 
 		/// <summary>
-		/// Programmtitel für Meldungen
+		/// Program title for messages
 		/// </summary>
 		public string LISA
 		{
@@ -198,12 +198,12 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Ohne Markenzeichen (LisaRunner /Brandless)
+		/// Without branding (LisaRunner /Brandless)
 		/// </summary>
 		public bool BrandLess { get; set; }
 
 		/// <summary>
-		/// Produktaktualisierung durch ein Produkt (LisaRunner): alle LDCs, Fehler werden weitergereicht.
+		/// Product update started by a product (LisaRunner): all LDCs, errors are passed on.
 		/// </summary>
 		public bool ProductUpdateMode { get; set; }
 
@@ -214,7 +214,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Wartezeit auf die Sperren (Mutex, Reader/Writer-Locks) in Millisekunden
+		/// Timeout for the locks (mutex, reader/writer locks) in milliseconds
 		/// </summary>
 		public int MutexTimeout
 		{
@@ -222,7 +222,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Abstand bis zur ersten Prüfung nach dem Start in Millisekunden
+		/// Delay before the first check after start in milliseconds
 		/// </summary>
 		public int GetConnectIntervall()
 		{
@@ -235,7 +235,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Abstand bis zur nächsten Prüfung nach einer fehlgeschlagenen in Millisekunden
+		/// Delay before the next check after a failed one in milliseconds
 		/// </summary>
 		public int GetCheckAfterTime()
 		{
@@ -281,7 +281,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Läuft gerade ein Tallatix-Setup (dessen Mutex existiert)?
+		/// Is a Tallatix setup running right now (its mutex exists)?
 		/// </summary>
 		public bool IsTallatixSetupRunning
 		{
@@ -298,7 +298,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		/// <summary>
-		/// Stage-Server-Test: Registry-Wert "Stage" (ungleich 0) unter dem Schlüssel des Update Managers
+		/// Stage server test: registry value "Stage" (non-zero) under the Update Manager key
 		/// </summary>
 		public bool IsTestMode
 		{
@@ -325,7 +325,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 	}
 
 	/// <summary>
-	/// Webzugriff über die LxWebAccess-Komponente mit den Proxy-Einstellungen des Benutzers.
+	/// Web access through the LxWebAccess component with the user's proxy settings.
 	/// </summary>
 	public class WebAccess : IDisposable
 	{

@@ -1,12 +1,12 @@
 namespace Tallatix.InternetUpdate.BL.Enumerations
 {
 	/// <summary>
-	/// Wert des Schlüssels "StartupMode" einer LDC-Sektion: wie das Update gestartet wird.
+	/// Value of the key "StartupMode" of an LDC section: how the update is started.
 	/// </summary>
 	public enum StartupMode
 	{
-		Default,	/* still über den InstallationService, sofern ein MSIProductCode vorhanden ist */
+		Default,	/* silently through the InstallationService, if an MSIProductCode is present */
 		Silent,
-		NonSilent	/* direkt gestartet, mit Oberfläche */
+		NonSilent	/* started directly, with user interface */
 	}
 }

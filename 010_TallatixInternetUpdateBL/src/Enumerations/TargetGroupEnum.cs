@@ -1,12 +1,12 @@
 namespace Tallatix.InternetUpdate.BL.Enumerations
 {
 	/// <summary>
-	/// Wert des Schlüssels "TargetGroup" einer LDC-Sektion: für welche Kunden das Update gilt.
+	/// Value of the key "TargetGroup" of an LDC section: which customers the update is for.
 	/// </summary>
 	public enum TargetGroupEnum
 	{
 		All,
-		UpdateGuaranteeModel,	/* nur Produkte mit Aktualitätsgarantie */
-		NoUpdateGuaranteeModel	/* nur Produkte ohne Aktualitätsgarantie */
+		UpdateGuaranteeModel,	/* only products with update guarantee */
+		NoUpdateGuaranteeModel	/* only products without update guarantee */
 	}
 }

@@ -1,7 +1,7 @@
 namespace Tallatix.InternetUpdate.BL.ErrorHandling
 {
 	/// <summary>
-	/// Fehlernummern der Fehlermeldung (ErrorMessage zeigt sie als #00E.....).
+	/// Error numbers of the error message (ErrorMessage shows them as #00E.....).
 	/// </summary>
 	public enum ErrorCode
 	{

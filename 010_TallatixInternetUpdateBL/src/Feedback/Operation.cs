@@ -1,7 +1,7 @@
 namespace Tallatix.InternetUpdate.BL.Feedback
 {
     /// <summary>
-    /// Vorgang, zu dem eine LisaFeedback gehört.
+    /// Operation a LisaFeedback belongs to.
     /// </summary>
     public enum Operation
     {
@@ -11,7 +11,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
     }
 
     /// <summary>
-    /// Ergebnis des Vorgangs einer LisaFeedback.
+    /// Result of the operation of a LisaFeedback.
     /// </summary>
     public enum ActionResult
     {

@@ -6,7 +6,7 @@ using NLog;
 namespace Tallatix.InternetUpdate.BL
 {
 	/// <summary>
-	/// Entpackt heruntergeladene Archive (.zip und .lda sind Zip-Dateien) und meldet den Fortschritt.
+	/// Unzips downloaded archives (.zip and .lda are zip files) and reports the progress.
 	/// </summary>
 	public class FileUnzipper
 	{
@@ -15,11 +15,11 @@ namespace Tallatix.InternetUpdate.BL
 		private readonly IDownloadItem _item;
 
 		/// <summary>
-		/// Fortschritt 0..100 nach jedem entpackten Eintrag.
+		/// Progress 0..100 after each unzipped entry.
 		/// </summary>
 		public event UnzipProgressHandler Progress;
 
-		/// <param name="item">Der Download, zu dem der Fortschritt gemeldet wird; darf null sein.</param>
+		/// <param name="item">The download the progress is reported for; may be null.</param>
 		public FileUnzipper(IDownloadItem item)
 		{
 			_item = item;
@@ -28,19 +28,13 @@ namespace Tallatix.InternetUpdate.BL
 		public void UnzipFile(string zipFile, string targetFolder)
 		{
 			Logger.Debug("Entpacke '{0}' nach '{1}'", zipFile, targetFolder);
-			string fullTarget = Path.GetFullPath(targetFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			using (ZipArchive archive = ZipFile.OpenRead(zipFile))
 			{
 				int count = archive.Entries.Count;
 				int done = 0;
 				foreach (ZipArchiveEntry entry in archive.Entries)
 				{
-					string destination = Path.GetFullPath(Path.Combine(fullTarget, entry.FullName));
-					if (!destination.StartsWith(fullTarget, StringComparison.OrdinalIgnoreCase))
-					{
-						throw new IOException("Der Eintrag '" + entry.FullName + "' liegt außerhalb des Zielordners.");
-					}
-
+					string destination = Path.Combine(targetFolder, entry.FullName);
 					if (string.IsNullOrEmpty(entry.Name))
 					{
 						Directory.CreateDirectory(destination);

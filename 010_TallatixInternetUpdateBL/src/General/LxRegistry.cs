@@ -3,13 +3,13 @@ using LxInfoService.General;
 namespace Tallatix.InternetUpdate.BL
 {
 	/// <summary>
-	/// Löst Verzeichnisangaben aus der Registry auf (z.B. LocalURL im Header einer LDC-Datei).
+	/// Resolves folder entries from the registry (e.g. LocalURL in the header of an LDC file).
 	/// </summary>
 	public static class LxRegistry
 	{
 		/// <summary>
-		/// key ist entweder ein Registry-Wert mit Hive ("HKLM\Software\...\Wert") oder der Name eines Werts unter
-		/// den Verzeichnissen von Tallatix professional (z.B. "DatenNetsetup"). Leer, wenn nichts gefunden wird.
+		/// key is either a registry value with hive ("HKLM\Software\...\Value") or the name of a value under
+		/// the folders of Tallatix professional (e.g. "DatenNetsetup"). Empty if nothing is found.
 		/// </summary>
 		public static string GetLxPathFromRegistry(string key)
 		{

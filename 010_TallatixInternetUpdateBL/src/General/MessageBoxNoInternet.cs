@@ -5,7 +5,7 @@ using Tallatix.InternetUpdate.BL.Properties;
 namespace Tallatix.InternetUpdate.BL
 {
 	/// <summary>
-	/// Meldung, dass keine Internetverbindung besteht.
+	/// Message that there is no internet connection.
 	/// </summary>
 	public static class MessageBoxNoInternet
 	{

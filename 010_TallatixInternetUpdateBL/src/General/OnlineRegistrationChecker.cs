@@ -5,15 +5,15 @@ using NLog;
 namespace Tallatix.InternetUpdate.BL
 {
 	/// <summary>
-	/// Prüft vor dem Herunterladen, ob das Produkt online registriert ist.
+	/// Checks before downloading whether the product is registered online.
 	/// </summary>
 	public class OnlineRegistrationChecker
 	{
 		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
 		/// <summary>
-		/// Produkte ohne Registrierungsdatei (OnlineRegFile leer) brauchen keine Registrierung. Sonst darf nur geladen
-		/// werden, wenn die Registrierungsdatei vorhanden ist; andernfalls wird der Benutzer darauf hingewiesen.
+		/// Products without a registration file (OnlineRegFile empty) need no registration. Otherwise the download
+		/// is only allowed if the registration file exists; if not, the user is told so.
 		/// </summary>
 		public bool CanProceed(IDownloadItem item)
 		{

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace Tallatix.InternetUpdate.BL
 {
 	/// <summary>
-	/// IWin32Window über einem Fensterhandle.
+	/// IWin32Window over a window handle.
 	/// </summary>
 	public class Win32WindowImpl : IWin32Window
 	{

@@ -1,7 +1,7 @@
 namespace Tallatix.InternetUpdate.BL.INet
 {
 	/// <summary>
-	/// Zugriff auf das Internet zum Laden von Dateien.
+	/// Access to the internet for downloading files.
 	/// </summary>
 	public interface IInternetAccess
 	{

@@ -1,7 +1,7 @@
 namespace Tallatix.InternetUpdate.BL.INet
 {
 	/// <summary>
-	/// Ergebnis der Verbindungsprüfung
+	/// Result of the connection check
 	/// </summary>
 	public enum eConnectionState
 	{

@@ -7,7 +7,7 @@ using Tallatix.InternetUpdate.BL.ErrorHandling;
 namespace Tallatix.InternetUpdate.BL.Marketing
 {
 	/// <summary>
-	/// Lädt die Feeds (Sperren und Engel, Kontexthilfe) (siehe FeedManager).
+	/// Downloads the feeds (blocks and angels, context help) (see FeedManager).
 	/// </summary>
 	public interface IFeedManager
 	{
@@ -29,7 +29,7 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 	}
 
 	/// <summary>
-	/// Ein Feed aus einer .feed-Datei (siehe FeedItem).
+	/// A feed from a .feed file (see FeedItem).
 	/// </summary>
 	public interface IFeedItem
 	{

@@ -6,8 +6,8 @@ using NLog;
 namespace Tallatix.InternetUpdate.Communication
 {
 	/// <summary>
-	/// Unsichtbares Fenster der laufenden Instanz, das die Kommandozeile einer weiteren Instanz
-	/// über den Kanal channelName empfängt und im UI-Thread als CommandLineReceived weitergibt.
+	/// Invisible window of the running instance. It receives the command line of a further instance
+	/// over the channel channelName and passes it on as CommandLineReceived on the UI thread.
 	/// </summary>
 	public class CommunicationForm : Form
 	{

@@ -11,10 +11,10 @@ using NLog;
 namespace Tallatix.InternetUpdate.Communication
 {
 	/// <summary>
-	/// Tauscht Objekte zwischen Prozessen desselben Benutzers über benannte Kanäle aus. Statt
-	/// WM_COPYDATA (das es unter Mono nicht gibt) lauscht jeder Kanal auf einem Port von 127.0.0.1;
-	/// der Port steht in einer Datei &lt;Prozess-Id&gt;.port im Kanalordner unter LocalApplicationData.
-	/// Send schickt das Objekt (binär serialisiert) an alle anderen Prozesse des Kanals.
+	/// Exchanges objects between processes of the same user over named channels. Instead of
+	/// WM_COPYDATA (which Mono lacks), each channel listens on a port of 127.0.0.1;
+	/// the port is in a file &lt;process id&gt;.port in the channel folder under LocalApplicationData.
+	/// Send sends the object (binary serialized) to all other processes of the channel.
 	/// </summary>
 	public class CopyData : IDisposable
 	{
@@ -26,7 +26,7 @@ namespace Tallatix.InternetUpdate.Communication
 		public CopyDataChannels Channels { get; }
 
 		/// <summary>
-		/// Wird im Empfangs-Thread des Kanals ausgelöst.
+		/// Raised on the receiving thread of the channel.
 		/// </summary>
 		public event DataReceivedEventHandler DataReceived;
 
@@ -115,8 +115,8 @@ namespace Tallatix.InternetUpdate.Communication
 			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CopyData", ChannelName);
 
 		/// <summary>
-		/// Schickt das Objekt an alle anderen Teilnehmer des Kanals und wartet, bis jeder es hat.
-		/// Gibt die Zahl der Empfänger zurück. Verwaiste Portdateien werden gelöscht.
+		/// Sends the object to all other members of the channel and waits until each has it.
+		/// Returns the number of receivers. Orphaned port files are deleted.
 		/// </summary>
 		public int Send(object data)
 		{
@@ -141,7 +141,7 @@ namespace Tallatix.InternetUpdate.Communication
 						writer.Write(bytes.Length);
 						writer.Write(bytes);
 						writer.Flush();
-						// Quittung: der Empfänger hat die Daten vollständig gelesen.
+						// Acknowledgement: the receiver has read all of the data.
 						stream.ReadByte();
 						receivers++;
 					}
@@ -166,7 +166,7 @@ namespace Tallatix.InternetUpdate.Communication
 				}
 				catch (Exception)
 				{
-					// Listener beendet (Dispose)
+					// Listener stopped (Dispose)
 					return;
 				}
 				try

@@ -3,8 +3,8 @@ namespace Tallatix.InternetUpdate.Properties
     using System;
 
     /// <summary>
-    /// Texte und Namen des Info Service aus den appSettings der MileRo.exe.config; dieselben Schlüssel
-    /// und Vorgaben wie ResourcesEx der Geschäftslogik, dazu der Name der Feedback-Logdatei.
+    /// Texts and names of the Info Service from the appSettings of MileRo.exe.config; the same keys
+    /// and defaults as ResourcesEx of the business layer, plus the name of the feedback log file.
     /// </summary>
     internal class ResourcesEx
     {

@@ -1,7 +1,7 @@
-// Beispiel-Setup der Beispielinstallation: "installiert", indem es Registry-Werte (HKLM) einträgt,
-// wie es ein echtes Setup für die installierte Version tut.
-// Aufruf: setup.exe SCHLÜSSEL NAME WERT [SCHLÜSSEL NAME WERT ...] [/exit:CODE]
-// (SCHLÜSSEL mit '/' oder '\' getrennt, z.B. HKLM/Software/Tallatix/Installiert/Demo)
+// Sample setup of the sample installation: it "installs" by writing registry values (HKLM),
+// as a real setup does for the installed version.
+// Usage: setup.exe KEY NAME VALUE [KEY NAME VALUE ...] [/exit:CODE]
+// (KEY separated by '/' or '\', e.g. HKLM/Software/Tallatix/Installiert/Demo)
 using System;
 using Microsoft.Win32;
 

@@ -4,7 +4,7 @@ using System.Windows.Input;
 namespace Lannetra.Components.MailOld.UserInterface.Commands
 {
     /// <summary>
-    /// Befehl, der eine Aktion ausführt, solange canExecute (falls angegeben) true liefert.
+    /// Command that runs an action as long as canExecute (if given) returns true.
     /// </summary>
     public class RelayCommand : ICommand
     {
@@ -29,7 +29,7 @@ namespace Lannetra.Components.MailOld.UserInterface.Commands
     }
 
     /// <summary>
-    /// Befehl mit Parameter, z.B. dem Fenster, das er schließt.
+    /// Command with a parameter, e.g. the window it closes.
     /// </summary>
     public class RelayCommand<T> : ICommand
     {

@@ -1,12 +1,12 @@
 namespace Lannetra.Components.MailOld.UserInterface.Helpers
 {
     /// <summary>
-    /// Öffnet den Dialog der SMTP-Konten der alten Schnittstelle.
+    /// Opens the SMTP accounts dialog of the old interface.
     /// </summary>
     public class SmtpMailHelper
     {
         /// <summary>
-        /// true, wenn der Benutzer die Konten gespeichert hat.
+        /// true if the user saved the accounts.
         /// </summary>
         public bool ShowConfigDialog()
         {

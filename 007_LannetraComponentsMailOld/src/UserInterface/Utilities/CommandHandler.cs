@@ -4,7 +4,7 @@ using System.Windows.Input;
 namespace Lannetra.Components.MailOld.UserInterface.Utilities
 {
     /// <summary>
-    /// Befehl, der seine Aktion mit dem Befehlsparameter ausführt; canExecute steht fest.
+    /// Command that runs its action with the command parameter; canExecute is fixed.
     /// </summary>
     public class CommandHandler : ICommand
     {

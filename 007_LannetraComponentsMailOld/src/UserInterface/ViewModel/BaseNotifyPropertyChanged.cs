@@ -6,7 +6,7 @@ using Lannetra.Components.MailOld.Properties;
 namespace Lannetra.Components.MailOld.UserInterface.ViewModel
 {
     /// <summary>
-    /// Basis der View-Models: SetProperty setzt das Feld und meldet die Änderung.
+    /// Base of the view models: SetProperty sets the field and reports the change.
     /// </summary>
     public abstract class BaseNotifyPropertyChanged : INotifyPropertyChanged
     {

@@ -7,8 +7,8 @@ namespace Lannetra.Components.MailOld.UserInterface.ViewModel
     using Smtp;
 
     /// <summary>
-    /// Sendet über das Konto eine Testmail an eine frei wählbare Adresse (vorbelegt mit der Adresse
-    /// des Kontos) und zeigt das Ergebnis an.
+    /// Sends a test mail via the account to a freely chosen address (preset with the account's
+    /// address) and shows the result.
     /// </summary>
     public class SendTestMailViewModel : BaseNotifyPropertyChanged
     {
