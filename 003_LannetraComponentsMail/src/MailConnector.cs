@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Lannetra.Components.Mail.Factory;
 using Lannetra.Components.Mail.Generic;
 using Lannetra.Components.Mail.Interfaces;
+using Lannetra.Components.Mail.MailSender.OAuth2;
 using Lannetra.Components.Mail.MailSender.Smapi;
 using Lannetra.Components.Mail.MailSender.Smtp;
 using Lannetra.Components.Mail.Shared.Enums;
@@ -25,10 +26,15 @@ namespace Lannetra.Components.Mail
     {
         private readonly string _defaultBcc;
         private IMailSenderAsync _sender;
+        /// <summary>
+        /// The plain SMTP sender the connector was made with; null for every other sender type.
+        /// </summary>
+        private readonly SmtpMailSender _smtpSender;
 
         public MailConnector(MailSenderType type, string defaultBcc)
         {
             this._sender = MailSenderFactory.GetAsyncMailSender(type);
+            this._smtpSender = this._sender as SmtpMailSender;
             this._defaultBcc = defaultBcc;
         }
 
@@ -38,8 +44,8 @@ namespace Lannetra.Components.Mail
         /// <param name="mail"></param>
         public void SendMail(IMailItem mail)
         {
-            // Must run before the message is built and sent, because it may replace the sender for
-            // this and every later call on this connector.
+            // Must run before the message is built and sent, because it picks the sender for this
+            // mail's From address.
             CheckIfSmtpOrOauth2(mail);
 
             var asyncMailSender = mail as MailToSend;
@@ -68,18 +74,23 @@ namespace Lannetra.Components.Mail
 
         private void CheckIfSmtpOrOauth2(IMailItem mail)
         {
-			// The switch to OAuth only happens when the current sender is plain SMTP; other sender
-			// types keep their own account handling.
-			if (_sender is SmtpMailSender)
+			// The switch to OAuth only happens when the connector was made with plain SMTP; other
+			// sender types keep their own account handling.
+			if (_smtpSender != null)
 			{
 				var from = mail.From?.Address;
 				// SingleOrDefault throws if two stored accounts share the same address, and a
 				// missing account leaves the SMTP sender in place.
 				if (MailAccountStorage.AccountList.SingleOrDefault(acc => acc.MailAddress.Equals(from)) is OAuthMailAccount)
 				{
-					// Once replaced, the sender stays OAuth for the connector's lifetime,
-					// including later mails from non-OAuth addresses.
-					_sender = MailSenderFactory.GetAsyncMailSender(MailSenderType.OAuthSmtpMailSenderType);
+					// An OAuth sender already in place is kept for the next mail from an OAuth address.
+					if (!(_sender is OAuth2MailSender))
+						_sender = MailSenderFactory.GetAsyncMailSender(MailSenderType.OAuthSmtpMailSenderType);
+				}
+				else
+				{
+					// Mails from other addresses go through the SMTP sender again.
+					_sender = _smtpSender;
 				}
 			}
 		}
@@ -126,7 +137,7 @@ namespace Lannetra.Components.Mail
         /// <summary>
         /// returns the default from address that will be shown in the mailclient
         /// </summary>
-        public string DefaultFrom => Task.Run(() => _sender.GetDefaultAccountNameAsync()).GetAwaiter().GetResult();
+        public string DefaultFrom => Task.Run(() => (_smtpSender ?? _sender).GetDefaultAccountNameAsync()).GetAwaiter().GetResult();
 
         /// <summary>
         /// returns a list of folders located in the user inbox
@@ -153,9 +164,9 @@ namespace Lannetra.Components.Mail
             get
             {
                 // For plain SMTP, OAuth accounts are listed too, since a send from such an address
-                // is rerouted to the OAuth sender.
-                var senderNames = (Task.Run(() => _sender.GetAccountNamesAsync()).GetAwaiter().GetResult() ?? new string[0]).ToList();
-                if (_sender is SmtpMailSender)
+                // is rerouted to the OAuth sender; the SMTP sender answers even after such a send.
+                var senderNames = (Task.Run(() => (_smtpSender ?? _sender).GetAccountNamesAsync()).GetAwaiter().GetResult() ?? new string[0]).ToList();
+                if (_smtpSender != null)
                 {
                     senderNames.AddRange(MailAccountStorage.AccountList.Where(acc => acc is OAuthMailAccount).Select(acc => acc.MailAddress));
                 }

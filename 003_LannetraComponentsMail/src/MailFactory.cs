@@ -175,22 +175,22 @@ public class MailFactory : IMailFactory {
 			return;
 		}
 
-		// Must come before the sender is chosen below, because it may change the override to OAuth
-		// SMTP.
-		CheckIfSmtpOrOauth2(mail);
+		// An SMTP override becomes OAuth SMTP for this mail alone when its From is a stored OAuth
+		// account.
+		var senderType = CheckIfSmtpOrOauth2(mail);
 
 		// Passing null means no default BCC is added on this path, unlike mails sent through a
 		// connector.
 		var message = ( mail as MailToSend )?.ToNewMailMessage( null );
-		// A new sender is created per call from the current override, so an OAuth switch made
-		// above applies immediately.
-		var connection = _overrideMailSenderType != null
-			? new MailSenderFactory().GetMailSender( _overrideMailSenderType.Value )
+		// A new sender is created per call from the type chosen above, so each mail goes through
+		// the route of its own From account.
+		var connection = senderType != null
+			? new MailSenderFactory().GetMailSender( senderType.Value )
 			: new MailSenderFactory().GetDefaultMailSender();
 		connection.SendMail( message, displayBeforeSendIfPossible );
 	}
 	
-	private void CheckIfSmtpOrOauth2(IMailToSend mail)
+	private MailSenderType? CheckIfSmtpOrOauth2(IMailToSend mail)
 	{
 		// Only an explicit SMTP override is switched; a default client that resolves to SMTP is
 		// left unchanged.
@@ -200,11 +200,12 @@ public class MailFactory : IMailFactory {
 			// SingleOrDefault throws if more than one stored account has this address.
 			if (MailAccountStorage.AccountList.SingleOrDefault(acc => acc.MailAddress.Equals(from)) is OAuthMailAccount)
 			{
-				// The switch is permanent for this factory, so later mails from other addresses
-				// also go through OAuth SMTP.
-				_overrideMailSenderType = MailSenderType.OAuthSmtpMailSenderType;
+				// The override itself stays SMTP, so later mails from other addresses go through
+				// SMTP again.
+				return MailSenderType.OAuthSmtpMailSenderType;
 			}
 		}
+		return _overrideMailSenderType;
 	}
 	
 	/// <summary>

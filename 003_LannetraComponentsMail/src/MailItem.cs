@@ -29,16 +29,17 @@ namespace Lannetra.Components.Mail
 		public DateTime Date { get; } = DateTime.Now;
 
 		/// <summary>
-		/// Adding the default Bcc changes this item's own Bcc, so each call appends another copy of
-		/// the address. Calling it twice with the same value leaves the address in Bcc twice.
+		/// The default Bcc is added to the new message only; this item's own Bcc stays as it is, so
+		/// each call adds the address once.
 		/// </summary>
 		public IMailMessage ToMailMessage(string defaultBcc)
 		{
+			var bcc = Bcc;
 			if (!string.IsNullOrEmpty(defaultBcc))
 			{
 				var bccList = Bcc.ToList();
 				bccList.Add(new GenericMailAddress(defaultBcc));
-				Bcc = bccList.ToArray();
+				bcc = bccList.ToArray();
 			}
 
 			// Only GenericMailAddress and MailAttachment instances are converted. Any other
@@ -49,7 +50,7 @@ namespace Lannetra.Components.Mail
 				From = (From as GenericMailAddress)?.ToNewMailAddress(),
 				To = To.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
 				Cc = Cc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
-				Bcc = Bcc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
+				Bcc = bcc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
 				Subject = Subject,
 				Message = Message,
 				Attachments = Attachments.Select<IMailAttachment, Shared.Implementations.MailAttachment>(x => (x as MailAttachment)?.ToNewMailAttachment()).ToArray()

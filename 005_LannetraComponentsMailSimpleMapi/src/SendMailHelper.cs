@@ -11,7 +11,8 @@ namespace Lannetra.Components.Mail.SimpleMapi64Bridge
     {
         /// <summary>
         /// Entry point. args[0] is Base64 of UTF-8 JSON for a SimpleMapiMailMessage and args[1] is
-        /// "true" or "false"; a missing argument throws before any mail call.
+        /// "true" or "false", the sender's displayBefore (true shows the mail client's dialog); a
+        /// missing argument throws before any mail call.
         /// </summary>
         private static void Main(string[] args)
         {
@@ -26,7 +27,7 @@ namespace Lannetra.Components.Mail.SimpleMapi64Bridge
             var byteArray = Convert.FromBase64String(args[0]);
             var message = JsonConvert.DeserializeObject<SimpleMapiMailMessage>(Encoding.UTF8.GetString(byteArray)).ToIMailMessage();
 
-            var skipUi = bool.Parse(args[1]);
+            var displayBefore = bool.Parse(args[1]);
             // The three buffers must stay alive until SendMail returns, because the MapiMessage
             // holds only raw pointers into them; the using blocks free them afterwards.
             using (var originator = new SimpleMapiMemoryHelper<MapiRecipDesc>(SimpleMapiHelper.GetOriginators(message)))
@@ -38,7 +39,7 @@ namespace Lannetra.Components.Mail.SimpleMapi64Bridge
                 // The printed value is the raw MAPI result code, which can be looked up in
                 // MapiErrorCodes.
                 Console.WriteLine(new MapiService().SendMail(IntPtr.Zero, IntPtr.Zero, mapiMessage,
-                    skipUi ? MapiDialog : 0, 0));
+                    displayBefore ? MapiDialog : 0, 0));
 
                 // This pause sits inside the using blocks, so the native buffers are still
                 // allocated while it waits.

@@ -52,6 +52,33 @@ namespace Tests.Mail
         }
 
         [Fact]
+        public void ComApiSendsEachMailOverItsFromAccountsRoute()
+        {
+            StartServer(17614);
+            SaveAccounts(SmtpAccount(17614), new OAuthMailAccount { MailAddress = "ben@example.net", UserName = "ben@example.net" });
+            WithGraphStandIn(17623, folder =>
+            {
+                var factory = new MailFactory(MailConnectionTarget.PrefereSmtp);
+                IMailToSend Mail(string from) => (IMailToSend)factory.GenerateMailObjectToSend(from, "carl@example.org", null, null, "Rechnung 4711", "Guten Tag", AttachmentPath());
+
+                // A mail from the OAuth2 account goes over Graph; the next one from the SMTP account over SMTP again.
+                factory.SendDirect(Mail("ben@example.net"), false);
+                factory.SendDirect(Mail(From), false);
+                using (var connector = factory.GetDefaultConnetorAndLogin(null))
+                {
+                    connector.SendMail(Mail("ben@example.net"));
+                    Assert.Equal(new[] { From, "ben@example.net" }, connector.AvailableAccountNames);
+                    Assert.Equal(From, connector.DefaultFrom);
+                    connector.SendMail(Mail(From));
+                }
+
+                Assert.Equal(2, Directory.GetFiles(folder).Length);
+            });
+            Assert.Equal(2, Server.Mails.Count);
+            Assert.All(Server.Mails, m => Assert.Equal(From, m.From));
+        }
+
+        [Fact]
         public void ComApiWithoutFromEndsInTheSendersMessage()
         {
             StartServer(17612);

@@ -4,10 +4,8 @@ using System.Linq;
 using System.Reflection;
 using Lannetra.Components.Mail.Factory;
 using Lannetra.Components.Mail.Helper;
-using Lannetra.Components.Mail.MailSender.OAuth2;
 using Lannetra.Components.Mail.MailSender.Outlook;
 using Lannetra.Components.Mail.MailSender.Smapi;
-using GraphStandIn;
 using Lannetra.Components.Mail.Shared.Enums;
 using Lannetra.Components.Mail.Shared.Exceptions;
 using Lannetra.Components.Mail.Shared.Implementations;
@@ -103,6 +101,20 @@ namespace Tests.Mail
             using (var root = OpenMcdf.RootStorage.Open(new MemoryStream(msg), OpenMcdf.StorageModeFlags.None))
             using (var subject = new StreamReader(root.OpenStream("__substg1.0_0037001F"), System.Text.Encoding.Unicode))
                 Assert.Equal("Rechnung 4711", subject.ReadToEnd().TrimEnd('\0'));
+
+            // An HTML mail's style rules stay text of the RTF body.
+            var html = (MailMessage)new MailMessageFactory().GetMailMessage(From, new[] { "ben@example.org" }, null, null, "Rechnung 4711", "Guten Tag",
+                "<style>p { color: red; }</style><p>Guten Tag</p>", null);
+            html.MsgExportAction = bytes => msg = bytes;
+            new MailSenderFactory().GetMailSender(MailSenderType.GenericSmtp).SendMail(html, false);
+            using (var root = OpenMcdf.RootStorage.Open(new MemoryStream(msg), OpenMcdf.StorageModeFlags.None))
+            using (var rtf = new MemoryStream())
+            {
+                root.OpenStream("__substg1.0_10090102").CopyTo(rtf);
+                var filter = new MimeKit.Tnef.RtfCompressedToRtf();
+                var text = filter.Flush(rtf.ToArray(), 0, (int)rtf.Length, out int start, out int length);
+                Assert.EndsWith(@"\htmlrtf0 <style>p \{ color: red; \}</style><p>Guten Tag</p>}", System.Text.Encoding.GetEncoding(1252).GetString(text, start, length));
+            }
         }
 
         [Fact]
@@ -179,27 +191,6 @@ namespace Tests.Mail
             Assert.Equal("Error while sending mail: MAPI error 99", e.Message);
         }
 
-        /// <summary>Runs the test with the sign-in and Graph stand-ins in place of Microsoft's.</summary>
-        private void WithGraphStandIn(int port, Action<string> test)
-        {
-            var folder = Path.Combine(Folder, "graph");
-            var credential = OAuth2MailSender.CredentialFunc;
-            using (var graph = new GraphStandInServer(port, folder))
-            {
-                SetUserValue(@"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "graphBaseUrl", graph.BaseUrl);
-                SetUserValue(@"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "clientId", "11111111-2222-3333-4444-555555555555");
-                OAuth2MailSender.CredentialFunc = options => new StandInCredential(options.LoginHint);
-                try
-                {
-                    test(folder);
-                }
-                finally
-                {
-                    OAuth2MailSender.CredentialFunc = credential;
-                }
-            }
-        }
-
         [Fact]
         public void GraphRouteSendsThroughGraphUnlessSwitchedOff()
         {
@@ -253,6 +244,9 @@ namespace Tests.Mail
 
             var e = Assert.Throws<TallatixMailException>(() => sender.SendMail(Message("carl@example.org", "ben@example.org"), false));
             Assert.Equal("could not send mail. From address must be SMTP or OAuth2", e.Message);
+            // So does a first send, before any route was picked.
+            var first = new MailSenderFactory().GetMailSender(MailSenderType.GenericOnlineMail);
+            Assert.Equal(e.Message, Assert.Throws<TallatixMailException>(() => first.SendMail(Message("carl@example.org", "ben@example.org"), false)).Message);
 
             SaveAccounts(new OAuthMailAccount { MailAddress = From, UserName = From, IsDefault = true });
             WithGraphStandIn(17622, folder =>

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using GraphStandIn;
 using Lannetra.Components.Mail.Factory;
+using Lannetra.Components.Mail.MailSender.OAuth2;
 using Lannetra.Components.Mail.Shared.Helper;
 using Lannetra.Components.Mail.Shared.Implementations;
 using Lannetra.Components.Mail.Shared.Interface;
@@ -68,6 +70,27 @@ namespace Tests.Mail
         }
 
         protected SmtpTestServer StartServer(int port) => Server = new SmtpTestServer(port, From, "geheim");
+
+        /// <summary>Runs the test with the sign-in and Graph stand-ins in place of Microsoft's.</summary>
+        protected void WithGraphStandIn(int port, Action<string> test)
+        {
+            var folder = Path.Combine(Folder, "graph");
+            var credential = OAuth2MailSender.CredentialFunc;
+            using (var graph = new GraphStandInServer(port, folder))
+            {
+                SetUserValue(@"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "graphBaseUrl", graph.BaseUrl);
+                SetUserValue(@"SOFTWARE\Tallatix\MailClient\MicrosoftOAuth2", "clientId", "11111111-2222-3333-4444-555555555555");
+                OAuth2MailSender.CredentialFunc = options => new StandInCredential(options.LoginHint);
+                try
+                {
+                    test(folder);
+                }
+                finally
+                {
+                    OAuth2MailSender.CredentialFunc = credential;
+                }
+            }
+        }
 
         protected void SaveAccounts(params IMailAccount[] accounts)
         {

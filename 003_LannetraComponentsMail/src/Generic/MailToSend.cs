@@ -160,13 +160,14 @@ namespace Lannetra.Components.Mail.Generic
 
 		public IMailMessage ToNewMailMessage(string defaultBcc)
 		{
-			// As with MailItem, this appends to this instance's own Bcc, so repeated conversions
-			// add the default address again.
+			// As with MailItem, the default address goes into the new message only, so this
+			// instance's own Bcc stays as it is for a later conversion.
+			var bcc = Bcc;
 			if (!string.IsNullOrEmpty(defaultBcc))
 			{
 				var bccList = Bcc.ToList();
 				bccList.Add(new GenericMailAddress(defaultBcc));
-				Bcc = bccList.ToArray();
+				bcc = bccList.ToArray();
 			}
 
 			var newMessage = new MailMessage
@@ -175,7 +176,7 @@ namespace Lannetra.Components.Mail.Generic
 				ReplyTo = (ReplyTo as GenericMailAddress)?.ToNewMailAddress(),
 				To = To.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
 				Cc = Cc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
-				Bcc = Bcc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
+				Bcc = bcc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
 				Subject = Subject,
 				Message = Message,
 				HtmlMessage = HtmlMessage,

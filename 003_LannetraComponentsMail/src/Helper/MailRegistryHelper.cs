@@ -18,14 +18,16 @@ namespace Lannetra.Components.Mail.Helper
         {
             int? subKeyCount;
 
-            subKeyCount = GetRegistryKey(hive, subKey, RegistryView.Registry32)?.SubKeyCount;
+            using (var key = GetRegistryKey(hive, subKey, RegistryView.Registry32))
+                subKeyCount = key?.SubKeyCount;
             if (subKeyCount > 0)
             {
                 _logger.Log(LogLevel.Debug, $"Subkeys found in registry key '{subKey}' for x86-application");
                 return true;
             }
 
-            subKeyCount = GetRegistryKey(hive, subKey, RegistryView.Registry64)?.SubKeyCount;
+            using (var key = GetRegistryKey(hive, subKey, RegistryView.Registry64))
+                subKeyCount = key?.SubKeyCount;
             if (subKeyCount > 0)
             {
                 _logger.Log(LogLevel.Debug, $"Subkeys found in registry key '{subKey}' for x64-application");

@@ -31,9 +31,10 @@ namespace Lannetra.Components.Mail.Helper
             else
             {
                 msgMessage.BodyHtmlText = message.HtmlMessage;
+                // Backslashes and braces of the HTML are escaped, so they stay text of the RTF body.
                 msgMessage.BodyRtf = Encoding
                     .GetEncoding(1252)
-                    .GetBytes("{\\rtf1\\ansi\\ansicpg1252\\fromhtml1 \\htmlrtf0 " + message.HtmlMessage + "}");
+                    .GetBytes("{\\rtf1\\ansi\\ansicpg1252\\fromhtml1 \\htmlrtf0 " + message.HtmlMessage.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}") + "}");
             }
 
             msgMessage.MessageFlags.Add(MessageFlag.Unsent);

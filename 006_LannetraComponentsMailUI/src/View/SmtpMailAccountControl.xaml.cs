@@ -1,6 +1,7 @@
 using Lannetra.Components.Mail.Shared.Helper;
 using Lannetra.Components.Mail.Shared.Implementations;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -44,19 +45,26 @@ namespace Lannetra.Components.Mail.UI.View
 
         private void SetViewmodel()
         {
+            // The previous account's handler is removed, so only the current account keeps the
+            // box in step.
+            if (_viewModel is not null)
+                _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+
             _viewModel = DataContext as SmtpMailAccount;
 
             if (_viewModel is not null)
             {
                 // Keeps the box in step when EncryptedPassword is changed from outside the
-                // control. A handler is added on every DataContext change and is never removed.
-                _viewModel.PropertyChanged += (sender, args) =>
-                {
-                    if (args.PropertyName == nameof(_viewModel.EncryptedPassword))
-                    {
-                        PasswordTextBox.Password = PasswordHelper.DecryptPassword(_viewModel.EncryptedPassword);
-                    }
-                };
+                // control.
+                _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+            }
+        }
+
+        private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == nameof(_viewModel.EncryptedPassword))
+            {
+                PasswordTextBox.Password = PasswordHelper.DecryptPassword(_viewModel.EncryptedPassword);
             }
         }
 

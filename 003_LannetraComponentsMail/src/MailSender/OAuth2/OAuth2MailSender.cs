@@ -98,10 +98,14 @@ namespace Lannetra.Components.Mail.MailSender.OAuth2
 
         internal override Task LoginAsync(IMailAddress fromAddress)
         {
-            var mailAddress = fromAddress.Address;
+            var mailAddress = fromAddress?.Address;
             // The stored account's user name serves as the sign-in hint, so the browser sign-in is
             // prefilled for that account. Every login builds a new client.
             var mailAccount = MailAccountStorage.GetMailAccount(fromAddress);
+            // Without such an account there is nothing to sign in to; the check of the message
+            // names it.
+            if (mailAccount == null)
+                return Task.CompletedTask;
             var loginHint = mailAccount.UserName;
             _graphClient = GetGraphClient(loginHint);
 
@@ -114,8 +118,8 @@ namespace Lannetra.Components.Mail.MailSender.OAuth2
         }
 
         /// <summary>
-        /// Checks that the sender maps to a stored OAuth account; LoginAsync relies on that lookup
-        /// succeeding.
+        /// Checks that the sender maps to a stored OAuth account; LoginAsync, which runs first,
+        /// signs in to nothing when there is no stored account.
         /// </summary>
         internal override void AdditionalValidateMailSteps(IMailMessage message)
         {

@@ -83,10 +83,10 @@ namespace Lannetra.Components.Mail.MailSender.Outlook
 
         internal override async Task SendMailInternalAsync(IMailMessage message, bool displayBefore)
         {
-            var m = await GetOutlookMessage(message).ConfigureAwait(false);
-
             try
             {
+                var m = await GetOutlookMessage(message).ConfigureAwait(false);
+
                 if (displayBefore)
                 {
                     _logger.Info("open outlook window to display mail");
@@ -108,7 +108,7 @@ namespace Lannetra.Components.Mail.MailSender.Outlook
             {
                 // Embedded image temp files are written in SetLinkedResources and must remain on
                 // disk until Display or Send has returned. They are removed on both success and
-                // failure.
+                // failure, also when building the message failed after some were written.
                 foreach (var file in _filesToDelete)
                 {
                     // If one delete throws, the remaining files are left on disk and the list is
@@ -215,8 +215,12 @@ namespace Lannetra.Components.Mail.MailSender.Outlook
                 foreach (var embeddedImage in msg.LinkedResources)
                 {
                     // The extension is appended to the temp file name, so the created empty .tmp
-                    // file stays behind and only the extended name is deleted later.
-                    var attachmentTempFile = Path.GetTempFileName() + GetExtension(embeddedImage);
+                    // file is deleted later together with the extended name; both are listed before
+                    // the image is written.
+                    var tempFile = Path.GetTempFileName();
+                    var attachmentTempFile = tempFile + GetExtension(embeddedImage);
+                    _filesToDelete.Add(tempFile);
+                    _filesToDelete.Add(attachmentTempFile);
 
                     using (var memoryStream = new MemoryStream())
                     {
@@ -230,8 +234,6 @@ namespace Lannetra.Components.Mail.MailSender.Outlook
                         // This sets the attachment's content id MAPI property, so that cid:
                         // references in the HTML resolve to this image.
                         attach.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", embeddedImage.ContentId);
-
-                        _filesToDelete.Add(attachmentTempFile);
                     }
                 }
             }

@@ -56,10 +56,17 @@ namespace Lannetra.Components.Mail.MailSender.Smtp
     {
       if (_client != null)
       {
-        await _client.LogoutAsync().ConfigureAwait(false);
-        // Logout runs before Dispose, so QUIT goes out on the still-open connection.
-        _client.Dispose();
-        _client = null;
+        try
+        {
+          await _client.LogoutAsync().ConfigureAwait(false);
+        }
+        finally
+        {
+          // Logout runs before Dispose, so QUIT goes out on the still-open connection; a failed
+          // logout still closes it.
+          _client.Dispose();
+          _client = null;
+        }
       }
     }
 
