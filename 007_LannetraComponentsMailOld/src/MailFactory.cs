@@ -177,9 +177,10 @@ namespace Lannetra.Components.MailOld
                 case MailConnectionTarget.PrefereSmtp:
                     con = GetSmtpConnector();
                     // PrefereSmtp falls back to the default client chain when there are no
-                    // accounts, whereas ForceSmtp fails.
+                    // accounts, whereas ForceSmtp fails; either way the unused connector is disposed.
                     if (con.AvailableAccountNames.Length == 0)
                     {
+                        con.Dispose();
                         con = GetDefaultConnetorAndLogin(null);
                     }
                     break;
@@ -187,6 +188,7 @@ namespace Lannetra.Components.MailOld
                     con = GetSmtpConnector();
                     if (con.AvailableAccountNames.Length == 0)
                     {
+                        con.Dispose();
                         throw new MailException(MailMessages.smtp_no_accounts, null);
                     }
                     break;
@@ -323,6 +325,7 @@ namespace Lannetra.Components.MailOld
                     var smtp = GetSmtpConnector();
                     if (smtp.AvailableAccountNames.Length == 0)
                     {
+                        smtp.Dispose();
                         throw new MailException(MailMessages.smtp_no_accounts, null);
                     }
                     SetTelemetryInfo("Smtp");
@@ -340,6 +343,7 @@ namespace Lannetra.Components.MailOld
                         smtp.AllowOwnPreviewWindow = AllowOwnPreviewWindow;
                         return smtp;
                     }
+                    smtp.Dispose();
                     //Fallback to Outlook
                 }
 

@@ -16,6 +16,7 @@ namespace Independentsoft.Msg
     public class Recipient
     {
         public string DisplayName { get; set; }
+        public string EmailAddress { get; set; }
         public RecipientType RecipientType { get; set; }
     }
 
@@ -63,11 +64,13 @@ namespace Independentsoft.Msg
             {
                 foreach (var recipient in Recipients)
                 {
+                    // Without an address the display name is written as the address too.
+                    var address = recipient.EmailAddress ?? recipient.DisplayName;
                     switch (recipient.RecipientType)
                     {
-                        case RecipientType.Cc: email.Recipients.AddCc(recipient.DisplayName, recipient.DisplayName); break;
-                        case RecipientType.Bcc: email.Recipients.AddBcc(recipient.DisplayName, recipient.DisplayName); break;
-                        default: email.Recipients.AddTo(recipient.DisplayName, recipient.DisplayName); break;
+                        case RecipientType.Cc: email.Recipients.AddCc(address, recipient.DisplayName); break;
+                        case RecipientType.Bcc: email.Recipients.AddBcc(address, recipient.DisplayName); break;
+                        default: email.Recipients.AddTo(address, recipient.DisplayName); break;
                     }
                 }
                 if (!string.IsNullOrEmpty(ReplyTo))

@@ -4,7 +4,8 @@
 // address a line, the first is the current user); each account is a folder holding the mail folders,
 // each mail an .eml file named after its EntryID. Send() files the mail under "Gesendete Elemente" of
 // the sending account, Save() and Display() under "Entwürfe"; Delete() moves a mail to "Gelöschte
-// Elemente" and deletes it from there. Without that folder Outlook counts as not installed.
+// Elemente" and deletes it from there; with OUTLOOK_STANDIN_NEW_ID_ON_MOVE set, the move gives the mail
+// a new EntryID, as stores do that change it on a move. Without that folder Outlook counts as not installed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -337,7 +338,8 @@ namespace Microsoft.Office.Interop.Outlook
                 File.Delete(_file);
                 return;
             }
-            var target = Path.Combine(Path.GetDirectoryName(folder), Application.Deleted, Path.GetFileName(_file));
+            var name = Environment.GetEnvironmentVariable("OUTLOOK_STANDIN_NEW_ID_ON_MOVE") == null ? Path.GetFileName(_file) : Guid.NewGuid().ToString("N") + ".eml";
+            var target = Path.Combine(Path.GetDirectoryName(folder), Application.Deleted, name);
             File.Move(_file, target);
             _file = target;
         }

@@ -9,6 +9,7 @@ using Lannetra.Components.Mail.Shared.Helper;
 using Lannetra.Components.Mail.Shared.Implementations;
 using IMailAccount = Lannetra.Components.Mail.Shared.Interface.IMailAccount;
 using Lannetra.Components.MailOld;
+using Lannetra.Components.MailOld.Export;
 using Lannetra.Components.MailOld.Generic;
 using Lannetra.Components.MailOld.MicrosoftGraph;
 using Lannetra.Components.MailOld.Outlook;
@@ -57,6 +58,18 @@ namespace Tests.MailOld
                     Assert.Single(entries, n => n.StartsWith("__attach_version1.0_"));
                 }
             }
+        }
+
+        [Fact]
+        public void MsgExportKeepsBracesAndBackslashesOfTheHtmlInItsRtfBody()
+        {
+            var factory = new MailFactory();
+            var mail = (IMailToSend)factory.GenerateHtmlMailObjectToSend("anna@example.org", null, null, "Ablage",
+                "<style>p { color: red; }</style><p>Ablage: C:\\Daten</p>", "Ablage: C:\\Daten", (string)null);
+
+            var rtf = Encoding.GetEncoding(1252).GetString(MsgExport.CreateMailForExport(mail).BodyRtf);
+
+            Assert.Equal(@"{\rtf1\ansi\ansicpg1252\fromhtml1 \htmlrtf0 <style>p \{ color: red; \}</style><p>Ablage: C:\\Daten</p>}", rtf);
         }
 
         [Fact]
@@ -187,6 +200,13 @@ namespace Tests.MailOld
 
                     connector.DeleteMail(mail, true);
                     Assert.Empty(Directory.GetFiles(store, "*.eml", SearchOption.AllDirectories));
+
+                    // In a store that gives the moved mail a new id it stays in Deleted Items.
+                    env.SetVariable("OUTLOOK_STANDIN_NEW_ID_ON_MOVE", "1");
+                    received.WriteTo(Path.Combine(store, "buero@example.org", "Posteingang", "a2.eml"));
+                    connector.SwitchFolderAndResetIteration(@"\\buero@example.org\Posteingang");
+                    connector.DeleteMail(connector.ReadNextMailInfo(), true);
+                    Assert.Single(Directory.GetFiles(Path.Combine(store, "buero@example.org", "Gelöschte Elemente")));
                 }
             }
         }

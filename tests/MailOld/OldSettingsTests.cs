@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Windows;
 using Lannetra.Components.Mail.Shared.Helper;
 using Lannetra.Components.Mail.Shared.Implementations;
 using Lannetra.Components.MailOld.Generic;
@@ -40,6 +42,23 @@ namespace Tests.MailOld
         }
 
         [Fact]
+        public void AccountDialogSavesAnAccountWithoutProvider()
+        {
+            using (new MailOldEnvironment())
+            {
+                var dialog = new MailAccountViewModel();
+                dialog.AddMailAccount(new MailAccount { MailAddress = "buero@example.org", Server = "smtp.example.org", Port = "587" });
+                var window = new Window();
+
+                dialog.OkCommand.Execute(window);
+
+                Assert.True(window.DialogResult);
+                SmtpSettingsStorage.UpdateList();
+                Assert.Equal("buero@example.org", SmtpSettingsStorage.DefaultMailAccount);
+            }
+        }
+
+        [Fact]
         public void ClientSelectionShowsTheDefaultClient()
         {
             using (var env = new MailOldEnvironment())
@@ -53,6 +72,12 @@ namespace Tests.MailOld
                 var selection = new MailClientSelectionViewModel();
                 Assert.Equal("Microsoft Outlook", selection.DefaultMailClient);
                 Assert.True(selection.MailClientEnabled);
+
+                // The bound options report their change.
+                var changed = new List<string>();
+                ((INotifyPropertyChanged)selection).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+                selection.SmtpChecked = true;
+                Assert.Equal(new[] { nameof(selection.SmtpChecked) }, changed);
             }
         }
     }

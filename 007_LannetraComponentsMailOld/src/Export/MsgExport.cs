@@ -113,10 +113,11 @@ namespace Lannetra.Components.MailOld.Export
 					string htmlMessage = mailToSend.HtmlMessage;
 
 					// The HTML is wrapped as RTF with the fromhtml marker so readers can rebuild
-					// the HTML from the RTF body; characters outside code page 1252 are lost in
-					// this copy.
+					// the HTML from the RTF body; backslashes and braces are escaped as RTF text,
+					// characters outside code page 1252 are lost in this copy.
 					byte[] bodyRtf =
-						Encoding.GetEncoding(1252).GetBytes(@"{\rtf1\ansi\ansicpg1252\fromhtml1 \htmlrtf0 " + htmlMessage + "}");
+						Encoding.GetEncoding(1252).GetBytes(@"{\rtf1\ansi\ansicpg1252\fromhtml1 \htmlrtf0 "
+							+ htmlMessage.Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}") + "}");
 
 					message = new Message()
 					{
@@ -232,6 +233,7 @@ namespace Lannetra.Components.MailOld.Export
 			Recipient recipient = new Recipient()
 			{
 				DisplayName = mailAddress.Address,
+				EmailAddress = mailAddress.Address,
 				RecipientType = recipientType,
 			};
 			message.Recipients.Add(recipient);

@@ -60,9 +60,8 @@ namespace Lannetra.Components.MailOld.Outlook
         }
 
         /// <summary>
-        /// Waits up to five seconds before a reconnect. The process list is read once before the
-        /// loop, so the loop does not see Outlook exit and always runs the full five seconds when
-        /// Outlook was running at the start.
+        /// Waits up to five seconds before a reconnect, or less once no Outlook process is left;
+        /// the process list is read again after each pause.
         /// </summary>
         private static void WaitOutlookQuit()
         {
@@ -72,6 +71,7 @@ namespace Lannetra.Components.MailOld.Outlook
             while (processes.Length != 0 && start > DateTime.Now.AddSeconds(-5))
             {
                 Thread.Sleep(100);
+                processes = Process.GetProcessesByName("OUTLOOK");
             }
             ValvavelLogger.Log(LogLevel.Warn, "ConnectToOutlook failed, finish wait for retry.");
         }
@@ -288,7 +288,7 @@ namespace Lannetra.Components.MailOld.Outlook
         /// </summary>
         private static bool IsOutlook14ProfileFolderFound()
         {
-            var key =
+            using var key =
                 Registry.CurrentUser.OpenSubKey(
                     @"Software\Microsoft\Windows NT\CurrentVersion\Windows Messaging Subsystem\Profiles\Outlook", false);
             if (key == null)
@@ -306,10 +306,10 @@ namespace Lannetra.Components.MailOld.Outlook
         /// </summary>
         internal static OutlookState IsOutlookInstalledAndNotConfigured(string version)
         {
-            var key32 =
+            using var key32 =
                 Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Office\" + version + @"\Outlook\Profiles",
                     false);
-            var key =
+            using var key =
                 Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Office\" + version + @"\Outlook\Profiles", false);
             if (key32 == null && key == null)
             {
@@ -728,8 +728,17 @@ namespace Lannetra.Components.MailOld.Outlook
                     if (forcePermanentDelete)
                     {
                         // The first item object is replaced here without release; only the last
-                        // one is released in finally.
-                        mailitem = _sessionNs.GetItemFromID(mailRec.Identifier) as MailItem;
+                        // one is released in finally. A store that gives the moved item a new id
+                        // throws on the old one, which is released here and counts as not found.
+                        try
+                        {
+                            mailitem = _sessionNs.GetItemFromID(mailRec.Identifier) as MailItem;
+                        }
+                        catch (COMException)
+                        {
+                            Marshal.FinalReleaseComObject(mailitem);
+                            mailitem = null;
+                        }
                         if (mailitem != null)
                         {
                             mailitem.Delete();
@@ -1256,9 +1265,11 @@ namespace Lannetra.Components.MailOld.Outlook
                 foreach (var resource in mailToSend.LinkedResources)
                 {
                     // GetTempFileName creates an empty file, and the extension is appended to that
-                    // name, so a second, differently named file is written here. Only the extended
-                    // file is queued for deletion.
-                    var tempResource = Path.GetTempFileName() + GetExtension(resource);
+                    // name, so a second, differently named file is written here. Both files are
+                    // queued for deletion.
+                    var tempFile = Path.GetTempFileName();
+                    mailToSend.AddFileToDelete(tempFile);
+                    var tempResource = tempFile + GetExtension(resource);
                     File.WriteAllBytes(tempResource, HtmlMailHelper.ReadFully(resource.ContentStream));
                     // MAPI property tag for the attachment content id; setting it lets an HTML
                     // body reference the image through "cid:" links.

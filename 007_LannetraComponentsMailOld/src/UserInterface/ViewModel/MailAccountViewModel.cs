@@ -110,9 +110,8 @@ namespace Lannetra.Components.MailOld.UserInterface.ViewModel
 
         private void SaveListAndClose(Window window)
         {
-            // Regex.Match throws on a null Provider, so every account needs a provider before
-            // saving.
-            var googleMailsAccount = this.MailAccounts.Where(acc => Regex.Match(acc.Provider, "g(oogle)?mail", RegexOptions.IgnoreCase).Success).ToList();
+            // The provider is optional; an account without one is not taken for a Google account.
+            var googleMailsAccount = this.MailAccounts.Where(acc => acc.Provider != null && Regex.Match(acc.Provider, "g(oogle)?mail", RegexOptions.IgnoreCase).Success).ToList();
             // Saving is all or nothing: any Google account blocks the whole list, not just that
             // entry.
             if (googleMailsAccount.Any())

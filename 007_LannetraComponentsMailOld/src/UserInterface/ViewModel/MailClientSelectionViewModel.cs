@@ -8,7 +8,7 @@ using Lannetra.Components.MailOld.UserInterface.Utilities;
 
 namespace Lannetra.Components.MailOld.UserInterface.ViewModel
 {
-  public class MailClientSelectionViewModel
+  public class MailClientSelectionViewModel : INotifyPropertyChanged
   {
     private ICommand _configureClickCommand;
 
@@ -33,8 +33,10 @@ namespace Lannetra.Components.MailOld.UserInterface.ViewModel
       {
         DefaultMailClient = "(Es ist kein Mail-Client installiert)";
         // With no client found, the client option is disabled and only the mail server account
-        // path remains.
+        // path remains, so that one is checked.
         MailClientEnabled = false;
+        MailClientChecked = false;
+        SmtpChecked = true;
       }
 
     }
