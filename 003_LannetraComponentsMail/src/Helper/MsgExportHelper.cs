@@ -60,7 +60,7 @@ namespace Lannetra.Components.Mail.Helper
             if (mailAddress == null)
                 return;
 
-            message.Recipients.Add(new Recipient { DisplayName = mailAddress.Address, RecipientType = recipientType });
+            message.Recipients.Add(new Recipient { DisplayName = mailAddress.Address, EmailAddress = mailAddress.Address, RecipientType = recipientType });
         }
 
         private static void AddAttachment(this Message message, IMailAttachment attachment)
