@@ -1226,6 +1226,7 @@ public class DownloadManager : IDownloadManager
             else
             {
                 Logger.Error("IInstallationServiceClient method fails to start asynchronously the download for " + item.Name);
+                OnDownloadError(new DownloadErrorEventArgs(item, "Der Download von '" + item.Name + "' war nicht erfolgreich."));
             }
         }
         catch (InstallServiceClientException ex)

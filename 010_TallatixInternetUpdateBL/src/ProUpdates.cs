@@ -144,8 +144,8 @@ namespace Tallatix.InternetUpdate.BL
             {
                 logger.Debug(string.Format("Enter: {0} PARAM: {1}", "SetUpdateStatus ", localurlldc));
 
-                // A missing file is only logged. The write helper then fails and returns false, so
-                // this method still returns true.
+                // A missing file is only logged. The write helper then fails and returns false,
+                // which this method returns.
                 if (!File.Exists(localurlldc))
                 {
                     // Datei existiert nicht kein Synchronisation notwendig
@@ -156,8 +156,7 @@ namespace Tallatix.InternetUpdate.BL
                 var dateString = DateTime.Now.ToString(_dateFormat, CultureInfo.InvariantCulture);
 
                 var lastSynk = dateString + ";" + computerId;
-                LdcFileHelper.WriteKeyValuePair(_sektionName, _valueName, lastSynk, localurlldc);
-                return true;
+                return LdcFileHelper.WriteKeyValuePair(_sektionName, _valueName, lastSynk, localurlldc);
             }
             catch (Exception e)
             {

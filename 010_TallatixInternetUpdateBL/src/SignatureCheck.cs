@@ -73,13 +73,14 @@ namespace Tallatix.InternetUpdate.BL
         {
             subject = subject.ToUpperInvariant().Trim('"');
             issuer = issuer.ToUpperInvariant();
-            var certSubject = cert.Subject.ToUpperInvariant();
+            // Framed by separators so that the CN must be the whole name part.
+            var certSubject = ", " + cert.Subject.ToUpperInvariant() + ",";
             var certIssuer = cert.Issuer.ToUpperInvariant();
 
             // Matches the subject CN either unquoted or quoted, since names with special
-            // characters such as '+' or ',' appear quoted in the distinguished name. This is a
-            // substring match, so a longer CN with the same beginning also matches.
-            var subjectCheck = certSubject.Contains("CN=" + subject) || certSubject.Contains("CN=\"" + subject + "\"");
+            // characters such as '+' or ',' appear quoted in the distinguished name. The CN must
+            // match in full, so a longer CN with the same beginning or ending does not match.
+            var subjectCheck = certSubject.Contains(", CN=" + subject + ",") || certSubject.Contains(", CN=\"" + subject + "\",");
             // The issuer is matched as a substring anywhere in the issuer name, for example
             // "SECTIGO" inside its CN or O part.
             var issuerCheck = certIssuer.Contains(issuer);

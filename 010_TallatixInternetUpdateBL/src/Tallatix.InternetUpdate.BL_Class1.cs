@@ -435,9 +435,10 @@ namespace Tallatix.InternetUpdate.BL
                 {
                     // At least one process didn't exit within the specified time 
                     RunningProcessesResult runningProcessesResult = GetRunningProcessesText(item);
-                    // On timeout the item is only logged: no finished event is raised and it stays
-                    // in _installationList.
+                    // On timeout the item is reported as canceled, so it leaves _installationList
+                    // and returns to DOWNLOADED.
                     logger.Info("Installation could not be started because of running process(es): " + runningProcessesResult.RunningProcessesNames);
+                    OnInstallationFinished(new InstallationFinishedEventArgs(false, true, runningProcessesResult.RunningProcessesMessage, string.Empty, item));
                 }
             }
             catch (Exception ex)
@@ -1107,9 +1108,11 @@ namespace Tallatix.InternetUpdate.BL
                         // Start waiting for event signaling the end of the installation.
                         logger.Info($"Start waiting for installation of update '{update.UpdateId}' be completed.");
                         // The wait is TimeSpan.FromHours(1), while the log text says 4h. On
-                        // timeout the method just continues without a finished event.
+                        // timeout the method just continues without a finished event; a late
+                        // completion of that update then no longer sets the signal.
                         if (!_WaitForEndOfNewInstallation.WaitOne(TimeSpan.FromHours(1)))
                         {
+                            _awaitedUpdateId = Guid.Empty;
                             logger.Error($"Timeout (4h) waiting for update '{update.UpdateId}' completed event.");
                         }
                         logger.Info($"End waiting for installation of update '{update.UpdateId}' to be completed.");

@@ -131,7 +131,7 @@ namespace Tallatix.InternetUpdate.BL
 
             /// <summary>
             /// An empty ldcFile falls back to the file the item was read from. The flag is
-            /// persisted as "True" or "False" text.
+            /// persisted as "1" or "0".
             /// </summary>
             internal void MarkAsDownloaded(string ldcFile, bool downloadSuccess = true)
             {
@@ -733,12 +733,13 @@ namespace Tallatix.InternetUpdate.BL
             else
             {
                 CDownloadItem updateAssiFileItem = _downloadItemsFromLocalLdc.FirstOrDefault(item => item.Section.ToLower() == "dnload");
-                // The server entry is dropped only when it is older than the local one, not
-                // flagged for download, and the local copy is already up to date. In every other
-                // case the server entry is returned.
-                if (updateAssiFileItem != null && updateAssiServerItem.TimeStamp < updateAssiFileItem.TimeStamp)
+                // The server entry is dropped only when it is not newer than the local one and the
+                // local copy is already up to date (the merge leaves the assistant out, so it is
+                // flagged here). In every other case the server entry is returned.
+                if (updateAssiFileItem != null && updateAssiServerItem.TimeStamp <= updateAssiFileItem.TimeStamp)
                 {
-                    //Prevent downgrade. A newer version is already present on the clients machine
+                    //Prevent downgrade. The same or a newer version is already present on the clients machine
+                    updateAssiServerItem.MarkForDownload(!updateAssiFileItem.IsUpToDate);
                     if (!updateAssiServerItem.WantDownload && updateAssiFileItem.IsUpToDate)
                     {
                         updateAssiServerItem = null;

@@ -55,6 +55,46 @@ namespace Tests.UpdateBL
         }
 
         [Fact]
+        public void LdcWriteReplacesTheExactKeyAndAddsNewKeysToTheirSection()
+        {
+            Ldc.Write(_file, "File", "setup.exe", "Paket");
+            Ldc.Write(_file, "Download", "0", "Dritte");
+            Ldc.Write(_file, "Update", "1", "Dritte");
+
+            Assert.Equal("http://h/p.zip?a=b", Ldc.Read("Paket", "FileURL", _file));
+            Assert.Equal("setup.exe", Ldc.Read("Paket", "File", _file));
+            Assert.Equal("Übersicht", Ldc.Read("Paket", "Name", _file));
+            Assert.Equal("0", Ldc.Read("Dritte", "Download", _file));
+            Assert.Equal("1", Ldc.Read("Dritte", "Update", _file));
+        }
+
+        [Fact]
+        public void UpdateStatusOnTheProServerIsSetOnlyWhenWritten()
+        {
+            Assert.True(ProUpdates.SetUpdateStatus(_file));
+            Assert.EndsWith(";" + System.Environment.MachineName, LdcFileHelper.GetValueByKey("Header", "Downloadstatus", "", _file));
+            Assert.False(ProUpdates.SetUpdateStatus(_file + ".nicht-da"));
+        }
+
+        [Fact]
+        public void AssistantIsOfferedOnlyWhenTheServerHasANewerOne()
+        {
+            var server = _file + ".server";
+            File.WriteAllText(_file, "[Dnload]\r\nDateVer=5\r\nFileURL=http://h/assi.zip\r\nUpdate=1\r\n", Latin1);
+            File.WriteAllText(server, "[Dnload]\r\nDateVer=5\r\nFileURL=http://h/assi.zip\r\n", Latin1);
+            try
+            {
+                Assert.DoesNotContain("<Section>", new UpdatePreperation(_file, server).GetUpdates(true));
+                File.WriteAllText(server, "[Dnload]\r\nDateVer=6\r\nFileURL=http://h/assi.zip\r\n", Latin1);
+                Assert.Contains("<Section>Dnload</Section>", new UpdatePreperation(_file, server).GetUpdates(true));
+            }
+            finally
+            {
+                File.Delete(server);
+            }
+        }
+
+        [Fact]
         public void LdcIsCorruptedWithOneMarkerOnlyOrWithoutAbsoluteRedirUrl()
         {
             Assert.False(LDCFileValidation.IsLdcCorrupted(new LDCFile(_file)));

@@ -100,17 +100,53 @@ namespace Tests.UpdateBL
             });
         }
 
-        [Fact]
-        public void SetupWithoutValidSignatureIsRefused()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("Lannetra-Tallatix GmbH & Co. KG Fremd")]
+        public void SetupWithoutValidSignatureIsRefused(string otherSigner)
         {
-            var unsigned = _sample.Item("Demo_Zusatz");
-            Assert.True(Manager.Download(new[] { unsigned }, SampleInstallation.Automatic));
-            SampleInstallation.WaitFor(() => unsigned.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+            // demo-zusatz.zip holds the unsigned setup, or the setup signed by another company
+            var zip = Path.Combine(_sample.Server, "demo", "demo-zusatz.zip");
+            var original = File.ReadAllBytes(zip);
+            try
+            {
+                if (otherSigner != null)
+                {
+                    var build = Path.Combine(_sample.Root, "build");
+                    File.Copy(Path.Combine(build, "unsigned", "setup.exe"), Path.Combine(build, "other.exe"), true);
+                    foreach (var command in new[]
+                    {
+                        new[] { "makecert", "-n \"CN=" + otherSigner + "\" -iv root.pvk -ic root.cer -sv other.pvk other.cer" },
+                        new[] { "cert2spc", "other.cer other.spc" },
+                        new[] { "signcode", "-spc other.spc -v other.pvk -a sha256 -$ commercial other.exe" },
+                        new[] { "python3", "-c \"import sys, zipfile; zipfile.ZipFile(sys.argv[1], 'w').write('other.exe', 'setup.exe')\" \"" + zip + "\"" }
+                    })
+                    {
+                        var step = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(command[0], command[1]) { WorkingDirectory = build, UseShellExecute = false, RedirectStandardOutput = true });
+                        step.StandardOutput.ReadToEnd();
+                        step.WaitForExit();
+                        Assert.Equal(0, step.ExitCode);
+                    }
+                }
+                var zusatz = _sample.Item("Demo_Zusatz");
+                Assert.True(Manager.Download(new[] { zusatz }, SampleInstallation.Automatic));
+                SampleInstallation.WaitFor(() => zusatz.State == DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
 
-            Manager.InstallationManager.InstallUpdates(new[] { unsigned }, true);
-            SampleInstallation.WaitFor(() => unsigned.State == DOWNLOAD_ITEM_STATE.STATE_INSTALL_ERROR);
-            Assert.Contains("keine gültige Signatur", unsigned.ErrorText);
-            Assert.Equal("1.0", Registry(@"Software\Tallatix\Installiert\Demo", "ZUSATZ"));
+                Manager.InstallationManager.InstallUpdates(new[] { zusatz }, true);
+                SampleInstallation.WaitFor(() => zusatz.State == DOWNLOAD_ITEM_STATE.STATE_INSTALL_ERROR);
+                Assert.Contains("keine gültige Signatur", zusatz.ErrorText);
+                Assert.Equal("1.0", Registry(@"Software\Tallatix\Installiert\Demo", "ZUSATZ"));
+            }
+            finally
+            {
+                File.WriteAllBytes(zip, original);
+            }
+        }
+
+        [Fact]
+        public void FeedbackThatMayNotBeSentIsNotStored()
+        {
+            Assert.Null(Record.Exception(() => new Tallatix.InternetUpdate.BL.Feedback.FeedbackManager().SendFeedback()));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Tallatix.InternetUpdate.BL;
+using Tallatix.InternetUpdate.BL.INet;
 using Xunit;
 
 namespace Tests.UpdateBL
@@ -115,6 +116,22 @@ namespace Tests.UpdateBL
             }
             Search("demo");
             Assert.False(_sample.Item("Demo_Plus").BlockedByAdmin);
+        }
+
+        [Fact]
+        public void DownloadToABareFileNameLandsInTheCurrentFolder()
+        {
+            var previous = System.Environment.CurrentDirectory;
+            System.Environment.CurrentDirectory = _sample.Root;
+            try
+            {
+                new TallatixInternetAccess().DownloadFile($"http://127.0.0.1:{SampleInstallation.Port}/reachable.json", "reachable.json", SampleInstallation.Automatic);
+                Assert.True(File.Exists(Path.Combine(_sample.Root, "reachable.json")));
+            }
+            finally
+            {
+                System.Environment.CurrentDirectory = previous;
+            }
         }
 
         [Fact]

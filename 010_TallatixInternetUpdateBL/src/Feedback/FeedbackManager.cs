@@ -111,7 +111,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
         public FeedbackManager(bool includeSystemInfo, bool includeProductInfo, bool includeModulesLoadedBySystemInfo, bool includeModulesLoadedByProcessInfo, bool includeLisaData)
         {
             // When not allowed, _feedbackDataDoc stays null and the options keep their defaults;
-            // SendFeedback and CreateFeedback then fail on the null document.
+            // SendFeedback then stores nothing and CreateFeedback logs its failure on the null document.
             if (!IsFeedBackAllowedToSend)
             {
                 return;
@@ -191,6 +191,10 @@ namespace Tallatix.InternetUpdate.BL.Feedback
         public void SendFeedback()
         {
             // Only stored locally; upload happens in SendCondensedFeedback.
+            if (!IsFeedBackAllowedToSend)
+            {
+                return;
+            }
             _condesedFeedbackManager.SaveLocalFeedback(_feedbackDataDoc.OuterXml);
         }
 

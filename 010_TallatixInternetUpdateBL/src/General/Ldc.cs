@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using NLog;
 
 namespace Tallatix.InternetUpdate.BL.General
@@ -33,7 +34,7 @@ namespace Tallatix.InternetUpdate.BL.General
         {
             try
             {
-                var lines = File.ReadAllLines(ldcFilePath);
+                var lines = File.ReadAllLines(ldcFilePath, Encoding.GetEncoding("iso-8859-1"));
                 var curSection = "";
                 foreach (var line in lines)
                 {
@@ -88,9 +89,11 @@ namespace Tallatix.InternetUpdate.BL.General
                 throw new FileNotFoundException("Unable to write in LdcFile " + ldcFile + ", because file not found.");
             }
 
-            var rawData = File.ReadAllLines(ldcFile).ToList();
+            var rawData = File.ReadAllLines(ldcFile, Encoding.GetEncoding("iso-8859-1")).ToList();
 
             string sectionName = string.Empty;
+            int insertIndex = -1;
+            bool keyWritten = false;
             for (int idx = 0; idx < rawData.Count; ++idx)
             {
                 string line = rawData[idx];
@@ -98,34 +101,49 @@ namespace Tallatix.InternetUpdate.BL.General
                 // the bracketed form.
                 if (line.StartsWith("[") && line.EndsWith("]"))
                 {
+                    // The target section ends here without a blank line.
+                    if (insertIndex < 0 && sectionName.Equals(sectionToWrite, StringComparison.OrdinalIgnoreCase))
+                    {
+                        insertIndex = idx;
+                    }
                     sectionName = line.Trim(new[] { '[', ']' });
                 }
                 else
                 if (string.IsNullOrWhiteSpace(line) && sectionName.Equals(sectionToWrite, StringComparison.OrdinalIgnoreCase))
                 {
-                    //insert key before empty line at bottom
-                    rawData.Insert(idx, keyToWrite + "=" + valueToWrite);
-                    // A new key is inserted at the first blank line inside the target section;
-                    // without such a line nothing is added.
-                    break;
+                    //insert key before empty line at bottom, unless the key follows further down
+                    if (insertIndex < 0)
+                    {
+                        insertIndex = idx;
+                    }
                 }
                 else
                 if (sectionName.Equals(sectionToWrite, StringComparison.OrdinalIgnoreCase) &&
                     sectionName.Equals(sectionToWrite, StringComparison.OrdinalIgnoreCase) &&
-                    line.Trim().StartsWith(keyToWrite, StringComparison.OrdinalIgnoreCase))
+                    line.Trim().StartsWith(keyToWrite + "=", StringComparison.OrdinalIgnoreCase))
                 {
-                    // write value for key
+                    // write value for key; only the first match is changed.
                     rawData[idx] = keyToWrite + "=" + valueToWrite;
-                    // StartsWith matches by prefix, so key "Down" would overwrite a "Download="
-                    // line; only the first match is changed.
+                    keyWritten = true;
                     break;
                 }
+            }
+
+            // A new key goes to the first blank line or the end of its section; a missing section
+            // is appended to the file.
+            if (!keyWritten)
+            {
+                if (insertIndex < 0 && !sectionName.Equals(sectionToWrite, StringComparison.OrdinalIgnoreCase))
+                {
+                    rawData.Add("[" + sectionToWrite + "]");
+                }
+                rawData.Insert(insertIndex < 0 ? rawData.Count : insertIndex, keyToWrite + "=" + valueToWrite);
             }
 
             try
             {
                 // The whole file is rewritten even when no line changed.
-                File.WriteAllLines(ldcFile, rawData);
+                File.WriteAllLines(ldcFile, rawData, Encoding.GetEncoding("iso-8859-1"));
             }
             catch (Exception exc)
             {

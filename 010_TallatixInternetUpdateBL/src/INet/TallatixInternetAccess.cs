@@ -35,9 +35,9 @@ namespace Tallatix.InternetUpdate.BL.INet
 			try
 			{
 				var directory = Path.GetDirectoryName(fileName);
-				// Path.GetDirectoryName returns null for a root or bare name, and Directory.Exists
-				// then returns false.
-				if (!Directory.Exists(directory))
+				// Path.GetDirectoryName returns an empty string for a bare name and null for a root;
+				// then there is no folder to create.
+				if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
 				{
 					Directory.CreateDirectory(directory);
 				}
