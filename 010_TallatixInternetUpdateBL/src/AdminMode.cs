@@ -43,9 +43,7 @@ namespace Tallatix.InternetUpdate.BL
             }
             catch (Exception ex)
             {
-                // The exception message is passed as a format argument, so it does not appear in
-                // the logged text.
-                Logger.Info("Beim Lesen der Settings.xml ist ein Fehler aufgetreten.", ex.Message);
+                Logger.Info("Beim Lesen der Settings.xml ist ein Fehler aufgetreten. {0}", ex.Message);
             }
             Logger.Info("AdminMode = false");
             return false;

@@ -218,6 +218,7 @@ public class DownloadManager : IDownloadManager
         }
             
         var exePath = (string) lisaRegistry.GetValue("exe");
+        lisaRegistry.Dispose();
         if (string.IsNullOrEmpty(exePath))
         {
             var msg = string.Format(CultureInfo.CurrentCulture, "Der Registry-Key 'HKLM\\{0}' hat keinen Wert '{1}'", strRegPath, "exe");

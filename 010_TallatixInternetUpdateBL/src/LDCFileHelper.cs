@@ -27,16 +27,19 @@ namespace Tallatix.InternetUpdate.BL
                 foreach (var line in File.ReadLines(lpFileName, Encoding.GetEncoding("iso-8859-1")))
                 {
                     var entryString = line.Trim();
-                    // check for empty lines after the searched entry
-                    if (String.IsNullOrEmpty(entryString) || entryString.StartsWith(";"))
+                    // comment lines are skipped
+                    if (entryString.StartsWith(";"))
+                    {
+                        continue;
+                    }
+                    // check for empty lines or the next section after the searched entry
+                    if (String.IsNullOrEmpty(entryString) || (inSection && entryString.StartsWith("[") && entryString.EndsWith("]")))
                     {
                         if (!inSection) { continue; }
                         LogManager.GetCurrentClassLogger().Debug("The key '" + lpKeyName + "' was not found in section '" + lpAppName + "'.");
                         break;
                     }
-                    // Section and key names are compared case-insensitively. Once inSection is set
-                    // it is never cleared, so a later section's keys can still match when no blank
-                    // line separates the sections.
+                    // Section and key names are compared case-insensitively.
                     if (entryString.Equals("[" + lpAppName + "]", StringComparison.OrdinalIgnoreCase))
                     {
                         inSection = true;
@@ -100,9 +103,10 @@ namespace Tallatix.InternetUpdate.BL
             string lpFileName)
         {
             var retVal = false;
+            string storagePath = null;
             try
             {
-                var storagePath = Path.GetTempFileName();
+                storagePath = Path.GetTempFileName();
                 var lines = new List<string>();
 
                 var inSection = false;
@@ -134,8 +138,8 @@ namespace Tallatix.InternetUpdate.BL
                             continue;
                         }
 
-                        // get to the next empty line
-                        if ((!contentWritten) && string.IsNullOrEmpty(line))
+                        // get to the next empty line or the next section
+                        if ((!contentWritten) && (string.IsNullOrEmpty(line) || (entryString.StartsWith("[") && entryString.EndsWith("]"))))
                         {
                             lines.Add(lpKeyName + "=" + lpString);
                             contentWritten = true;
@@ -172,6 +176,10 @@ namespace Tallatix.InternetUpdate.BL
             catch (Exception e)
             {
                 LogManager.GetCurrentClassLogger().Warn(e, "WritePrivateProfileString failed. Exception: '" + e.Message + "'");
+                if (storagePath != null)
+                {
+                    File.Delete(storagePath);
+                }
             }
             return retVal;
         }

@@ -447,6 +447,13 @@ namespace Tallatix.InternetUpdate.BL
                 string protocollMessage = "Update Name:'" + item.Name + "' Prozesse: " + "WaitForExit='" + item.WaitForExit + "' ";
                 Error.ShowErrorMessage(ErrorCode.StartInstallationAfterProcessesTerminated, blockMessageToUser, protocollMessage);
             }
+            finally
+            {
+                foreach (Process process in processList)
+                {
+                    process.Dispose();
+                }
+            }
         }
 
         /// <summary>

@@ -1003,6 +1003,7 @@ namespace Tallatix.InternetUpdate.BL
 
                                             number = (int)Redistribute._RDM_Default;
                                         }
+                                        updateInformation.Redistribute = (Redistribute)number;
                                         break;
                                     case "mygroup":
                                         updateInformation.MyGroup = value;

@@ -41,10 +41,12 @@ namespace Tallatix.InternetUpdate.BL.ErrorHandling
 		public static void ShowErrorMessage(
 			IWin32Window parent, ErrorCode code, string strUserMessage, string strDetails)
 		{
-			var msg = new ErrorMessage { UserError = strUserMessage };
-			msg.SetErrorInfo(code, strDetails);
+			using (var msg = new ErrorMessage { UserError = strUserMessage })
+			{
+				msg.SetErrorInfo(code, strDetails);
 
-			msg.ShowError(parent);
+				msg.ShowError(parent);
+			}
 		}
 
 		/// <summary>
@@ -68,7 +70,7 @@ namespace Tallatix.InternetUpdate.BL.ErrorHandling
 		{
 			try
 			{
-				LogManager.GetCurrentClassLogger().Error("Fehlertyp:" + ex.GetType().Name + ":" + message + "\\r\\n" + ex.StackTrace);
+				LogManager.GetCurrentClassLogger().Error("Fehlertyp:" + ex.GetType().Name + ":" + message + "\r\n" + ex.StackTrace);
 			}
 			catch { }
 		}

@@ -360,16 +360,19 @@ namespace Tallatix.InternetUpdate.BL.Feedback
                         // Runs for each validation event, errors included.
                         Logger.Info("lisafeedback successfully validated.");
                     }));
-
-                // The temp schema is removed only when validation did not throw.
+            }
+            catch (Exception e)
+            {
+                Logger.Fatal("lisafeedback could not be validated with {0}: {1}", xsdPath, e.Message);
+            }
+            finally
+            {
+                // The temp schema is removed also when validation threw.
                 if (_xsdToValidateLisaFeedbackIsTempFile)
                 {
                     File.Delete(xsdPath);
                     _xsdToValidateLisaFeedback = String.Empty;
                 }
-            }
-            catch (Exception)
-            {
             }
         }
 

@@ -268,8 +268,8 @@ namespace Tallatix.InternetUpdate.BL.INet
                 else
                 {
                     DateTime lsc = DateTime.Now;
-                    ConfigManager.Instance.SetLastSuccessfulCheckDate(lsc);
                     CheckForBlocksAndAnglesAndUpdates(_downloadManager, _feedManager, _forcedCheck);
+                    ConfigManager.Instance.SetLastSuccessfulCheckDate(lsc);
                 }
 
 				OnConnectionStateChanged(new ConnectionStateChangedEventArgs(newState));
