@@ -218,6 +218,7 @@ public class DownloadManager : IDownloadManager
         }
             
         var exePath = (string) lisaRegistry.GetValue("exe");
+        lisaRegistry.Dispose();
         if (string.IsNullOrEmpty(exePath))
         {
             var msg = string.Format(CultureInfo.CurrentCulture, "Der Registry-Key 'HKLM\\{0}' hat keinen Wert '{1}'", strRegPath, "exe");
@@ -1226,6 +1227,7 @@ public class DownloadManager : IDownloadManager
             else
             {
                 Logger.Error("IInstallationServiceClient method fails to start asynchronously the download for " + item.Name);
+                OnDownloadError(new DownloadErrorEventArgs(item, "Der Download von '" + item.Name + "' war nicht erfolgreich."));
             }
         }
         catch (InstallServiceClientException ex)
