@@ -248,8 +248,11 @@ namespace Lannetra.Components.Telemetry
    bool hasDomainName = !string.IsNullOrEmpty(GetDomainName());
    // Looking up the domain controller is a network lookup. Any failure counts as having no domain
    // controller.
-   bool hasDomainController =
-       !string.IsNullOrEmpty(GetDomainController()?.Name);
+   bool hasDomainController;
+   using (var domainController = GetDomainController())
+   {
+    hasDomainController = !string.IsNullOrEmpty(domainController?.Name);
+   }
 
    return new List<Field>
    {
@@ -457,8 +460,8 @@ namespace Lannetra.Components.Telemetry
 
    telemetry.AddRecord(new Record("Global.Network.Adapters", adapterFields));
 
-   // With no adapters at all, All returns true, so IsIPv6Only is reported as 1.
-   var isOnlyIpv6 = adapters.All(adapter => adapter.Item3 && !adapter.Item2);
+   // With no adapters at all, IsIPv6Only is reported as 0.
+   var isOnlyIpv6 = adapters.Any() && adapters.All(adapter => adapter.Item3 && !adapter.Item2);
    telemetry.AddRecord(new Record("Global.Network.OverallAdapters",
                                   new Field("IsIPv6Only", isOnlyIpv6 ? 1 : 0, AggregationType.Last)));
 
@@ -489,7 +492,10 @@ namespace Lannetra.Components.Telemetry
   {
    try
    {
-    return System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain().FindDomainController();
+    using (var domain = System.DirectoryServices.ActiveDirectory.Domain.GetCurrentDomain())
+    {
+     return domain.FindDomainController();
+    }
    }
    catch
    {

@@ -41,9 +41,8 @@ namespace LisaRunner
             ConfigManager.Instance.BrandLess = false;
             ConfigManager.Instance.ProductUpdateMode = true;
             string lxInstalliert = "";
-            // Both switches count toward the two-argument minimum, yet the loop only requires the
-            // install path, so /Brandless must still be passed to get past this check.
-            if (args == null || args.Length < 2)
+            // Only the install path is required; /Brandless is optional.
+            if (args == null || args.Length < 1)
                 throw new ArgumentException("some Parameters are missing");
             // A repeated install switch overwrites the earlier one; the last path wins.
             foreach (string param in args)

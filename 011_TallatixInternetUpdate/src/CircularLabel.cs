@@ -13,13 +13,15 @@ namespace Tallatix.InternetUpdate
     {
       TextAlign = ContentAlignment.MiddleCenter;
       Graphics g = e.Graphics;
-      Pen p = new Pen(BackColor);
-      SolidBrush b = new SolidBrush(_circleBackColor);
-      g.SmoothingMode = SmoothingMode.HighQuality;
-      // Both diameters use Height, so the circle ignores width; minus one keeps the edge inside
-      // the client area.
-      g.FillEllipse(b, new Rectangle(0, 0, ClientSize.Height - 1, ClientSize.Height - 1));
-      g.DrawEllipse(p, 0, 0, ClientSize.Height - 1, ClientSize.Height - 1);
+      using (Pen p = new Pen(BackColor))
+      using (SolidBrush b = new SolidBrush(_circleBackColor))
+      {
+        g.SmoothingMode = SmoothingMode.HighQuality;
+        // Both diameters use Height, so the circle ignores width; minus one keeps the edge inside
+        // the client area.
+        g.FillEllipse(b, new Rectangle(0, 0, ClientSize.Height - 1, ClientSize.Height - 1));
+        g.DrawEllipse(p, 0, 0, ClientSize.Height - 1, ClientSize.Height - 1);
+      }
       // Runs after the fill so the text draws over the circle.
       base.OnPaint(e);
     }

@@ -40,8 +40,8 @@ namespace Tallatix.InternetUpdate
 
         private void SetMarqueeTimer()
         {
-            // The timer runs for the life of the control, every 25 ms, even while the bar does not
-            // animate; each tick only resets the counter.
+            // The timer runs for the life of the control (stopped in Dispose), every 25 ms, even
+            // while the bar does not animate; each tick only resets the counter.
             _marqueeTimer = new Timer { Interval = 25 };
             _marqueeTimer.Tick += (sender, args) => UpdateMarquee();
             _marqueeTimer.Start();
@@ -66,6 +66,15 @@ namespace Tallatix.InternetUpdate
             {
                 MarqueeValue = 0;
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _marqueeTimer.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         protected override void OnPaint(PaintEventArgs e)

@@ -273,7 +273,7 @@ namespace Tallatix.InternetUpdate
                                 System.Windows.Forms.MessageBox.Show(
                                     "Beim Zugriff auf die Konfigurationsdatei ist der folgende Fehler aufgetreten:\r\n"
                                     + ice.Message,
-                                    ConfigManager.Instance.LISA,
+                                    AppConfigValues.InfoServiceName,
                                     System.Windows.Forms.MessageBoxButtons.OK,
                                     System.Windows.Forms.MessageBoxIcon.Error);
                             }

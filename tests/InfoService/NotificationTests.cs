@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Tallatix.InternetUpdate;
@@ -42,8 +43,22 @@ namespace Tests.InfoService
             Assert.True(thread.Join(TimeSpan.FromSeconds(30)));
             Assert.Null(error);
         }
+
+        [Fact]
+        public void ProgressNotificationDisposed_StopsTheMarqueeTimerOfItsProgressBar()
+        {
+            // a notification of its own, since the Info Service's instance is kept for the whole run
+            var notification = (Form)Activator.CreateInstance(typeof(InstallationProgressNotification), true);
+            var bar = notification.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<ProgressBar>().Single();
+            var timer = (System.Windows.Forms.Timer)bar.GetType().GetField("_marqueeTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
+            Assert.True(timer.Enabled);
+
+            notification.Dispose();
+
+            Assert.False(timer.Enabled);
+        }
     }
-    /// <summary>The installation-progress notification of the Info Service, with the sample installation of the update search.</summary>
+    /// <summary>The installation notifications of the Info Service, with the sample installation of the update search.</summary>
     [Collection("UpdateBL")]
     public class ProgressNotificationTests
     {
@@ -106,6 +121,38 @@ namespace Tests.InfoService
             Assert.Null(error);
             Assert.Equal("Tallatix Demo Dienst 2.0", description);
             Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_INSTALLED, service.State);
+        }
+
+        [Fact]
+        public void PopupShowNowButton_OpensTheUpdateWindow()
+        {
+            bool opened = false;
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    ConfigManager.Instance.LastPopupDate = DateTime.Today.AddDays(-1);
+                    using (var coreForm = new CoreForm(true))
+                    {
+                        new EventManager(coreForm).ShowPopup(coreForm.PopupTitle, "Bitte schließen Sie 'lx.exe'", "jetzt anzeigen", MainForm.Page.PageUpdate);
+                        var popup = Application.OpenForms.OfType<ButtonNotification>().Single();
+                        popup.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<Button>().Single(b => b.Text == "jetzt anzeigen").PerformClick();
+                        opened = coreForm.IsUpdateFormVisible();
+                        foreach (var form in Application.OpenForms.OfType<UpdateForm>().ToList())
+                            form.Close();
+                    }
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(1)));
+            Assert.Null(error);
+            Assert.True(opened);
         }
     }
 }

@@ -83,6 +83,15 @@ namespace Tests.LisaRunner
         }
 
         [Fact]
+        public void StartedWithOnlyTheInstallSwitchOpensTheUpdateWindowWithBranding()
+        {
+            var (title, _) = RunMain("/LxInstalliert=" + Program("demo"));
+
+            Assert.EndsWith(" - Updates", title);
+            Assert.False(ConfigManager.Instance.BrandLess);
+        }
+
+        [Fact]
         public void MissingInstallSwitchOrUnknownProgramEndInTheErrorMessage()
         {
             Assert.Equal(("Info Service - Fehler", "lxInstalliert invalid"), RunMain("/Brandless", "/Unbekannt"));
