@@ -142,6 +142,9 @@ namespace Tests.InfoService
                         foreach (var form in Application.OpenForms.OfType<UpdateForm>().ToList())
                             form.Close();
                     }
+                    // the progress notification made with this thread's window ends with it; a later window makes its own
+                    InstallationProgressNotification.Instance.Dispose();
+                    typeof(InstallationProgressNotification).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 }
                 catch (Exception e)
                 {
