@@ -17,21 +17,30 @@ namespace Tests.InfoService
         [Fact]
         public void PopupCheckbox_SwitchesTheShutdownTheInstallationReads()
         {
+            OnUiThread(() =>
+            {
+                using (var popup = new ButtonNotification(new ButtonNotification.ButtonDefinition("OK", (s, e) => { })))
+                {
+                    popup.Show();
+                    var checkbox = popup.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<CheckBox>().Single();
+                    checkbox.CheckState = CheckState.Checked; // as a click does
+                    Assert.True(ConfigManager.Instance.ShutdownOnComplete);
+                    checkbox.CheckState = CheckState.Unchecked;
+                    Assert.False(ConfigManager.Instance.ShutdownOnComplete);
+                    popup.Close();
+                }
+            }, TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>Runs the body on a UI thread of its own (STA), as the Info Service's windows run, and fails with its failure.</summary>
+        internal static void OnUiThread(Action body, TimeSpan timeout)
+        {
             Exception error = null;
             var thread = new Thread(() =>
             {
                 try
                 {
-                    using (var popup = new ButtonNotification(new ButtonNotification.ButtonDefinition("OK", (s, e) => { })))
-                    {
-                        popup.Show();
-                        var checkbox = popup.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<CheckBox>().Single();
-                        checkbox.CheckState = CheckState.Checked; // as a click does
-                        Assert.True(ConfigManager.Instance.ShutdownOnComplete);
-                        checkbox.CheckState = CheckState.Unchecked;
-                        Assert.False(ConfigManager.Instance.ShutdownOnComplete);
-                        popup.Close();
-                    }
+                    body();
                 }
                 catch (Exception e)
                 {
@@ -40,7 +49,7 @@ namespace Tests.InfoService
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromSeconds(30)));
+            Assert.True(thread.Join(timeout));
             Assert.Null(error);
         }
 
@@ -85,8 +94,7 @@ namespace Tests.InfoService
             bool hidden = false;
             // the installation waits at its start until the notification is shown (10 s at most)
             InstallationStartedHandler hold = (s, e) => shown.Wait(10000);
-            Exception error = null;
-            var thread = new Thread(() =>
+            NotificationTests.OnUiThread(() =>
             {
                 try
                 {
@@ -106,19 +114,11 @@ namespace Tests.InfoService
                         notification.Dispose();
                     }
                 }
-                catch (Exception e)
-                {
-                    error = e;
-                }
                 finally
                 {
                     manager.InstallationManager.InstallationStarted -= hold;
                 }
-            }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromMinutes(1)));
-            Assert.Null(error);
+            }, TimeSpan.FromMinutes(1));
             Assert.Equal("Tallatix Demo Dienst 2.0", description);
             Assert.Equal(DOWNLOAD_ITEM_STATE.STATE_INSTALLED, service.State);
         }
@@ -127,34 +127,22 @@ namespace Tests.InfoService
         public void PopupShowNowButton_OpensTheUpdateWindow()
         {
             bool opened = false;
-            Exception error = null;
-            var thread = new Thread(() =>
+            NotificationTests.OnUiThread(() =>
             {
-                try
+                ConfigManager.Instance.LastPopupDate = DateTime.Today.AddDays(-1);
+                using (var coreForm = new CoreForm(true))
                 {
-                    ConfigManager.Instance.LastPopupDate = DateTime.Today.AddDays(-1);
-                    using (var coreForm = new CoreForm(true))
-                    {
-                        new EventManager(coreForm).ShowPopup(coreForm.PopupTitle, "Bitte schließen Sie 'lx.exe'", "jetzt anzeigen", MainForm.Page.PageUpdate);
-                        var popup = Application.OpenForms.OfType<ButtonNotification>().Single();
-                        popup.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<Button>().Single(b => b.Text == "jetzt anzeigen").PerformClick();
-                        opened = coreForm.IsUpdateFormVisible();
-                        foreach (var form in Application.OpenForms.OfType<UpdateForm>().ToList())
-                            form.Close();
-                    }
-                    // the progress notification made with this thread's window ends with it; a later window makes its own
-                    InstallationProgressNotification.Instance.Dispose();
-                    typeof(InstallationProgressNotification).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                    new EventManager(coreForm).ShowPopup(coreForm.PopupTitle, "Bitte schließen Sie 'lx.exe'", "jetzt anzeigen", MainForm.Page.PageUpdate);
+                    var popup = Application.OpenForms.OfType<ButtonNotification>().Single();
+                    popup.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<Button>().Single(b => b.Text == "jetzt anzeigen").PerformClick();
+                    opened = coreForm.IsUpdateFormVisible();
+                    foreach (var form in Application.OpenForms.OfType<UpdateForm>().ToList())
+                        form.Close();
                 }
-                catch (Exception e)
-                {
-                    error = e;
-                }
-            }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromMinutes(1)));
-            Assert.Null(error);
+                // the progress notification made with this thread's window ends with it; a later window makes its own
+                InstallationProgressNotification.Instance.Dispose();
+                typeof(InstallationProgressNotification).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }, TimeSpan.FromMinutes(1));
             Assert.True(opened);
         }
     }
