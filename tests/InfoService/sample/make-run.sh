@@ -9,7 +9,7 @@
 #   RUN/telemetry/  the telemetry folder (HKCU Software\Lannetra\Telemetry\Folder)
 #   registry (HKLM under $MONO_REGISTRY_PATH, HKCU under $HOME): feed folder and destinations, the
 #   Update Manager's installation (exe), telemetry folder and consent
-# Build first: dotnet build 011_TallatixInternetUpdate/MileRo.csproj; dotnet build 009_LisaRunner/LisaRunner.csproj; dotnet build stubs/TelemetryUploader/TelemetryUploader.csproj
+# Build first: dotnet build Tallatix.InternetUpdate/MileRo.csproj; dotnet build LisaRunner/LisaRunner.csproj; dotnet build stubs/TelemetryUploader/TelemetryUploader.csproj
 # Usage: make-run.sh RUN PORT   then: python3 -m http.server --bind 127.0.0.1 PORT -d RUN/sample/server
 set -euo pipefail
 RUN=$(realpath -m "$1"); PORT=$2
@@ -19,7 +19,7 @@ HERE=$(cd "$(dirname "$0")" && pwd); REPO=$(cd "$HERE/../../.." && pwd)
 rm -rf "$RUN"; mkdir -p "$RUN"/{bin,feeds,news,kontexthilfe,telemetry,config}
 bash "$REPO/tests/UpdateBL/sample/make-sample.sh" "$RUN/sample" "$PORT" >/dev/null
 
-cp -r "$REPO/009_LisaRunner/bin/Debug/." "$REPO/011_TallatixInternetUpdate/bin/Debug/." "$RUN/bin/"
+cp -r "$REPO/LisaRunner/bin/Debug/." "$REPO/Tallatix.InternetUpdate/bin/Debug/." "$RUN/bin/"
 cp "$REPO/stubs/TelemetryUploader/bin/Debug/TelemetryUploader.exe" "$RUN/bin/"
 cat > "$RUN/bin/MileRo.exe.config" <<XML
 <?xml version="1.0" encoding="utf-8"?>
