@@ -28,8 +28,7 @@ public class ProductHelpCaller
 		// The product info provider must be set before HelpCaller runs; it is assigned only on the
 		// first call.
 		InitProductInfoProvider();
-		HelpCaller.HelpTargetLocationType locationType;
-		HelpCaller.HelpTargetLocation resultLocation = HelpCaller.Instance.ShowHelp(chmFilePath, target, isTargetHelpPage, out locationType);
+		HelpCaller.HelpTargetLocation resultLocation = HelpCaller.Instance.ShowHelp(chmFilePath, target, isTargetHelpPage, out HelpCaller.HelpTargetLocationType locationType);
 		// Counts as found only when the help file itself opened from local data; a help file
 		// reached online, or any other target, records false.
 		bool wasHelpFileFound = (resultLocation == HelpCaller.HelpTargetLocation.HelpFile) && (locationType == HelpCaller.HelpTargetLocationType.LocalData);
