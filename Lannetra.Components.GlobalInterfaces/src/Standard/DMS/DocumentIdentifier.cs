@@ -26,13 +26,13 @@ namespace Lannetra.Components.GlobalInterfaces.Standard.DMS
         {
             // A tab inside either part yields more than two fields and fails here, so values
             // containing tabs do not round-trip through ToString.
-            var text = documentIdentifierAsText.Split('\t');
-            if (text.Length != 2)
+            var parts = documentIdentifierAsText.Split('\t');
+            if (parts.Length != 2)
             {
                 throw new FormatException(documentIdentifierAsText);
             }
 
-            return new DocumentIdentifier(text[0], text[1]);
+            return new DocumentIdentifier(parts[0], parts[1]);
         }
 
 
@@ -44,20 +44,20 @@ namespace Lannetra.Components.GlobalInterfaces.Standard.DMS
                 && string.Equals(DocumentType, identifier.DocumentType);
         }
 
-        public static bool operator ==(DocumentIdentifier obj1, DocumentIdentifier obj2)
+        public static bool operator ==(DocumentIdentifier left, DocumentIdentifier right)
         {
             //Can't use '==' here, it will produce a recursion
-            if (ReferenceEquals(obj1, obj2)) return true;
+            if (ReferenceEquals(left, right)) return true;
             // Both-null already returned true above.
-            if (ReferenceEquals(obj1, null)) return false;
-            if (ReferenceEquals(obj2, null)) return false;
+            if (ReferenceEquals(left, null)) return false;
+            if (ReferenceEquals(right, null)) return false;
 
-            return obj1.Equals(obj2);
+            return left.Equals(right);
         }
 
-        public static bool operator !=(DocumentIdentifier obj1, DocumentIdentifier obj2)
+        public static bool operator !=(DocumentIdentifier left, DocumentIdentifier right)
         {
-            return !(obj1 == obj2);
+            return !(left == right);
         }
 
         public override int GetHashCode()
