@@ -47,24 +47,22 @@ namespace LisaRunner
             // A repeated install switch overwrites the earlier one; the last path wins.
             foreach (string param in args)
             {
-                string checkParam = param;
-                if (checkParam.ToLower().StartsWith("/brandless"))
+                if (param.ToLower().StartsWith("/brandless"))
                 {
                     ConfigManager.Instance.BrandLess = true;
                 }
-                else if (checkParam.ToLower().StartsWith("/lxinstalliert="))
+                else if (param.ToLower().StartsWith("/lxinstalliert="))
                 {
                     // Drops the 15 characters of "/lxinstalliert="; the match above ignores case,
                     // so the path keeps whatever case it had on the command line.
-                    checkParam = checkParam.Remove(0, 15); // entferne /lxInstalliert=
-                    lxInstalliert = checkParam;
+                    lxInstalliert = param.Remove(0, 15); // entferne /lxInstalliert=
                 }
             }
             if (string.IsNullOrEmpty(lxInstalliert))
             {
                 throw new ArgumentException("lxInstalliert invalid");
             }
-            lisaImp.GetUpdatesCountIntern(lxInstalliert, (IntPtr)0);
+            lisaImp.GetUpdatesCountIntern(lxInstalliert, IntPtr.Zero);
 
             UpdateForm form = new UpdateForm();
             form.Init();
