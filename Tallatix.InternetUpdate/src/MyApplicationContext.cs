@@ -140,7 +140,7 @@ namespace Tallatix.InternetUpdate
             {
                 // Disposing at the end of this block releases the mutex, so the first instance
                 // holds it for the whole of Application.Run.
-                using (SingleProgramInstance ispia = new SingleProgramInstance())
+                using (SingleProgramInstance singleInstance = new SingleProgramInstance())
                 {
                     bool bAutoStart = false, bRestart = false, bStop = false, bExit = false, NotificationAction = false;
 
@@ -180,7 +180,7 @@ namespace Tallatix.InternetUpdate
                     {
                         logger.Info("CreateMutex by : " + GetProcessDescr());
 
-                        ispia.CreateMutex();
+                        singleInstance.CreateMutex();
                     }
                     catch (Exception e)
                     {
@@ -199,7 +199,7 @@ namespace Tallatix.InternetUpdate
 
                     // Only the process that owns the mutex loads the configuration and runs the
                     // UI; the others only pass their arguments on.
-                    if (ispia.IsSingleInstance)
+                    if (singleInstance.IsSingleInstance)
                     {
                         #region first UpdateManager Process
                         // stop, therefore running instance done.
@@ -342,7 +342,7 @@ namespace Tallatix.InternetUpdate
                         logger.Info(CultureInfo.InvariantCulture, "RaiseOtherProcess will be called.");
                         // Brings the running instance to the foreground after the data has been
                         // sent; this process then leaves the using blocks and exits.
-                        ispia.RaiseOtherProcess();
+                        singleInstance.RaiseOtherProcess();
                         // shut down this application afterwards
                         #endregion
                     }
@@ -394,7 +394,7 @@ namespace Tallatix.InternetUpdate
             {
                 // Null means no context help file holds the telemetry item; telemetry then stays
                 // off.
-                var relevantTelemetryInfoXml = GetTelemetryHelpItemFromContextHelp(GetContextHelpDir());
+                var relevantTelemetryInfoXml = GetTelemetryHelpItemFromContextHelp(GetContextHelpDirs());
                 if (relevantTelemetryInfoXml == null)
                 {
                     logger.Info("Not starting telemetry since there's no context");
@@ -462,18 +462,18 @@ namespace Tallatix.InternetUpdate
         /// <summary>
         /// Extracts element <helpitem> with the <materialid> for telemetry
         /// </summary>
-        /// <param name="contextHelpDir"></param>
+        /// <param name="contextHelpDirs"></param>
         /// <returns>Relevant helpitem xml as string</returns>
-        static string GetTelemetryHelpItemFromContextHelp(HashSet<string> contextHelpDir)
+        static string GetTelemetryHelpItemFromContextHelp(HashSet<string> contextHelpDirs)
         {
             // Directories are searched in HashSet order, which is not defined; if several files
             // match, which one wins is arbitrary.
-            if (contextHelpDir == null)
-                throw new ArgumentNullException(nameof(contextHelpDir));
+            if (contextHelpDirs == null)
+                throw new ArgumentNullException(nameof(contextHelpDirs));
 
             string result = null;
 
-            foreach (var dir in contextHelpDir)
+            foreach (var dir in contextHelpDirs)
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(dir);
                 if (!directoryInfo.Exists)
@@ -526,21 +526,21 @@ namespace Tallatix.InternetUpdate
         /// Gets the directories of the context help files
         /// </summary>
         /// <returns></returns>
-        static HashSet<string> GetContextHelpDir()
+        static HashSet<string> GetContextHelpDirs()
         {
             // Loads the full feed list just to find the help directories; this is kept in the
             // static field _iFeedManager.
             _iFeedManager = FeedManager.Instance;
             _iFeedManager.LoadFeedList(null);
-            HashSet<string> filenames = new HashSet<string>();
+            HashSet<string> contextHelpDirs = new HashSet<string>();
             foreach (var item in _iFeedManager.FeedItems)
             {
-                filenames.Add(FeedManager.CheckUnzipFile(item));
+                contextHelpDirs.Add(FeedManager.CheckUnzipFile(item));
             }
             // Feeds whose unzip check returns an empty string would add an empty path, so that
             // entry is removed; a set is used so feeds sharing a directory are scanned once.
-            filenames.Remove(string.Empty);
-            return filenames;
+            contextHelpDirs.Remove(string.Empty);
+            return contextHelpDirs;
         }
         #endregion
 
@@ -599,7 +599,7 @@ namespace Tallatix.InternetUpdate
                     {
                         eventL.Source = "Application";
                         eventL.WriteEntry("Exception in UpdateManager: \n" + e?.ToString(),
-                            System.Diagnostics.EventLogEntryType.Warning, 101, (short)1);
+                            System.Diagnostics.EventLogEntryType.Warning, 101, 1);
                     }
                 }
                 catch (Exception) { } // falls eventviewer.modul nicht vorhanden is
@@ -624,11 +624,11 @@ namespace Tallatix.InternetUpdate
                 else
                 {
                     string sDetails = "";
-                    Exception loopThroughExceptions = e.GetBaseException();
+                    Exception baseException = e.GetBaseException();
                     // Adds the innermost cause only when it differs from the top exception, so the
                     // same text is not shown twice.
-                    if (loopThroughExceptions != e)
-                        sDetails = "\r\nDetails zur Fehlerursache:" + loopThroughExceptions.Message;
+                    if (baseException != e)
+                        sDetails = "\r\nDetails zur Fehlerursache:" + baseException.Message;
                     System.Windows.Forms.MessageBox.Show(string.Format(
                         "Der Infoservice kann nicht gestartet werden: \r\n{0}{1}\r\nSuchen Sie ggf. auf " + Tallatix.InternetUpdate.Properties.ResourcesEx.SupportLink + " nach dieser Fehlermeldung\r\n",
                         e.Message,
