@@ -12,7 +12,7 @@ namespace Tallatix.InternetUpdate
 	{
 		private static Logger _logger = LogManager.GetCurrentClassLogger();
 
-		private int _bOpenend;
+		private int _popupOpen;
 		private CoreForm _coreForm;
 		private IFeedManager _feedManager;
 
@@ -130,7 +130,7 @@ namespace Tallatix.InternetUpdate
 
 			// Only one pop-up may be open at a time. The flag is set here and cleared only in
 			// taskbarNotifier_Closed, so a second call returns while a pop-up is still showing.
-			if (Interlocked.Exchange(ref _bOpenend, 1) != 0)
+			if (Interlocked.Exchange(ref _popupOpen, 1) != 0)
 				return;
 
 			var okButton = new ButtonNotification.ButtonDefinition(
@@ -174,7 +174,7 @@ namespace Tallatix.InternetUpdate
 
 		private void taskbarNotifier_Closed(object sender, EventArgs e)
 		{
-			Interlocked.Exchange(ref _bOpenend, 0);
+			Interlocked.Exchange(ref _popupOpen, 0);
 		}
 	}
 }
