@@ -42,7 +42,7 @@ namespace Tallatix.InternetUpdate
 				paths = paths.Distinct().ToList();
 				foreach (var path in paths)
 				{
-					var configPath = @"" + path + "\\logging.config";
+					var configPath = path + "\\logging.config";
 					if (File.Exists(configPath))
 					{
 						LogManager.Configuration = new NLog.Config.XmlLoggingConfiguration(configPath);
@@ -52,12 +52,12 @@ namespace Tallatix.InternetUpdate
 				// No file was found. The warning goes to the NLog internal log and the Windows
 				// event log. SetupLogging then builds a default configuration in
 				// AssureLoggerIsInit.
-				var errorMsg = string.Join(", ", paths);
-				NLog.Common.InternalLogger.Warn("Logging config not found." + "Path: '" + errorMsg + "'");
+				var searchedPaths = string.Join(", ", paths);
+				NLog.Common.InternalLogger.Warn("Logging config not found." + "Path: '" + searchedPaths + "'");
 				using (var eventLog = new EventLog("Application"))
 				{
 					eventLog.Source = "Application";
-					eventLog.WriteEntry("logging config not found. Path: '" + errorMsg + "'", EventLogEntryType.Warning, 101, 1);
+					eventLog.WriteEntry("logging config not found. Path: '" + searchedPaths + "'", EventLogEntryType.Warning, 101, 1);
 				}
 			}
 			catch (Exception ex)
@@ -148,41 +148,41 @@ namespace Tallatix.InternetUpdate
 			// logger to both files.
 			if (!LogManager.Configuration.LoggingRules.Any(t => t.LoggerNamePattern.Equals("*")))
 			{
-				var rule5 = new NLog.Config.LoggingRule
+				var errorRule = new NLog.Config.LoggingRule
 				{
 					LoggerNamePattern = "*",
 					Targets = { feedbackFileTarget, fileTarget }
 				};
-				rule5.EnableLoggingForLevels(LogLevel.Error, LogLevel.Fatal);
+				errorRule.EnableLoggingForLevels(LogLevel.Error, LogLevel.Fatal);
 
-				LogManager.Configuration.LoggingRules.Add(rule5);
+				LogManager.Configuration.LoggingRules.Add(errorRule);
 			}
 
 			// Info and above from this application's namespace goes to the main log file.
 			if (!LogManager.Configuration.LoggingRules.Any(t => t.LoggerNamePattern.Equals("Tallatix.InternetUpdate.*")))
 			{
-				var rule = new NLog.Config.LoggingRule
+				var applicationRule = new NLog.Config.LoggingRule
 				{
 					LoggerNamePattern = "Tallatix.InternetUpdate.*",
 					Targets = { fileTarget }
 				};
-				rule.EnableLoggingForLevels(LogLevel.Info, LogLevel.Fatal);
+				applicationRule.EnableLoggingForLevels(LogLevel.Info, LogLevel.Fatal);
 
-				LogManager.Configuration.LoggingRules.Add(rule);
+				LogManager.Configuration.LoggingRules.Add(applicationRule);
 			}
 
 			// Messages written to the logger named "feedback" go to the split group, which fans
 			// them out to its member targets.
 			if (!LogManager.Configuration.LoggingRules.Any(t => t.LoggerNamePattern.Equals("feedback")))
 			{
-				var rule2 = new NLog.Config.LoggingRule
+				var feedbackRule = new NLog.Config.LoggingRule
 				{
 					LoggerNamePattern = "feedback",
 					Targets = { feedBackTarget }
 				};
-				rule2.EnableLoggingForLevels(LogLevel.Info, LogLevel.Fatal);
+				feedbackRule.EnableLoggingForLevels(LogLevel.Info, LogLevel.Fatal);
 
-				LogManager.Configuration.LoggingRules.Add(rule2);
+				LogManager.Configuration.LoggingRules.Add(feedbackRule);
 			}
 
 			// Applies the new rules to loggers that were created before this call, such as static
