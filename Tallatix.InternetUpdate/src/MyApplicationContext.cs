@@ -512,9 +512,8 @@ namespace Tallatix.InternetUpdate
                         }
                     }
 
-                    // Stops at the first matching file; the outer loop ends once result is set,
-                    // because each later directory contributes nothing new only if found is set
-                    // again; result keeps the first match in any case.
+                    // Stops at the first matching file of this directory; the outer loop goes on,
+                    // so a match in a later directory replaces result.
                     if (found)
                         break;
                 }
