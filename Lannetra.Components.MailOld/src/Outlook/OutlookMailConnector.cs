@@ -475,13 +475,12 @@ namespace Lannetra.Components.MailOld.Outlook
         public IMailItem ReadMailById(string identifier)
         {
             ValvavelLogger.Log(LogLevel.Info, "ReadMailById");
-            var id = (string) identifier;
-            if (string.IsNullOrEmpty(id))
+            if (string.IsNullOrEmpty(identifier))
             {
                 ValvavelLogger.Log(LogLevel.Warn, "A non string or empty identifier was used to request a outlook email.");
                 throw new ArgumentException(Interfaces.MailMessages.mailid_empty);
             }
-            item = _sessionNs.GetItemFromID(id) as MailItem;
+            item = _sessionNs.GetItemFromID(identifier) as MailItem;
             if (item != null)
             {
                 return ConvertMailItem();
@@ -788,9 +787,9 @@ namespace Lannetra.Components.MailOld.Outlook
         /// Release order runs from items to folders to the session to the application. Logoff
         /// precedes the release of the session.
         /// </summary>
-        protected virtual void Dispose(bool b)
+        protected virtual void Dispose(bool disposing)
         {
-            if (b)
+            if (disposing)
             {
                 if (item != null)
                 {
@@ -1029,14 +1028,14 @@ namespace Lannetra.Components.MailOld.Outlook
                 {
                     foreach (var to in mail.To)
                     {
-                        var recipient = (Recipient)mailitem.Recipients.Add(to.ToString());
+                        var recipient = mailitem.Recipients.Add(to.ToString());
                         recipient.Type = (int)OlMailRecipientType.olTo; //To has value = 1
                     }
                     if (mail.Cc != null)
                     {
                         foreach (var cc in mail.Cc)
                         {
-                            var recipient = (Recipient)mailitem.Recipients.Add(cc.ToString());
+                            var recipient = mailitem.Recipients.Add(cc.ToString());
                             recipient.Type = (int)OlMailRecipientType.olCC; //CC has value = 2
                         }
                     }
@@ -1044,7 +1043,7 @@ namespace Lannetra.Components.MailOld.Outlook
                     {
                         foreach (var bcc in mail.Bcc)
                         {
-                            var recipient = (Recipient)mailitem.Recipients.Add(bcc.ToString());
+                            var recipient = mailitem.Recipients.Add(bcc.ToString());
                             recipient.Type = (int)OlMailRecipientType.olBCC; //BCC has value = 3
                         }
                     }
@@ -1273,9 +1272,9 @@ namespace Lannetra.Components.MailOld.Outlook
                     File.WriteAllBytes(tempResource, HtmlMailHelper.ReadFully(resource.ContentStream));
                     // MAPI property tag for the attachment content id; setting it lets an HTML
                     // body reference the image through "cid:" links.
-                    const string HEADERNAME = @"http://schemas.microsoft.com/mapi/proptag/0x3712001E";
+                    const string PR_ATTACH_CONTENT_ID = @"http://schemas.microsoft.com/mapi/proptag/0x3712001E";
                     var olAttachment = mailItem.Attachments.Add(tempResource, OlAttachmentType.olEmbeddeditem, null, resource.ContentLink);
-                    olAttachment.PropertyAccessor.SetProperty(HEADERNAME, resource.ContentId);
+                    olAttachment.PropertyAccessor.SetProperty(PR_ATTACH_CONTENT_ID, resource.ContentId);
                     // The temp file must outlive Attachments.Add; it is deleted later by CleanUp
                     // on the MailToSend in the finally block of SendMailInternal.
                     mailToSend.AddFileToDelete(tempResource);
@@ -1345,10 +1344,10 @@ namespace Lannetra.Components.MailOld.Outlook
             {
                 foreach (MAPIFolder item in folder.Folders)
                 {
-                    var mAPIFolder = GetFoldersByName(name, item);
-                    if (mAPIFolder != null)
+                    var found = GetFoldersByName(name, item);
+                    if (found != null)
                     {
-                        return mAPIFolder;
+                        return found;
                     }
                 }
             }

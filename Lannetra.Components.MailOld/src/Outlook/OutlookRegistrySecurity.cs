@@ -12,9 +12,9 @@ namespace Lannetra.Components.MailOld.Outlook
     {
         private const string CortanaMapiHelperGuid = "{3BFADDE5-09ED-42AE-8190-2E68B650CFE6}";
 
-        private string _contanaMapiHelperName;
-        private bool _contanaCLSIDFound;
-        private bool _contanaInProcServer32Found;
+        private string _cortanaMapiHelperName;
+        private bool _cortanaCLSIDFound;
+        private bool _cortanaInProcServer32Found;
 
         public OutlookRegistrySecuritySetting Outlook14 { get; set; }
 
@@ -33,7 +33,7 @@ namespace Lannetra.Components.MailOld.Outlook
             CheckOffice14();
             CheckOffice15();
             CheckOffice16();
-            CheckContanaMAPI();
+            CheckCortanaMAPI();
         }
 
         private void CheckOffice16()
@@ -90,7 +90,7 @@ namespace Lannetra.Components.MailOld.Outlook
         /// The AppID key decides IsCortanaMapiHelperFound; the CLSID and InProcServer32 keys only
         /// add detail for ToString.
         /// </summary>
-        private void CheckContanaMAPI()
+        private void CheckCortanaMAPI()
         {
             RegistryKey appIdKey = Registry.ClassesRoot.OpenSubKey(@"AppID\" + CortanaMapiHelperGuid);
             if (appIdKey == null)
@@ -103,38 +103,38 @@ namespace Lannetra.Components.MailOld.Outlook
             object helperName = appIdKey.GetValue(null, null);
             if (helperName != null)
             {
-                _contanaMapiHelperName = helperName.ToString();
+                _cortanaMapiHelperName = helperName.ToString();
             }
 
             // InProcServer32 is only looked at when the CLSID key exists; otherwise its flag stays
             // false and ToString reports it as missing.
             if (Registry.ClassesRoot.OpenSubKey(@"CLSID\" + CortanaMapiHelperGuid) != null)
             {
-                _contanaCLSIDFound = true;
+                _cortanaCLSIDFound = true;
                 RegistryKey inProcServerKey = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + CortanaMapiHelperGuid + @"\InProcServer32");
-                _contanaInProcServer32Found = inProcServerKey != null;
+                _cortanaInProcServer32Found = inProcServerKey != null;
             }
             else
             {
-                _contanaCLSIDFound = false;
+                _cortanaCLSIDFound = false;
             }
         }
 
         public override string ToString()
         {
-            return string.Format("Office 14={0},Office 15={1},Office 16={2},CortanaMapiHelper={3}", Outlook14, Outlook15, Outlook16, GetContanaInfo());
+            return string.Format("Office 14={0},Office 15={1},Office 16={2},CortanaMapiHelper={3}", Outlook14, Outlook15, Outlook16, GetCortanaInfo());
         }
 
-        private string GetContanaInfo()
+        private string GetCortanaInfo()
         {
             // Both the AppID and CLSID keys are absent, so there is nothing more to describe.
-            if (!IsCortanaMapiHelperFound && !_contanaCLSIDFound)
+            if (!IsCortanaMapiHelperFound && !_cortanaCLSIDFound)
             {
                 return "not in registry";
             }
 
             StringBuilder info = new StringBuilder();
-            if (IsCortanaMapiHelperFound && _contanaCLSIDFound)
+            if (IsCortanaMapiHelperFound && _cortanaCLSIDFound)
             {
                 info.Append("AppID and CLSID found, ");
             }
@@ -147,11 +147,11 @@ namespace Lannetra.Components.MailOld.Outlook
                 info.Append("AppID but no CLSID found, ");
             }
 
-            info.Append(_contanaInProcServer32Found ? "InProcServer32 found, " : "InProcServer32 missing, ");
+            info.Append(_cortanaInProcServer32Found ? "InProcServer32 found, " : "InProcServer32 missing, ");
 
-            if (!string.IsNullOrEmpty(_contanaMapiHelperName))
+            if (!string.IsNullOrEmpty(_cortanaMapiHelperName))
             {
-                info.Append(_contanaMapiHelperName);
+                info.Append(_cortanaMapiHelperName);
             }
             else
             {
