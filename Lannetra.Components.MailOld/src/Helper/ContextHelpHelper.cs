@@ -26,7 +26,7 @@ namespace Lannetra.Components.MailOld.Helper
         public static bool HasHelpItem(string itemName)
         {
             bool bResult = false;
-            LxContextHelpManagerLib.LXContextHelpManager xhm;
+            LxContextHelpManagerLib.LXContextHelpManager helpManager;
             if (TestAppMode)
             {
                 bResult = false;
@@ -37,8 +37,8 @@ namespace Lannetra.Components.MailOld.Helper
                 {
                     // The help manager is a COM object created through its class; any failure,
                     // including a missing registration, is logged and read as "no item".
-                    xhm = new LxContextHelpManagerLib.LXContextHelpManagerClass();
-                    bResult = xhm.HasHelpItem(itemName) != 0;
+                    helpManager = new LxContextHelpManagerLib.LXContextHelpManagerClass();
+                    bResult = helpManager.HasHelpItem(itemName) != 0;
                 }
                 catch (Exception ex)
                 {
@@ -63,14 +63,14 @@ namespace Lannetra.Components.MailOld.Helper
             }
             else
             {
-                LxContextHelpManagerLib.LXContextHelpManager xhm = new LxContextHelpManagerLib.LXContextHelpManagerClass();
-                var pentry = xhm.GetHelpItemXml(dialogId, 0);
-                if (string.IsNullOrEmpty(pentry))
+                LxContextHelpManagerLib.LXContextHelpManager helpManager = new LxContextHelpManagerLib.LXContextHelpManagerClass();
+                var helpItemXml = helpManager.GetHelpItemXml(dialogId, 0);
+                if (string.IsNullOrEmpty(helpItemXml))
                 {
                     return null;
                 }
 
-                var xdoc = XDocument.Parse(pentry);
+                var xdoc = XDocument.Parse(helpItemXml);
                 // Only a direct child of the root with this name is read; a missing root or
                 // element gives null.
                 var element = xdoc.Root?.Element(elementName);

@@ -32,7 +32,7 @@ namespace Lannetra.Components.MailOld.Helper
             // hashes.
             foreach (byte b in GetHash(inputString + Salt))
             {
-                sb = sb.Append(b.ToString("X2"));
+                sb.Append(b.ToString("X2"));
             }
 
             return sb.ToString();

@@ -9,7 +9,7 @@ namespace Lannetra.Components.MailOld.Helper
 {
     public class MailAccountRegistrySaver : IMailAccountSaver
     {
-        private readonly RegistryKey _path;
+        private readonly RegistryKey _accountsKey;
 
         /// <summary>
         /// Creates IMailAccount save instance
@@ -20,11 +20,11 @@ namespace Lannetra.Components.MailOld.Helper
         {
             // Creates the keys when they are missing; with a subfolder, accounts are kept separate
             // under that subkey.
-            _path = path.CreateSubKey("MailAccounts");
+            _accountsKey = path.CreateSubKey("MailAccounts");
 
             if (!string.IsNullOrEmpty(subfolder))
             {
-                _path = _path?.CreateSubKey(subfolder);
+                _accountsKey = _accountsKey?.CreateSubKey(subfolder);
             }
         }
 
@@ -37,7 +37,7 @@ namespace Lannetra.Components.MailOld.Helper
         {
             var allAccounts = new List<MailAccount>();
 
-            var accountNames = _path.GetSubKeyNames();
+            var accountNames = _accountsKey.GetSubKeyNames();
             foreach (string keyName in accountNames)
             {
                 MailAccount account = GetMailAccount(keyName, passwordSaver);
@@ -51,7 +51,7 @@ namespace Lannetra.Components.MailOld.Helper
         {
             List<MailAccount> allAccounts = new List<MailAccount>();
 
-            var accountNames = _path.GetSubKeyNames();
+            var accountNames = _accountsKey.GetSubKeyNames();
             foreach (string keyName in accountNames)
             {
                 var account = GetMailAccountWithoutPassword(keyName);
@@ -83,7 +83,7 @@ namespace Lannetra.Components.MailOld.Helper
 
         public MailAccount GetMailAccountWithoutPassword(string mailAddress)
         {
-            var accountNames = _path.GetSubKeyNames();
+            var accountNames = _accountsKey.GetSubKeyNames();
             foreach (string keyName in accountNames)
             {
                 // Subkey names are the mail addresses; this match is case-sensitive, while the
@@ -92,8 +92,8 @@ namespace Lannetra.Components.MailOld.Helper
                 {
                     // The default is one value on the parent key, so only one account can be
                     // marked default at a time.
-                    var saveDefaultAddress = (string)_path.GetValue("DefaultMailAccount");
-                    RegistryKey account = _path.OpenSubKey(keyName);
+                    var saveDefaultAddress = (string)_accountsKey.GetValue("DefaultMailAccount");
+                    RegistryKey account = _accountsKey.OpenSubKey(keyName);
 
                     return new MailAccount
                     {
@@ -110,7 +110,7 @@ namespace Lannetra.Components.MailOld.Helper
                 }
             }
 
-            throw new MailException(string.Format(MailMessages.mailaccount_load_failed, _path));
+            throw new MailException(string.Format(MailMessages.mailaccount_load_failed, _accountsKey));
         }
 
         public bool SaveMailAccount(MailAccount account)
@@ -120,10 +120,10 @@ namespace Lannetra.Components.MailOld.Helper
                 // Saving with IsDefault false does not clear an existing default entry.
                 if (account.IsDefault)
                 {
-                    _path.SetValue("DefaultMailAccount", account.MailAddress);
+                    _accountsKey.SetValue("DefaultMailAccount", account.MailAddress);
                 }
 
-                var key = _path.CreateSubKey(account.MailAddress);
+                var key = _accountsKey.CreateSubKey(account.MailAddress);
 
                 key?.SetValue("Alias", account.Alias);
                 key?.SetValue("UserName", account.UserName);
@@ -149,13 +149,13 @@ namespace Lannetra.Components.MailOld.Helper
         /// <returns>true, if delete was successfull</returns>
         public bool DeleteMailAccount(string mailAddress)
         {
-            var accountNames = _path.GetSubKeyNames();
+            var accountNames = _accountsKey.GetSubKeyNames();
             foreach (string keyName in accountNames)
             {
                 if (keyName == mailAddress)
                 {
                     // DeleteSubKey throws if the account key has subkeys of its own.
-                    _path.DeleteSubKey(keyName);
+                    _accountsKey.DeleteSubKey(keyName);
                     return true;
                 }
             }
