@@ -528,16 +528,16 @@ namespace Lannetra.Components.MailOld
             Log(LogLevel.Debug, "Use OutlookMailConnector");
             try
             {
-                var conMap = new OutlookMailConnector(profile);
+                var outlookConnector = new OutlookMailConnector(profile);
                 // A connector without an account is disposed, and null is returned so that
                 // OpenOutlook marks Outlook as unconfigured.
-                if (conMap.AccountExists)
+                if (outlookConnector.AccountExists)
                 {
                     SetTelemetryInfo("Microsoft Outlook");
-                    return conMap;
+                    return outlookConnector;
                 }
 
-                conMap.Dispose();
+                outlookConnector.Dispose();
             }
             catch (Exception ex)
             {
@@ -567,10 +567,10 @@ namespace Lannetra.Components.MailOld
 
         private bool ShowFallbackToGraphCommunication()
         {
-            var obj = new FallbackToGraphCommunicationWindow();
-            obj.ShowDialog();
+            var window = new FallbackToGraphCommunicationWindow();
+            window.ShowDialog();
             // A null dialog result counts as declined.
-            return obj.DialogResult.GetValueOrDefault();
+            return window.DialogResult.GetValueOrDefault();
         }
         #endregion 
 

@@ -261,15 +261,15 @@ namespace Lannetra.Components.MailOld.Export
 			return mainWindowHandle == IntPtr.Zero ? null : Control.FromHandle(mainWindowHandle);
 		}
 
-		private static string AskForExportPathInternal(IWin32Window c = null)
+		private static string AskForExportPathInternal(IWin32Window owner = null)
 		{
 			using (var dialog = new FolderBrowserDialog())
 			{
 				// A cancelled dialog or a blank selection both yield null, which GetExportPath
 				// treats as no path.
-				if ((c == null
+				if ((owner == null
 					? dialog.ShowDialog()
-					: dialog.ShowDialog(c)) == DialogResult.OK
+					: dialog.ShowDialog(owner)) == DialogResult.OK
 					&& !string.IsNullOrWhiteSpace(dialog.SelectedPath))
 				{
 					Log.Debug("Selected export path={0}", dialog.SelectedPath);

@@ -15,7 +15,7 @@ namespace Lannetra.Components.MailOld.UserInterface.ViewModel
     using Smtp;
 
     /// <summary>
-    /// The view model for the frmSMTPMailKit.xaml
+    /// The view model for the MailConfigDialog.xaml
     /// </summary>
     // ReSharper disable once UnusedType.Global
     public class MailAccountViewModel : BaseNotifyPropertyChanged
@@ -111,15 +111,15 @@ namespace Lannetra.Components.MailOld.UserInterface.ViewModel
         private void SaveListAndClose(Window window)
         {
             // The provider is optional; an account without one is not taken for a Google account.
-            var googleMailsAccount = this.MailAccounts.Where(acc => acc.Provider != null && Regex.Match(acc.Provider, "g(oogle)?mail", RegexOptions.IgnoreCase).Success).ToList();
+            var googleMailAccounts = this.MailAccounts.Where(acc => acc.Provider != null && Regex.Match(acc.Provider, "g(oogle)?mail", RegexOptions.IgnoreCase).Success).ToList();
             // Saving is all or nothing: any Google account blocks the whole list, not just that
             // entry.
-            if (googleMailsAccount.Any())
+            if (googleMailAccounts.Any())
             {
                 MessageBox.Show(
                     "E-Mail-Adressen von Googlemail werden über SMTP nicht unterstützt. \r\n"
                     + "Folgende E-Mail-Adressen werden nicht gespeichert:\r\n\r\n"
-                    + string.Join("\n", googleMailsAccount.Select(mail => mail.MailAddress))
+                    + string.Join("\n", googleMailAccounts.Select(mail => mail.MailAddress))
                     + "\r\n\r\nÄndern Sie die angegebenen Adressen und klicken Sie erneut auf Speichern.",
                     "Warnung", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -189,10 +189,7 @@ namespace Lannetra.Components.MailOld.UserInterface.ViewModel
             {
                 var message = "Die benötigten Einstellungen für den Provider " + this.SelectedItem.Provider +
                               " konnten nicht ermittelt werden. \nBitte geben Sie diese unten selbst ein.";
-                const string Title = "Fehler";
-                const MessageBoxButton button = MessageBoxButton.OK;
-                const MessageBoxImage icon = MessageBoxImage.Error;
-                MessageBox.Show(message, Title, button, icon);
+                MessageBox.Show(message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -207,18 +204,18 @@ namespace Lannetra.Components.MailOld.UserInterface.ViewModel
                 // warning.
                 if (this._selectedItem != null)
                 {
-                    this._selectedItem.PropertyChanged -= this.OnSelectedItemOnPropertyChanged;
+                    this._selectedItem.PropertyChanged -= this.OnSelectedItemPropertyChanged;
                 }
 
                 this.SetProperty(ref this._selectedItem, value);
                 if (this._selectedItem != null)
                 {
-                    this._selectedItem.PropertyChanged += this.OnSelectedItemOnPropertyChanged;
+                    this._selectedItem.PropertyChanged += this.OnSelectedItemPropertyChanged;
                 }
             }
         }
 
-        private void OnSelectedItemOnPropertyChanged(object/*not used*/ sender, PropertyChangedEventArgs args)
+        private void OnSelectedItemPropertyChanged(object/*not used*/ sender, PropertyChangedEventArgs args)
         {
             // Warns only when OAuth2 is switched on, not when it is switched off.
             if (args.PropertyName == nameof(MailAccount.IsOAuth2Activated) && (this._selectedItem?.IsOAuth2Activated ?? false))
