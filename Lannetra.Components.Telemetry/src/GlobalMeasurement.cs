@@ -163,7 +163,7 @@ namespace Lannetra.Components.Telemetry
    telemetry.AddRecord(systemInfoRecord);
    telemetry.AddRecord(GetOfficeVersionRecord());
 
-   AddTerminalServerRecordAsync(telemetry);
+   AddTerminalServerRecord(telemetry);
    AddOperatingSystemRecord(telemetry);
    AddNetworkRecords(telemetry);
   }
@@ -223,8 +223,8 @@ namespace Lannetra.Components.Telemetry
   private static Field GetScreenDpiField(int screenNum)
   {
    SystemMetrics.GetDpi(Screen.AllScreens[screenNum], SystemMetrics.DpiType.Raw, out int rawDpiX, out int rawDpiY);
-   string resolution = rawDpiX + "x" + rawDpiY;
-   return new Field("DPI_" + screenNum, resolution, AggregationType.Last);
+   string dpi = rawDpiX + "x" + rawDpiY;
+   return new Field("DPI_" + screenNum, dpi, AggregationType.Last);
   }
 
   private static Field GetScreenScalingField(int screenNum)
@@ -371,7 +371,7 @@ namespace Lannetra.Components.Telemetry
                      officeVersionFields.ToArray());
   }
 
-  private static void AddTerminalServerRecordAsync(Telemetry telemetry)
+  private static void AddTerminalServerRecord(Telemetry telemetry)
   {
    bool isRemoteDesktopSession = TerminalServer.IsRemoteDesktopSession();
    // Waited for here, so the record is added under the mutex and a failure reaches Wrapper.Try.

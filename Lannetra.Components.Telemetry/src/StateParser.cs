@@ -4,13 +4,12 @@ namespace Lannetra.Components.Telemetry
  {
   public static TelemetryState GetState(TelemetryData telemetryData)
   {
-   // The start date of the measurement window, despite the variable's name.
-   var expirationDate = TelemetryAccessor.GetStartDate(telemetryData);
+   var sessionStartDate = TelemetryAccessor.GetStartDate(telemetryData);
    var sessionEndDate = TelemetryAccessor.GetEndDate(telemetryData);
    var isAllOnBoard = TelemetryAccessor.IsAllOnBoard(telemetryData);
    var isDataExisting = TelemetryAccessor.IsDataExisting(telemetryData);
 
-   return GetState(TimeCompare.GetCurrentTimeRelation(expirationDate, sessionEndDate), isDataExisting, isAllOnBoard);
+   return GetState(TimeCompare.GetCurrentTimeRelation(sessionStartDate, sessionEndDate), isDataExisting, isAllOnBoard);
   }
 
   public static bool IsAcceptingRecords(TelemetryData telemetryData)
