@@ -44,15 +44,15 @@ namespace Lannetra.Components.Telemetry
         /// <summary>
         /// A null delegate leaves the field with no aggregation rule.
         /// </summary>
-        public Field(string name, object value) : this(name, value, null as AggregationDelegate) { }
+        public Field(string name, object value) : this(name, value, null) { }
         /// <summary>
-        /// AggregationType으로 새로운 Field를 생성한다.
+        /// Creates a new Field with an AggregationType.
         /// </summary>
         public Field(string name, object value, AggregationType aggregationType)
             : this(name, value, AggregationDelegates.GetAggregationDelegate(aggregationType))
         { }
         /// <summary>
-        /// AggregationDelegate로 새로운 Field를 생성한다.
+        /// Creates a new Field with an AggregationDelegate.
         /// </summary>
         /// <param name="name">Field name</param>
         /// <param name="value">Field value</param>
