@@ -48,10 +48,10 @@ namespace Lannetra.Components.Mail
             // mail's From address.
             CheckIfSmtpOrOauth2(mail);
 
-            var asyncMailSender = mail as MailToSend;
+            var mailToSend = mail as MailToSend;
             // A mail that is not a MailToSend yields a null message, which is still passed on to
             // the sender.
-            var message = asyncMailSender?.ToNewMailMessage(_defaultBcc);
+            var message = mailToSend?.ToNewMailMessage(_defaultBcc);
             // Task.Run moves the async send off the caller's thread so blocking on the result
             // cannot deadlock a single-threaded COM or UI caller.
             Task.Run(() => _sender.SendMailAsync(message, false)).GetAwaiter().GetResult();
@@ -66,8 +66,8 @@ namespace Lannetra.Components.Mail
         {
             CheckIfSmtpOrOauth2(mail);
 
-            var asyncMailSender = mail as MailToSend;
-            var message = asyncMailSender?.ToNewMailMessage(_defaultBcc);
+            var mailToSend = mail as MailToSend;
+            var message = mailToSend?.ToNewMailMessage(_defaultBcc);
             // The true flag asks the sender to display the mail instead of sending it silently.
             Task.Run(() => _sender.SendMailAsync(message, true)).GetAwaiter().GetResult();
         }

@@ -11,7 +11,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Lannetra.Components.Mail.Shared.Implementations;
 using Microsoft.Win32;
-using OldLogManager = Lannetra.Components.MailOld.MailFactory;
+using OldMailFactory = Lannetra.Components.MailOld.MailFactory;
 using MailConnectionTarget = Lannetra.Components.MailOld.MailConnectionTarget;
 
 namespace Lannetra.Components.Mail;
@@ -60,7 +60,7 @@ public class MailFactory : IMailFactory {
 	/// <param name="target">specifies wether the target outlook api or simple mapi api to use</param>
 	public MailFactory( MailConnectionTarget target ) {
 		// Logging goes through the older component's logger, which may be null.
-		OldLogManager.Logger?.Log( "Trace", $"new MailFactory({target})" );
+		OldMailFactory.Logger?.Log( "Trace", $"new MailFactory({target})" );
 		if ( MailRegistryHelper.HasValue( RegistryHive.CurrentUser, "Software\\Tallatix\\MailClient", "fallbackOldMailComponent" ) )
 		//if fallback is true then use old mailer
 		{
