@@ -64,7 +64,7 @@ namespace Lannetra.Components.Mail.MailSender.Smapi
         using (var attachmentAllocator = new SimpleMapiMemoryHelper<SimpleMapiHelper.MapiFileDesc>(SimpleMapiHelper.GetAttachments(message)))
         {
           var smapiMsg = SimpleMapiHelper.GetSmapiMessage(message, originatorAllocator, recipientAllocator, attachmentAllocator);
-          result = _mapiService.SendMail(IntPtr.Zero, IntPtr.Zero, smapiMsg, displayBefore ? 8u : 0, 0);
+          result = _mapiService.SendMail(IntPtr.Zero, IntPtr.Zero, smapiMsg, displayBefore ? SimpleMapiHelper.MapiDialog : 0, 0);
         }
       }
 
