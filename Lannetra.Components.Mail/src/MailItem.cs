@@ -48,12 +48,12 @@ namespace Lannetra.Components.Mail
 			return new MailMessage
 			{
 				From = (From as GenericMailAddress)?.ToNewMailAddress(),
-				To = To.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
-				Cc = Cc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
-				Bcc = bcc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
+				To = To.Select(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
+				Cc = Cc.Select(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
+				Bcc = bcc.Select(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
 				Subject = Subject,
 				Message = Message,
-				Attachments = Attachments.Select<IMailAttachment, Shared.Implementations.MailAttachment>(x => (x as MailAttachment)?.ToNewMailAttachment()).ToArray()
+				Attachments = Attachments.Select(x => (x as MailAttachment)?.ToNewMailAttachment()).ToArray()
 			};
 		}
 
@@ -66,9 +66,9 @@ namespace Lannetra.Components.Mail
 			return new MailItem
 			{
 				From = GenericMailAddress.FromNewMailAddress(message.From),
-				To = message.To.Select<Shared.Interface.IMailAddress, GenericMailAddress>(GenericMailAddress.FromNewMailAddress).ToArray(),
-				Cc = message.Cc.Select<Shared.Interface.IMailAddress, GenericMailAddress>(GenericMailAddress.FromNewMailAddress).ToArray(),
-				Bcc = message.Bcc.Select<Shared.Interface.IMailAddress, GenericMailAddress>(GenericMailAddress.FromNewMailAddress).ToArray(),
+				To = message.To.Select(GenericMailAddress.FromNewMailAddress).ToArray(),
+				Cc = message.Cc.Select(GenericMailAddress.FromNewMailAddress).ToArray(),
+				Bcc = message.Bcc.Select(GenericMailAddress.FromNewMailAddress).ToArray(),
 				Subject = message.Subject,
 				Message = message.Message,
 				Attachments = message.Attachments.Select(x => new MailAttachment(x.FilePath)).ToArray()

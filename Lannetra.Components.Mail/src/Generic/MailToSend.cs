@@ -170,22 +170,20 @@ namespace Lannetra.Components.Mail.Generic
 				bcc = bccList.ToArray();
 			}
 
-			var newMessage = new MailMessage
+			return new MailMessage
 			{
 				From = (From as GenericMailAddress)?.ToNewMailAddress(),
 				ReplyTo = (ReplyTo as GenericMailAddress)?.ToNewMailAddress(),
-				To = To.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
-				Cc = Cc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
-				Bcc = bcc.Select<IMailAddress, MailAddress>(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
+				To = To.Select(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
+				Cc = Cc.Select(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
+				Bcc = bcc.Select(x => (x as GenericMailAddress)?.ToNewMailAddress()).ToArray(),
 				Subject = Subject,
 				Message = Message,
 				HtmlMessage = HtmlMessage,
 				MsgExportAction = ExportMsgAction,
 				LinkedResources = LinkedResources,
-				Attachments = Attachments.Select<IMailAttachment, Shared.Implementations.MailAttachment>(x => (x as MailAttachment)?.ToNewMailAttachment()).ToArray()
+				Attachments = Attachments.Select(x => (x as MailAttachment)?.ToNewMailAttachment()).ToArray()
 			};
-
-			return newMessage;
 		}
 
 		public static IMailToSend FromNewMailMessage(IMailMessage message)
@@ -194,9 +192,9 @@ namespace Lannetra.Components.Mail.Generic
 			{
 				From = GenericMailAddress.FromNewMailAddress(message.From),
 				ReplyTo = GenericMailAddress.FromNewMailAddress(message.ReplyTo),
-				To = message.To.Select<Shared.Interface.IMailAddress, GenericMailAddress>(GenericMailAddress.FromNewMailAddress).ToArray(),
-				Cc = message.Cc.Select<Shared.Interface.IMailAddress, GenericMailAddress>(GenericMailAddress.FromNewMailAddress).ToArray(),
-				Bcc = message.Bcc.Select<Shared.Interface.IMailAddress, GenericMailAddress>(GenericMailAddress.FromNewMailAddress).ToArray(),
+				To = message.To.Select(GenericMailAddress.FromNewMailAddress).ToArray(),
+				Cc = message.Cc.Select(GenericMailAddress.FromNewMailAddress).ToArray(),
+				Bcc = message.Bcc.Select(GenericMailAddress.FromNewMailAddress).ToArray(),
 				Subject = message.Subject,
 				Message = message.Message,
 				HtmlMessage = message.HtmlMessage,

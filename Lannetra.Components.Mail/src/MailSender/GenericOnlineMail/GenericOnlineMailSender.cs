@@ -50,7 +50,7 @@ namespace Lannetra.Components.Mail.MailSender.GenericOnlineMail
             
             // Only SMTP and OAuth accounts are accepted; any other account type throws before a
             // sender is created, leaving the previous sender in place.
-            MailSenderType? type = account switch
+            MailSenderType type = account switch
             {
                 SmtpMailAccount => MailSenderType.SmtpAsync,
                 OAuthMailAccount => MailSenderType.Exchange,
@@ -59,7 +59,7 @@ namespace Lannetra.Components.Mail.MailSender.GenericOnlineMail
             
             // Replaced on every login, so logout and send go to the sender of the most recent
             // login.
-            _mailSender = MailSenderFactory.GetAsyncMailSender(type.Value);
+            _mailSender = MailSenderFactory.GetAsyncMailSender(type);
 
             await ((dynamic)_mailSender).LoginAsync(fromAddress).ConfigureAwait(false);
         }

@@ -161,12 +161,10 @@ namespace Lannetra.Components.Mail.MailSender.OAuth2
             // for every token renewal.
             var scopes = new[] { "Mail.Send", "offline_access", "User.Read" };
 
-            var clientId = _clientId; // ist dann für alle Benutzer gleich
-
             var options = new InteractiveBrowserCredentialOptions
             {
                 TenantId = "common",
-                ClientId = clientId,
+                ClientId = _clientId, // ist dann für alle Benutzer gleich
                 AuthorityHost = AzureAuthorityHosts.AzurePublicCloud,
                 RedirectUri = new Uri("http://localhost")
             };

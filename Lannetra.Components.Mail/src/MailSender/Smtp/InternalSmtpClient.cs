@@ -220,8 +220,7 @@ namespace Lannetra.Components.Mail.MailSender.Smtp
 
     private string GetSmtpLog()
     {
-      var smtpLog = Encoding.UTF8.GetString(_loggerStream.ToArray());
-      return smtpLog;
+      return Encoding.UTF8.GetString(_loggerStream.ToArray());
     }
 
     /// <summary>
@@ -258,10 +257,8 @@ namespace Lannetra.Components.Mail.MailSender.Smtp
       // Check for certificate chain errors
       _logger.Log(LogLevel.Warn, "The SSL certificate for the server could not be validated for the following reasons:");
 
-      var enumerator = chain.ChainElements.GetEnumerator();
-      while (enumerator.MoveNext())
+      foreach (var element in chain.ChainElements)
       {
-        var element = enumerator.Current;
         // Only chain elements that carry status entries are logged.
         if (element.ChainElementStatus.Length == 0)
         {
