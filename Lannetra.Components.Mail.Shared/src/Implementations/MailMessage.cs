@@ -24,9 +24,7 @@ namespace Lannetra.Components.Mail.Shared.Implementations
         public MailMessage(AlternateView alternateView)
         {
             using var reader = new StreamReader(alternateView.ContentStream, Encoding.UTF8);
-            var content = reader.ReadToEnd();
-
-            HtmlMessage = content;
+            HtmlMessage = reader.ReadToEnd();
             LinkedResources = alternateView.LinkedResources;
         }
 
