@@ -34,7 +34,7 @@ public partial class MailAccountConfigurationWindow : Window
         bool isEditingNewAccountData = _viewModel.MailAccounts.Any(acc => acc.IsIncomplete);
         if (isEditingNewAccountData)
         {
-            System.Windows.MessageBoxResult r = System.Windows.MessageBox.Show(
+            MessageBoxResult r = MessageBox.Show(
                 "Die neu eingegebenen Daten wurden nicht gespeichert. \n\nTrotzdem schließen?", "Schließen",
                 MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
             // Any answer but Yes keeps the window open.

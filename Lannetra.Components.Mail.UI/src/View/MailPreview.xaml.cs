@@ -16,7 +16,6 @@ public partial class MailPreview : Window
     {
         InitializeComponent();
 
-        MailPreviewViewModel viewModel = new MailPreviewViewModel(mail, mailSenderName);
-        this.DataContext = viewModel;
+        this.DataContext = new MailPreviewViewModel(mail, mailSenderName);
     }
 }

@@ -38,7 +38,7 @@ namespace Lannetra.Components.Mail.UI.View
                 _ => MailSenderType.Default
             };
 
-            var sendFunc = _getSenderFunc(type);
+            var mailSender = _getSenderFunc(type);
             var recipient = MailAddressTextBox.Text;
             // An empty recipient stops here and leaves the dialog open, so the user can type an
             // address and try again.
@@ -52,7 +52,7 @@ namespace Lannetra.Components.Mail.UI.View
             {
                 // MailAddress is built inside the try, so an unusable sender or recipient address
                 // is reported through the same error box as a failed send.
-                await sendFunc.SendMailAsync(new Shared.Implementations.MailMessage()
+                await mailSender.SendMailAsync(new Shared.Implementations.MailMessage()
                 {
                     From = new MailAddress(Account.MailAddress),
                     To = new IMailAddress[] { new MailAddress(recipient) },

@@ -83,8 +83,8 @@ namespace Lannetra.Components.Mail.UI.ViewModel
 
         private void BackupAccount()
         {
-            // Accounts that are not ICloneable give a null backup.
-            _backupAccount = (Account as ICloneable)?.Clone() as IMailAccount;
+            // A null account gives a null backup.
+            _backupAccount = Account?.Clone() as IMailAccount;
         }
 
         private void SetControls(IMailAccount acc)
@@ -174,10 +174,10 @@ namespace Lannetra.Components.Mail.UI.ViewModel
         private void SendTestMail()
         {
             // Clone of the edit, restored after the dialog so the user keeps the unsaved changes.
-            var originalAccount = (Account as ICloneable)?.Clone() as IMailAccount;
+            var originalAccount = Account?.Clone() as IMailAccount;
             // The backup is cloned too, because the setter of Account below calls BackupAccount
             // and overwrites _backupAccount.
-            var backupAccount = (_backupAccount as ICloneable).Clone() as IMailAccount;
+            var backupAccount = _backupAccount.Clone() as IMailAccount;
             // The edited values are saved so the test message is sent with them.
             _saveAccounts.Invoke();
 
