@@ -2132,13 +2132,13 @@ public class DownloadManager : IDownloadManager
         }
 
         // only raise event if there are updates available
-        int _currentUpdatesCount = GetDownloadItemCount(DOWNLOAD_ITEM_STATE.STATE_AVAILABLE | DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+        int currentUpdatesCount = GetDownloadItemCount(DOWNLOAD_ITEM_STATE.STATE_AVAILABLE | DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
         // For a component-only search the event is raised only when something is available or
         // downloaded. For product searches it is always raised, even with zero.
-        if (strProduct != ConfigManager.Instance.GetUpdateComponents() || _currentUpdatesCount > 0)
+        if (strProduct != ConfigManager.Instance.GetUpdateComponents() || currentUpdatesCount > 0)
         {
-            Logger.Info("Raise event UpdatesAvailable(UpdatesCount={0}, manualMode={1})", _currentUpdatesCount, manualMode.ManualMode);
-            OnUpdatesAvailable(new UpdatesAvailableEventArgs(_currentUpdatesCount, manualMode));
+            Logger.Info("Raise event UpdatesAvailable(UpdatesCount={0}, manualMode={1})", currentUpdatesCount, manualMode.ManualMode);
+            OnUpdatesAvailable(new UpdatesAvailableEventArgs(currentUpdatesCount, manualMode));
         }
         return true;
     }
@@ -2182,10 +2182,10 @@ public class DownloadManager : IDownloadManager
     /// Set union of the ';'-separated process lists, with empty entries dropped and first-seen
     /// order kept. Example: "a;b" and "b;c;" give "a;b;c".
     /// </summary>
-    private static string MergeWaitForExit(string waitForExit, string additionalWaitFoExit)
+    private static string MergeWaitForExit(string waitForExit, string additionalWaitForExit)
     {
         string[] waitForExitList = waitForExit.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-        string[] additionalWaitForExitList = additionalWaitFoExit.Split(new char[] { ';' },  StringSplitOptions.RemoveEmptyEntries);
+        string[] additionalWaitForExitList = additionalWaitForExit.Split(new char[] { ';' },  StringSplitOptions.RemoveEmptyEntries);
 
         var unitedList = waitForExitList.Union(additionalWaitForExitList);
         return string.Join(";", unitedList);
@@ -2199,12 +2199,12 @@ public class DownloadManager : IDownloadManager
     /// <summary>
     /// Register event handling for inter sub-system messaging.
     /// </summary>
-    /// <param name="newGuid"></param>
+    /// <param name="requestId"></param>
     /// <param name="itemToDownload"></param>
-    public void SubscribeToIscDownloadEvents(Guid newGuid, DownloadItem itemToDownload)
+    public void SubscribeToIscDownloadEvents(Guid requestId, DownloadItem itemToDownload)
     {
         // The indexer overwrites any earlier entry with the same id.
-        _itemsInDownloadByIsc[newGuid] = itemToDownload;
+        _itemsInDownloadByIsc[requestId] = itemToDownload;
     }
 
     /// <summary>

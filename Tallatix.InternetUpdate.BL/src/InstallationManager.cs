@@ -922,8 +922,8 @@ namespace Tallatix.InternetUpdate.BL
             try
             {
                 // Logged only; the result does not decide whether to run.
-                bool act = IsItemInstallable(item);
-                logger.Info(string.Format("Is item '{0}' installable: '{1}'", item.Name, act));
+                bool isInstallable = IsItemInstallable(item);
+                logger.Info(string.Format("Is item '{0}' installable: '{1}'", item.Name, isInstallable));
             }
             catch(Exception e)
             {
