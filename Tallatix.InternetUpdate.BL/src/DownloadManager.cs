@@ -320,8 +320,7 @@ public class DownloadManager : IDownloadManager
                     WebRequest.DefaultWebProxy = proxy;
                     e.ProxyCredentials = new NetworkCredential(userName.ToString(), password.Copy());
 
-                    string logMessage;
-                    logMessage = "I.S.REQUEST: " + "InstallationService.RestartDownloadFileAsync" + " PARAMS: id:" + e.Id;
+                    string logMessage = "I.S.REQUEST: " + "InstallationService.RestartDownloadFileAsync" + " PARAMS: id:" + e.Id;
                     Logger.Info(logMessage);
                     // The service retries the same request id. Its progress and completion events
                     // therefore still map to the entry in _itemsInDownloadByIsc.
@@ -329,7 +328,7 @@ public class DownloadManager : IDownloadManager
                 }
                 else
                 {
-                    Logger.Info(string.Format(CultureInfo.CurrentCulture, "User didd't provide credentials for proxy authentication "));
+                    Logger.Info("User didd't provide credentials for proxy authentication ");
                 }
             }
         }
@@ -1767,8 +1766,7 @@ public class DownloadManager : IDownloadManager
             foreach (string regSubKey in allRegKeys)
             {
                 Logger.Info("Read registry key {0} for {1}", regSubKey, string.IsNullOrEmpty(strProduct) ? "\"\"" : strProduct);
-                bool retSubKey = AppendLdcItemsFromRegistrySubKey(strProduct, pushOnly, regSubKey);
-                ret |= retSubKey;
+                ret |= AppendLdcItemsFromRegistrySubKey(strProduct, pushOnly, regSubKey);
             }
 
             ret = true; // We should always return true, even if there was no LDC-Download possible: LXDOWN-640

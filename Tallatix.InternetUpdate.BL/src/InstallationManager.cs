@@ -1407,7 +1407,7 @@ namespace Tallatix.InternetUpdate.BL
                     {
                         // Reloads the whole update list and then searches again; if the mutex wait
                         // timed out, only the search is repeated.
-                        _downloadManager.LoadUpdateItemList(String.Empty, false, new ContextMode((Control)null));
+                        _downloadManager.LoadUpdateItemList(String.Empty, false, new ContextMode(null));
                     }
                     finally
                     {
