@@ -320,8 +320,7 @@ public class DownloadManager : IDownloadManager
                     WebRequest.DefaultWebProxy = proxy;
                     e.ProxyCredentials = new NetworkCredential(userName.ToString(), password.Copy());
 
-                    string logMessage;
-                    logMessage = "I.S.REQUEST: " + "InstallationService.RestartDownloadFileAsync" + " PARAMS: id:" + e.Id;
+                    string logMessage = "I.S.REQUEST: " + "InstallationService.RestartDownloadFileAsync" + " PARAMS: id:" + e.Id;
                     Logger.Info(logMessage);
                     // The service retries the same request id. Its progress and completion events
                     // therefore still map to the entry in _itemsInDownloadByIsc.
@@ -329,7 +328,7 @@ public class DownloadManager : IDownloadManager
                 }
                 else
                 {
-                    Logger.Info(string.Format(CultureInfo.CurrentCulture, "User didd't provide credentials for proxy authentication "));
+                    Logger.Info("User didd't provide credentials for proxy authentication ");
                 }
             }
         }
@@ -1767,8 +1766,7 @@ public class DownloadManager : IDownloadManager
             foreach (string regSubKey in allRegKeys)
             {
                 Logger.Info("Read registry key {0} for {1}", regSubKey, string.IsNullOrEmpty(strProduct) ? "\"\"" : strProduct);
-                bool retSubKey = AppendLdcItemsFromRegistrySubKey(strProduct, pushOnly, regSubKey);
-                ret |= retSubKey;
+                ret |= AppendLdcItemsFromRegistrySubKey(strProduct, pushOnly, regSubKey);
             }
 
             ret = true; // We should always return true, even if there was no LDC-Download possible: LXDOWN-640
@@ -2132,13 +2130,13 @@ public class DownloadManager : IDownloadManager
         }
 
         // only raise event if there are updates available
-        int _currentUpdatesCount = GetDownloadItemCount(DOWNLOAD_ITEM_STATE.STATE_AVAILABLE | DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
+        int currentUpdatesCount = GetDownloadItemCount(DOWNLOAD_ITEM_STATE.STATE_AVAILABLE | DOWNLOAD_ITEM_STATE.STATE_DOWNLOADED);
         // For a component-only search the event is raised only when something is available or
         // downloaded. For product searches it is always raised, even with zero.
-        if (strProduct != ConfigManager.Instance.GetUpdateComponents() || _currentUpdatesCount > 0)
+        if (strProduct != ConfigManager.Instance.GetUpdateComponents() || currentUpdatesCount > 0)
         {
-            Logger.Info("Raise event UpdatesAvailable(UpdatesCount={0}, manualMode={1})", _currentUpdatesCount, manualMode.ManualMode);
-            OnUpdatesAvailable(new UpdatesAvailableEventArgs(_currentUpdatesCount, manualMode));
+            Logger.Info("Raise event UpdatesAvailable(UpdatesCount={0}, manualMode={1})", currentUpdatesCount, manualMode.ManualMode);
+            OnUpdatesAvailable(new UpdatesAvailableEventArgs(currentUpdatesCount, manualMode));
         }
         return true;
     }
@@ -2182,10 +2180,10 @@ public class DownloadManager : IDownloadManager
     /// Set union of the ';'-separated process lists, with empty entries dropped and first-seen
     /// order kept. Example: "a;b" and "b;c;" give "a;b;c".
     /// </summary>
-    private static string MergeWaitForExit(string waitForExit, string additionalWaitFoExit)
+    private static string MergeWaitForExit(string waitForExit, string additionalWaitForExit)
     {
         string[] waitForExitList = waitForExit.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-        string[] additionalWaitForExitList = additionalWaitFoExit.Split(new char[] { ';' },  StringSplitOptions.RemoveEmptyEntries);
+        string[] additionalWaitForExitList = additionalWaitForExit.Split(new char[] { ';' },  StringSplitOptions.RemoveEmptyEntries);
 
         var unitedList = waitForExitList.Union(additionalWaitForExitList);
         return string.Join(";", unitedList);
@@ -2199,12 +2197,12 @@ public class DownloadManager : IDownloadManager
     /// <summary>
     /// Register event handling for inter sub-system messaging.
     /// </summary>
-    /// <param name="newGuid"></param>
+    /// <param name="requestId"></param>
     /// <param name="itemToDownload"></param>
-    public void SubscribeToIscDownloadEvents(Guid newGuid, DownloadItem itemToDownload)
+    public void SubscribeToIscDownloadEvents(Guid requestId, DownloadItem itemToDownload)
     {
         // The indexer overwrites any earlier entry with the same id.
-        _itemsInDownloadByIsc[newGuid] = itemToDownload;
+        _itemsInDownloadByIsc[requestId] = itemToDownload;
     }
 
     /// <summary>

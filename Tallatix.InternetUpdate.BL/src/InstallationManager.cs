@@ -922,8 +922,8 @@ namespace Tallatix.InternetUpdate.BL
             try
             {
                 // Logged only; the result does not decide whether to run.
-                bool act = IsItemInstallable(item);
-                logger.Info(string.Format("Is item '{0}' installable: '{1}'", item.Name, act));
+                bool isInstallable = IsItemInstallable(item);
+                logger.Info(string.Format("Is item '{0}' installable: '{1}'", item.Name, isInstallable));
             }
             catch(Exception e)
             {
@@ -1407,7 +1407,7 @@ namespace Tallatix.InternetUpdate.BL
                     {
                         // Reloads the whole update list and then searches again; if the mutex wait
                         // timed out, only the search is repeated.
-                        _downloadManager.LoadUpdateItemList(String.Empty, false, new ContextMode((Control)null));
+                        _downloadManager.LoadUpdateItemList(String.Empty, false, new ContextMode(null));
                     }
                     finally
                     {
