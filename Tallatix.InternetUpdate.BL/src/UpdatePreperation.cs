@@ -92,10 +92,10 @@ namespace Tallatix.InternetUpdate.BL
                 }
             }
 
-            internal void MarkAsDownloadSuccess(bool downloadSucess)
+            internal void MarkAsDownloadSuccess(bool downloadSuccess)
             {
                
-                DownloadSuccess = downloadSucess;
+                DownloadSuccess = downloadSuccess;
                
             }
 
@@ -164,7 +164,7 @@ namespace Tallatix.InternetUpdate.BL
         /// Section names that hold file-level settings rather than packages. They are compared
         /// ignoring case.
         /// </summary>
-        internal static List<string> LdcHeaderKeys = new List<string> { "Header", "Dnload", "Konfiguration" };
+        internal static List<string> LdcHeaderSections = new List<string> { "Header", "Dnload", "Konfiguration" };
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private List<CDownloadItem> _downloadItemsFromLocalLdc;
         private List<CDownloadItem> _downloadItemsFromServerLdc;
@@ -232,36 +232,36 @@ namespace Tallatix.InternetUpdate.BL
                     {
                         continue;
                     }
-                    int postion = 0;
+                    int position = 0;
                     // Here 'true' keeps the test result as it is. A leading '!' sets it to false,
                     // so every branch below negates its outcome.
-                    bool invert = true;
+                    bool notNegated = true;
 
                     //! means 'invert the condition
-                    char currentChar = c[postion++];
+                    char currentChar = c[position++];
                     if (currentChar.Equals('!'))
                     {
-                        currentChar = c[postion++];
-                        invert = false;
+                        currentChar = c[position++];
+                        notNegated = false;
                     }
                     //forward and backward slashes are equivalent
                     if (currentChar.Equals('/') || currentChar.Equals('-') 
-                        || (currentChar.Equals('_') && c[postion].Equals('F'))
-                        || c[postion].Equals('D')
-                        || c[postion].Equals('R')
-                        || c[postion].Equals('V')
-                        || c[postion].Equals('E'))                        
+                        || (currentChar.Equals('_') && c[position].Equals('F'))
+                        || c[position].Equals('D')
+                        || c[position].Equals('R')
+                        || c[position].Equals('V')
+                        || c[position].Equals('E'))                        
                     {
                         //file exists test has the form of {/-_}F#path[#minVersion#maxVersion]
-                        char remainingChar = c[postion];
+                        char remainingChar = c[position];
 
                         // Drops the prefix and the type letter, keeping everything from index
                         // position+1. For "/FHKLM\X\Path#1.0#2.0" position is 1, so the text
                         // becomes "HKLM\X\Path#1.0#2.0". A leading '!' moves the start one place
                         // further.
-                        if (c.Length > (c.Length - postion - 1))
+                        if (c.Length > (c.Length - position - 1))
                         {
-                            c = c.Substring(c.Length - (c.Length - postion - 1));
+                            c = c.Substring(c.Length - (c.Length - position - 1));
                         }
 
                         //split by '#'
@@ -282,7 +282,7 @@ namespace Tallatix.InternetUpdate.BL
                             // like the other types.
                             if (RegUtil.KeyExist(regPath))
                             {
-                                result &= invert;
+                                result &= notNegated;
                                 continue;
                             }
                         }
@@ -300,11 +300,11 @@ namespace Tallatix.InternetUpdate.BL
                                 // the open default from VersionInRange.
                                 if (VersionInRange(regValue, startVersion, filePathToTest))
                                 {
-                                    result &= invert;
+                                    result &= notNegated;
                                 }
                                 else
                                 {
-                                    result &= !invert;
+                                    result &= !notNegated;
                                 }
                             }
                             else if (remainingChar.Equals('F'))
@@ -321,7 +321,7 @@ namespace Tallatix.InternetUpdate.BL
                                         fileExists = false;
                                     }
                                 }
-                                fileExists = invert ? fileExists : !fileExists;
+                                fileExists = notNegated ? fileExists : !fileExists;
                                 result &= fileExists;
                             }
                             else if (remainingChar.Equals('D'))
@@ -329,13 +329,13 @@ namespace Tallatix.InternetUpdate.BL
                                 // For 'D', the registry value is a directory. Without element 1,
                                 // only its existence is tested.
                                 DirectoryInfo directoryInfo = new DirectoryInfo(regValue);
-                                bool directoryExsists = directoryInfo.Exists;
-                                if (directoryExsists && !string.IsNullOrWhiteSpace(filePathToTest))
+                                bool directoryExists = directoryInfo.Exists;
+                                if (directoryExists && !string.IsNullOrWhiteSpace(filePathToTest))
                                 {
                                     string fullPath = Path.Combine(directoryInfo.FullName, filePathToTest);
                                     if (!File.Exists(fullPath))
                                     {
-                                        directoryExsists = false;
+                                        directoryExists = false;
                                     }
                                     else if (!string.IsNullOrWhiteSpace(startVersion))
                                     {
@@ -345,13 +345,13 @@ namespace Tallatix.InternetUpdate.BL
                                         // only when element 2 is present.
                                         if (!VersionInRange(FileVersionInfo.GetVersionInfo(fullPath).FileVersion, endVersion, startVersion))
                                         {
-                                            directoryExsists = false;
+                                            directoryExists = false;
                                         }
                                     }
 
                                 }
-                                directoryExsists = invert ? directoryExsists : !directoryExsists;
-                                result &= directoryExsists;
+                                directoryExists = notNegated ? directoryExists : !directoryExists;
+                                result &= directoryExists;
                             }
                             else if (remainingChar.Equals('R'))
                             {
@@ -379,7 +379,7 @@ namespace Tallatix.InternetUpdate.BL
                                 str = str.Substring(2);
 
                                 bool isEqual = string.Equals(str, regValue, StringComparison.InvariantCultureIgnoreCase);
-                                isEqual = invert ? isEqual : !isEqual;
+                                isEqual = notNegated ? isEqual : !isEqual;
                                 result &= isEqual;
                             }
                         }
@@ -455,10 +455,10 @@ namespace Tallatix.InternetUpdate.BL
                             subkeyElement.AppendChild(subkeyText);
                             ldcElement.AppendChild(subkeyElement);
 
-                            XmlElement ldcElement2 = resultDoc.CreateElement(string.Empty, "LDCFilename", string.Empty);
-                            XmlText ldcFilename = resultDoc.CreateTextNode(appRegInfo.AppLDCFile);
-                            ldcElement2.AppendChild(ldcFilename);
-                            ldcElement.AppendChild(ldcElement2);
+                            XmlElement ldcFilenameElement = resultDoc.CreateElement(string.Empty, "LDCFilename", string.Empty);
+                            XmlText ldcFilenameText = resultDoc.CreateTextNode(appRegInfo.AppLDCFile);
+                            ldcFilenameElement.AppendChild(ldcFilenameText);
+                            ldcElement.AppendChild(ldcFilenameElement);
 
                             XmlElement localUrlElement = resultDoc.CreateElement(string.Empty, "LocalUrl", string.Empty);
                             XmlText localUrlText = resultDoc.CreateTextNode(localUrl);
@@ -505,11 +505,11 @@ namespace Tallatix.InternetUpdate.BL
                         string destinationPath = ResolveDestinationPath(downloadItem);
                         xmlWriter.WriteElementString("Destination", destinationPath);
 
-                        int downloadSucess = Convert.ToInt32(downloadItem.DownloadSuccess);
-                        xmlWriter.WriteElementString("Download", downloadSucess.ToString());
+                        int downloadSuccess = Convert.ToInt32(downloadItem.DownloadSuccess);
+                        xmlWriter.WriteElementString("Download", downloadSuccess.ToString());
 
-                        int outdate = Convert.ToInt32(downloadItem.IsUpToDate);
-                        xmlWriter.WriteElementString("Update", outdate.ToString());
+                        int upToDate = Convert.ToInt32(downloadItem.IsUpToDate);
+                        xmlWriter.WriteElementString("Update", upToDate.ToString());
                         xmlWriter.WriteElementString("State", downloadItem.State);
 
                         xmlWriter.WriteEndElement();
@@ -853,7 +853,7 @@ namespace Tallatix.InternetUpdate.BL
         /// </summary>
         private bool IsValidDownloadItem(CDownloadItem item)
         {
-            if (LdcHeaderKeys.Contains(item.Section, StringComparer.OrdinalIgnoreCase))
+            if (LdcHeaderSections.Contains(item.Section, StringComparer.OrdinalIgnoreCase))
             {
                 return false;
             }
@@ -952,10 +952,10 @@ namespace Tallatix.InternetUpdate.BL
                                     case "fileurl":
                                         // Only a lower-case "/r" or "-r" prefix triggers the
                                         // registry lookup here, even though
-                                        // ReadFileUrlFromRegsitry accepts either case.
+                                        // ReadFileUrlFromRegistry accepts either case.
                                         if (value.StartsWith("/r") || value.StartsWith("-r"))
                                         {
-                                            updateInformation.FileURL = ReadFileUrlFromRegsitry(value);
+                                            updateInformation.FileURL = ReadFileUrlFromRegistry(value);
                                         }
                                         else
                                         {
@@ -981,8 +981,8 @@ namespace Tallatix.InternetUpdate.BL
                                         break;
                                     case "update":
 
-                                        int outdate = int.TryParse(value, out outdate) ? outdate : 0;
-                                        updateInformation.IsUpToDate = Convert.ToBoolean(outdate);
+                                        int upToDate = int.TryParse(value, out upToDate) ? upToDate : 0;
+                                        updateInformation.IsUpToDate = Convert.ToBoolean(upToDate);
                                         break;
                                     case "download":
 
@@ -1084,7 +1084,7 @@ namespace Tallatix.InternetUpdate.BL
         /// when that part is present. An empty registry value throws, so a FileURL that cannot be
         /// resolved stops reading of the file.
         /// </summary>
-        private string ReadFileUrlFromRegsitry(string potentialRegistryPath)
+        private string ReadFileUrlFromRegistry(string potentialRegistryPath)
         {
             if (potentialRegistryPath?.Length <= 2 || (!potentialRegistryPath.StartsWith("/r", StringComparison.OrdinalIgnoreCase)
                    && !potentialRegistryPath.StartsWith("-r", StringComparison.OrdinalIgnoreCase)))
