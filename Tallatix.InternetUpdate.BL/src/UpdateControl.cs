@@ -154,17 +154,17 @@ namespace Tallatix.InternetUpdate.BL {
                             {
                                 anyItemOnInstallPage = true;
 
-                                UpdateForm uForm = ParentForm as UpdateForm;
-                                if (null == uForm) { break; }
-                                uForm.SelectPage(1);
+                                UpdateForm updateForm = ParentForm as UpdateForm;
+                                if (null == updateForm) { break; }
+                                updateForm.SelectPage((int)UpdatePage.Install);
                                 break;
                             }
 
                         }
                         if (false == anyItemOnInstallPage) { 
                             // we seem to have no more items to be installed - and possibly none to be downloaded, switch to first page
-                            UpdateForm uForm = ParentForm as UpdateForm;
-                            uForm?.SelectPage(0);
+                            UpdateForm updateForm = ParentForm as UpdateForm;
+                            updateForm?.SelectPage((int)UpdatePage.Download);
                         }
                         
                         ReloadDataInGrid();
@@ -423,8 +423,8 @@ namespace Tallatix.InternetUpdate.BL {
                 switch (item.State)
                 {
                     case DOWNLOAD_ITEM_STATE.STATE_AVAILABLE:
-                        var ocheck = new OnlineRegistrationChecker();
-                        if (!ocheck.CanProceed(item))
+                        var registrationChecker = new OnlineRegistrationChecker();
+                        if (!registrationChecker.CanProceed(item))
                         {
                             continue;
                         }
@@ -649,22 +649,22 @@ namespace Tallatix.InternetUpdate.BL {
                             // WaitForExit is null or empty.
                             var waitText = string.IsNullOrEmpty(item.WaitForExit) ? item.CloseApp : item.WaitForExit;
 
-                            var isProgramRunning = new ProcessDisplayNameResult();
+                            var runningProgram = new ProcessDisplayNameResult();
                             // IsProgramRunning fills the passed result object. A fresh one is
                             // created before each new check so that a closed program's name is not
                             // reported again. The loop repeats until the program is gone or the
                             // user presses Cancel, which aborts the whole installation.
-                            while (_downloadManager.InstallationManager.IsProgramRunning(waitText, isProgramRunning))
+                            while (_downloadManager.InstallationManager.IsProgramRunning(waitText, runningProgram))
                             {
-                                var messages = new RunningProcessesResult(isProgramRunning.ProcessDisplayName, isProgramRunning.WindowTitleFound);
-                                var message = messages.RunningProcessesMessage;
+                                var runningProcesses = new RunningProcessesResult(runningProgram.ProcessDisplayName, runningProgram.WindowTitleFound);
+                                var message = runningProcesses.RunningProcessesMessage;
 
                                 if (MessageBox.Show(this, message, ConfigManager.Instance.LISA,
                                         MessageBoxButtons.OKCancel) == DialogResult.Cancel)
                                 {
                                     return;
                                 }
-                                isProgramRunning = new ProcessDisplayNameResult();
+                                runningProgram = new ProcessDisplayNameResult();
                             }
                         }
                         catch (Exception ex)
