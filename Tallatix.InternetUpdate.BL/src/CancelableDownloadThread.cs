@@ -42,7 +42,7 @@ namespace Tallatix.InternetUpdate.BL
         /// Download all available DownloadItems, when cancelled by the user, no new item will be downloaded, but the
         /// current one will not be cancelled.
         /// </summary>
-        private void _Download()
+        private void DownloadAllItems()
         {
             // Runs on the background thread started by Start. Errors other than aborts are
             // reported through Error.ShowErrorMessage and end the loop over items.
@@ -101,12 +101,12 @@ namespace Tallatix.InternetUpdate.BL
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="_updates"></param>
+        /// <param name="updates"></param>
         /// <param name="manager"></param>
         /// <param name="manualMode"></param>
-        public CancelableDownloadThread(ICollection<IDownloadItem> _updates, DownloadManager manager, IContextMode manualMode)
+        public CancelableDownloadThread(ICollection<IDownloadItem> updates, DownloadManager manager, IContextMode manualMode)
         {
-            _updateItems = _updates;
+            _updateItems = updates;
             _downloadManager = manager;
             _manualMode = manualMode;
         }
@@ -117,7 +117,7 @@ namespace Tallatix.InternetUpdate.BL
         public void Start()
         {
             logger.Info("LISA-Integrated download-thread started ...");
-            var newThread = new Thread(_Download);
+            var newThread = new Thread(DownloadAllItems);
             newThread.IsBackground = true;
             // The count is read outside the lock, so threads started at the same time can get the
             // same name.

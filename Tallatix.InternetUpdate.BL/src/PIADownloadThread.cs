@@ -25,8 +25,8 @@ namespace Tallatix.InternetUpdate.BL
 
         #region Structors
 
-        public PIADownloadThread( ICollection<IDownloadItem> _updates, DownloadManager manager, IContextMode manualMode)
-            : base (_updates, manager, manualMode)
+        public PIADownloadThread( ICollection<IDownloadItem> updates, DownloadManager manager, IContextMode manualMode)
+            : base (updates, manager, manualMode)
 
         {
         }
