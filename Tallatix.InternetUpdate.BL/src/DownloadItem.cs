@@ -476,8 +476,8 @@ namespace Tallatix.InternetUpdate.BL
         {
             string startupMode = this.GetStringValue("StartupMode");
             // If parsing fails, the default enum value is returned.
-            Enum.TryParse(startupMode, true, out StartupMode mode1);
-            return mode1;
+            Enum.TryParse(startupMode, true, out StartupMode mode);
+            return mode;
         }
 
         /// <summary>

@@ -30,14 +30,14 @@ namespace Tallatix.InternetUpdate.BL
 
             // Without a configured web access object _request stays null, and ExecuteRequest will
             // then throw a null reference exception.
-            WebAccess m_webacess = ConfigManager.Instance.WebAccess;
-            if (m_webacess == null)
+            WebAccess webAccess = ConfigManager.Instance.WebAccess;
+            if (webAccess == null)
             {
                 logger.Error("Kein Web-Acess Object vorhanden");
                 return;
             }
 
-            this._request = m_webacess.GetRequest(manualMode,url);
+            this._request = webAccess.GetRequest(manualMode,url);
         }
 
         #endregion //statics

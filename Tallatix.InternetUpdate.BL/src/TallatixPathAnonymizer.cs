@@ -39,7 +39,7 @@ namespace Tallatix.InternetUpdate.BL
 
                 // Marker is "\tallatix\". The match is case-insensitive and excludes a directory
                 // only named similarly, such as "\tallatixx\".
-                var usersString = string.Format("{0}tallatix{1}", Path.DirectorySeparatorChar, Path.DirectorySeparatorChar);
+                var tallatixMarker = string.Format("{0}tallatix{1}", Path.DirectorySeparatorChar, Path.DirectorySeparatorChar);
                 var systemDrive = Path.GetPathRoot(path);
 
                 // A bare root such as "C:\" contains nothing sensitive and is returned unchanged.
@@ -48,7 +48,7 @@ namespace Tallatix.InternetUpdate.BL
                     return path;
                 }
 
-                if (!path.ToLower().Contains(usersString))
+                if (!path.ToLower().Contains(tallatixMarker))
                 {
                     logger.Warn("Unable to anonymize path correctly.");
                     // Example: "C:\Users\bob\a.txt" splits into ["C:","Users","bob","a.txt"] and
@@ -78,14 +78,14 @@ namespace Tallatix.InternetUpdate.BL
                 // The last occurrence is used, so everything before the innermost marker is
                 // masked. The portion from the marker onwards, including the file name, is kept
                 // verbatim.
-                var usernameAndAfter = path.Substring(path.LastIndexOf(usersString, StringComparison.CurrentCultureIgnoreCase));
-                var beforeUserNameSplit = path.Substring(0, path.LastIndexOf(usersString, StringComparison.CurrentCultureIgnoreCase))
+                var markerAndAfter = path.Substring(path.LastIndexOf(tallatixMarker, StringComparison.CurrentCultureIgnoreCase));
+                var fragmentsBeforeMarker = path.Substring(0, path.LastIndexOf(tallatixMarker, StringComparison.CurrentCultureIgnoreCase))
                     .Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar },
                         StringSplitOptions.RemoveEmptyEntries);
 
                 anonymizedPath = systemDrive;
 
-                foreach (var split in beforeUserNameSplit)
+                foreach (var split in fragmentsBeforeMarker)
                 {
                     //ignore driveletter of systemdrive because we already replaced is
                     if (!split.Equals(systemDrive.Trim(Path.DirectorySeparatorChar), StringComparison.CurrentCultureIgnoreCase))
@@ -107,7 +107,7 @@ namespace Tallatix.InternetUpdate.BL
                 }
                 // The leading separator is trimmed because Path.Combine treats a rooted second
                 // argument as a new path and would discard the prefix.
-                anonymizedPath = Path.Combine(anonymizedPath, usernameAndAfter.TrimStart(Path.DirectorySeparatorChar));
+                anonymizedPath = Path.Combine(anonymizedPath, markerAndAfter.TrimStart(Path.DirectorySeparatorChar));
                 return anonymizedPath;
             }
             catch (Exception e)
