@@ -22,7 +22,6 @@ namespace Tallatix.InternetUpdate.BL
                 {
                     throw new FileNotFoundException("LDC file not found - ", lpFileName);
                 }
-                var lpReturnedString = "";
                 var inSection = false;
                 foreach (var line in File.ReadLines(lpFileName, Encoding.GetEncoding("iso-8859-1")))
                 {
@@ -46,8 +45,7 @@ namespace Tallatix.InternetUpdate.BL
                     }
                     else if (inSection && entryString.StartsWith(lpKeyName + "=", StringComparison.OrdinalIgnoreCase))
                     {
-                        lpReturnedString = entryString.Split(new[] { '=' }, 2)[1];
-                        retVal = lpReturnedString;
+                        retVal = entryString.Split(new[] { '=' }, 2)[1];
                         LogManager.GetCurrentClassLogger().Info("GetValueByKey succceeded with the returned value - '" + retVal + "' in section '" + lpAppName + "' and key '" + lpKeyName + "'.");
                         break;
                     }

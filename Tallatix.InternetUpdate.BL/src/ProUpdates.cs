@@ -58,8 +58,6 @@ namespace Tallatix.InternetUpdate.BL
                     return false;
                 }
 
-                var file = new FileInfo(ldcfilename);
-
                 //Lese den Datum und die Rechnerkennung
                 string value = LdcFileHelper.GetValueByKey(_sektionName, _valueName, string.Empty, ldcfilename);
 
