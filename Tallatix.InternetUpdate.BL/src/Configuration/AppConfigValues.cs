@@ -1,12 +1,11 @@
 using System;
-using System.Configuration;
 using Tallatix.InternetUpdate.BL.Properties;
 
 namespace Tallatix.InternetUpdate.BL.Configuration
 {
 	public class AppConfigValues
 	{
-		private static AppConfigValues _AppConfigValues = new AppConfigValues();
+		private static AppConfigValues _instance = new AppConfigValues();
 		private string _lisa = null;
 
 		public AppConfigValues()
@@ -14,7 +13,7 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 		}
 
 		public static AppConfigValues Instance {
-			get { return _AppConfigValues; }
+			get { return _instance; }
 		}
 
 		/// <summary>
@@ -30,7 +29,6 @@ namespace Tallatix.InternetUpdate.BL.Configuration
 
 				try
 				{
-					var reader = new AppSettingsReader();
 					_lisa = ResourcesEx.ProgramTitle;
 				}
 				catch (Exception)

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using Tallatix.InternetUpdate.BL.Configuration;
 using Tallatix.InternetUpdate.BL.Properties;
 
-using Resources = Tallatix.InternetUpdate.BL.Properties.ResourcesEx;
-
 namespace Tallatix.InternetUpdate.BL.General
 {
 	/// <summary>
@@ -32,7 +30,7 @@ namespace Tallatix.InternetUpdate.BL.General
 			{
 			}
 			// Set outside the try, so an icon failure does propagate to the caller.
-			form.Icon = Resources.WindowIcon;
+			form.Icon = ResourcesEx.WindowIcon;
 		}
 	}
 }
