@@ -68,7 +68,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
                     // The doubled braces survive the first Format as "{0}", e.g.
                     // "<Head><PeriodStart>{0}</PeriodStart></Head>", which the next Format fills
                     // with the timestamp.
-                    var periodStartTag = string.Format("<{0}><{1}>{{0}}</{1}></{0}>", "Head", "PeriodStart");
+                    var periodStartTag = string.Format("<{0}><{1}>{{0}}</{1}></{0}>", StoredFeedbacks.HeadNode, StoredFeedbacks.PeriodStartNode);
                     var overwrittenContent = string.Format(periodStartTag, CustomParser.ToString(DateTime.Now));
 
                     File.WriteAllText(FeedbackStorageFilePath, overwrittenContent + Environment.NewLine + FeedbackSeparator);
@@ -137,16 +137,16 @@ namespace Tallatix.InternetUpdate.BL.Feedback
         /// Round-trip "o" format, so the timestamp is written and read back without loss, including
         /// its offset.
         /// </summary>
-        internal const string DataTimeStampFormat = "o";
+        internal const string DateTimeStampFormat = "o";
 
         internal static DateTime ToDateTime(this string timeStamp)
         {
-            return DateTime.ParseExact(timeStamp, DataTimeStampFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
+            return DateTime.ParseExact(timeStamp, DateTimeStampFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
         }
 
         internal static string ToString(DateTime timeStamp)
         {
-            return timeStamp.ToString(DataTimeStampFormat, System.Globalization.CultureInfo.InvariantCulture);
+            return timeStamp.ToString(DateTimeStampFormat, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
         /// Checks if the user allows to send feedback - thus checks the telemtry settings
         /// </summary>
         /// <returns>True if the user allow the feedback</returns>
-        private bool IsFeedBackAllowedToSend2
+        private bool IsFeedBackAllowedByTelemetrySettings
         {
             get { return Lannetra.Telemetry.UserPermission.TelemetrySettings.IsTelemetryEnabled(); }
         }
@@ -142,7 +142,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
             if (condensedFeedbacks.Any())
             {
                 LxUpload.UploadManager uploader = new LxUpload.UploadManagerClass();
-                var arg3 = Convert.ToInt32(LxUpload.enumReport.enumReportLisa);
+                var reportType = Convert.ToInt32(LxUpload.enumReport.enumReportLisa);
                 var files = new List<string>();
 
                 for (var i = 0; i < condensedFeedbacks.Length; ++i)
@@ -159,10 +159,10 @@ namespace Tallatix.InternetUpdate.BL.Feedback
                 var uploadFileList = string.Join(";", files);
 
                 Logger.Info(@"upload, uploadFileList = {0}, identifier = {1}{2}'{3}' is the feedbackdata file. It is deleted after it was sent.",
-                    uploadFileList, arg3, Environment.NewLine, uploadFileList);
+                    uploadFileList, reportType, Environment.NewLine, uploadFileList);
                 try
                 {
-                    uploader.UploadFileList(uploadFileList, arg3, 0);
+                    uploader.UploadFileList(uploadFileList, reportType, 0);
                     Logger.Info(CultureInfo.InvariantCulture, "Feedback sent successfully");
                 }
                 catch (System.Runtime.InteropServices.COMException comException)
@@ -423,13 +423,13 @@ namespace Tallatix.InternetUpdate.BL.Feedback
                     CommonData = new FeedbackInfoCommonData(),
                     FeedbackHeader = new FeedbackInfoFeedbackHeader(),
                     FeedbackData = new FeedbackInfoFeedbackData(),
-                    version = ("1.0"),
+                    version = "1.0",
                 };
 
                 fbInfo.FeedbackHeader.Encrypted = false;
                 fbInfo.FeedbackHeader.FeedbackType = tFeedbackType.LisaFeedback;
                 fbInfo.FeedbackHeader.Timestamp = DateTime.Now;
-                fbInfo.FeedbackHeader.Guid = (Guid.NewGuid()).ToString(@"D");
+                fbInfo.FeedbackHeader.Guid = Guid.NewGuid().ToString(@"D");
                 fbInfo.FeedbackHeader.SenderInfo = new FeedbackInfoFeedbackHeaderSenderInfo()
                 {
                     ProductInfo = new ProductInfo()
@@ -438,11 +438,11 @@ namespace Tallatix.InternetUpdate.BL.Feedback
                     }
                 };
 
-                var md5Hash = string.Empty;
+                var hashedMacAddress = string.Empty;
                 try 
                 {
                     // Only a hash of the MAC address is sent; on failure the field stays empty.
-                    md5Hash = MacAdressHandling.GetHashedMacAdress(MacAddress);
+                    hashedMacAddress = MacAdressHandling.GetHashedMacAdress(MacAddress);
                 }
                 catch (Exception exception)
                 {
@@ -450,7 +450,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
                 }
                 fbInfo.CommonData.SystemInfo = new SystemInfo()
                 {
-                    MACAddress = md5Hash,
+                    MACAddress = hashedMacAddress,
                     MachineName = Environment.MachineName
                 };
                 fbInfo.CommonData.SystemInfo.OSVersion = Environment.OSVersion.Version.ToString();

@@ -26,7 +26,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
 			string result = String.Empty;
 			for (int i = 0; i < bytes.Length; i++) { 
 				// Each byte becomes two uppercase hex digits.
-				result += String.Format("{0}", bytes[i].ToString("X2"));
+				result += bytes[i].ToString("X2");
 				if (i != bytes.Length - 1) {
 					result += ":";
 				}

@@ -53,8 +53,7 @@ namespace Tallatix.InternetUpdate.BL.Feedback
 			string raw = File.ReadAllText(CondesedFeedbackManager.FeedbackStorageFilePath);
 			// RemoveEmptyEntries drops empty segments, such as those before a leading separator or
 			// between two adjacent separators.
-			string[] lines = raw.Split(new string[] { "<FeedbackEntrySeparator/>" }, StringSplitOptions.RemoveEmptyEntries);
-			return lines;
+			return raw.Split(new string[] { CondesedFeedbackManager.FeedbackSeparator }, StringSplitOptions.RemoveEmptyEntries);
 		}
 	}
 }
