@@ -119,7 +119,6 @@ namespace Tallatix.InternetUpdate.BL.General
                 }
                 else
                 if (sectionName.Equals(sectionToWrite, StringComparison.OrdinalIgnoreCase) &&
-                    sectionName.Equals(sectionToWrite, StringComparison.OrdinalIgnoreCase) &&
                     line.Trim().StartsWith(keyToWrite + "=", StringComparison.OrdinalIgnoreCase))
                 {
                     // write value for key; only the first match is changed.

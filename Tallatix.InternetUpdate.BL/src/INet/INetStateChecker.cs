@@ -110,7 +110,7 @@ namespace Tallatix.InternetUpdate.BL.INet
 					else
 					{
 						// Three hours in milliseconds, 10,800,000, well within int range.
-						const int max3h = (int)(3 * 3600000);
+						const int max3h = 3 * 3600000;
 						var random = new Random().Next(max3h);
 						SetCheckInterval(random);
 					}
@@ -252,8 +252,8 @@ namespace Tallatix.InternetUpdate.BL.INet
 				{
 					// After each check the next one is scheduled 3 to 5 hours later, e.g. 3.5 h is
 					// 12,600,000 ms.
-					const int maxTime = (int)(5 * 3600000); // 5 hours in milliseconds
-					const int minTime = (int)(3 * 3600000); // 3 hours in milliseconds
+					const int maxTime = 5 * 3600000; // 5 hours in milliseconds
+					const int minTime = 3 * 3600000; // 3 hours in milliseconds
 					var randomTime = new Random().Next(minTime, maxTime);
 					SetCheckInterval(randomTime);
 				}
@@ -267,9 +267,9 @@ namespace Tallatix.InternetUpdate.BL.INet
                 }
                 else
                 {
-                    DateTime lsc = DateTime.Now;
+                    DateTime checkStartTime = DateTime.Now;
                     CheckForBlocksAndAnglesAndUpdates(_downloadManager, _feedManager, _forcedCheck);
-                    ConfigManager.Instance.SetLastSuccessfulCheckDate(lsc);
+                    ConfigManager.Instance.SetLastSuccessfulCheckDate(checkStartTime);
                 }
 
 				OnConnectionStateChanged(new ConnectionStateChangedEventArgs(newState));

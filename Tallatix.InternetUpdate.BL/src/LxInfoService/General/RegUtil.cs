@@ -30,20 +30,19 @@ namespace LxInfoService.General
         {
             Logger.Debug("P:keyValueName:{0}", keyValueName);
 
-            string samplePath = keyValueName;
             Microsoft.Win32.RegistryKey hive = null;
 
             string retVal = "";
 
             // Either slash marks the end of the hive name; input without one yields "".
-            int firstBackslash = samplePath.IndexOfAny(new char[] { '\\', '/' });
+            int firstBackslash = keyValueName.IndexOfAny(new char[] { '\\', '/' });
             if (firstBackslash == -1)
             {
                 return "";
             }
             // ToUpper makes the hive match case-insensitive; only the local machine and current
             // user hives are accepted.
-            string rootHiveName = samplePath.Substring(0, firstBackslash).ToUpper();
+            string rootHiveName = keyValueName.Substring(0, firstBackslash).ToUpper();
             switch (rootHiveName)
             {
                 case "HKLM":
@@ -58,7 +57,7 @@ namespace LxInfoService.General
                     return "";
             }
 
-            string workingPath = samplePath.Substring(firstBackslash + 1);
+            string workingPath = keyValueName.Substring(firstBackslash + 1);
 
             if (hive != null)
             {
@@ -131,15 +130,14 @@ namespace LxInfoService.General
         /// </summary>
         public static void SetRegString(string keyValueName, string keyValue)
         {
-            string samplePath = keyValueName;
             Microsoft.Win32.RegistryKey hive = null;
 
-            int firstBackslash = samplePath.IndexOfAny(new char[] { '\\', '/' });
+            int firstBackslash = keyValueName.IndexOfAny(new char[] { '\\', '/' });
             if (firstBackslash == -1)
             {
                 return;
             }
-            string rootHiveName = samplePath.Substring(0, firstBackslash).ToUpper();
+            string rootHiveName = keyValueName.Substring(0, firstBackslash).ToUpper();
             switch (rootHiveName)
             {
                 case "HKLM":
@@ -154,7 +152,7 @@ namespace LxInfoService.General
                     return;
             }
 
-            string workingPath = samplePath.Substring(firstBackslash + 1);
+            string workingPath = keyValueName.Substring(firstBackslash + 1);
 
             if (hive != null)
             {
@@ -186,15 +184,14 @@ namespace LxInfoService.General
             // Logged only after the blank check, so blank input writes no log entry.
             Logger.Debug("P:keyValueName:{0}", key);
 
-            string samplePath = key;
             Microsoft.Win32.RegistryKey hive = null;
 
-            int firstBackslash = samplePath.IndexOfAny(new char[] { '\\', '/' });
+            int firstBackslash = key.IndexOfAny(new char[] { '\\', '/' });
             if (firstBackslash == -1)
             {
                 return false;
             }
-            string rootHiveName = samplePath.Substring(0, firstBackslash).ToUpper();
+            string rootHiveName = key.Substring(0, firstBackslash).ToUpper();
             switch (rootHiveName)
             {
                 case "HKLM":
@@ -209,7 +206,7 @@ namespace LxInfoService.General
                     return false;
             }
 
-            string workingPath = samplePath.Substring(firstBackslash + 1);
+            string workingPath = key.Substring(firstBackslash + 1);
 
             if (hive != null)
             {
