@@ -213,10 +213,10 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 				}
 				// Each file is loaded independently; a faulty file is logged inside
 				// LoadFeedInfoFile and does not stop the loop.
-				foreach (var files in feedDir.GetFiles("*.feed"))
+				foreach (var feedFile in feedDir.GetFiles("*.feed"))
 				{
-					logger.Info("lade xml aus" + files.FullName);
-					var fileName = files.FullName;
+					logger.Info("lade xml aus" + feedFile.FullName);
+					var fileName = feedFile.FullName;
 					LoadFeedInfoFile(parent, fileName);
 				}
 				result = true;
@@ -272,7 +272,7 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 		{
 			//Read Configuration
 			//read the FeedFile
-			var FeedFile = TallatixPathAnonymizer.Anonymize(feedInfoFullName);
+			var feedFileAnonymized = TallatixPathAnonymizer.Anonymize(feedInfoFullName);
 			try
 			{
 				var doc = new XmlDocument();
@@ -290,7 +290,7 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 
 					if (sourceUrlNode == null)
 					{
-						var msg = "In der Datei " + FeedFile + " fehlt der Knoten 'Url'";
+						var msg = "In der Datei " + feedFileAnonymized + " fehlt der Knoten 'Url'";
 						logger.Error(msg);
 						// A missing Url aborts the whole file, not just this entry, because this
 						// throw is outside the per-entry try and is caught by the outer handler.
@@ -302,12 +302,12 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 					var destNode = (XmlElement)nextFeedItem.SelectSingleNode("RegistryDestination|Destination");
 					if (destNode == null)
 					{
-						var msg = "In der Datei " + FeedFile + " fehlt der Knoten 'RegistryDestination' bzw. 'Destination'";
+						var msg = "In der Datei " + feedFileAnonymized + " fehlt der Knoten 'RegistryDestination' bzw. 'Destination'";
 						logger.Error(msg);
 						throw new Exception(msg);
 					}
 
-					logger.Info("Bearbeite Knoten in Feed-Datei '{0}': Knoten-Url:'{1}'", FeedFile, sourcePath);
+					logger.Info("Bearbeite Knoten in Feed-Datei '{0}': Knoten-Url:'{1}'", feedFileAnonymized, sourcePath);
 					try
 					{
 						var destBaseDir = ResolveDestination(destNode);
@@ -316,7 +316,7 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 						if (string.IsNullOrEmpty(destBaseDir))
 						{
 							var msg = string.Format("Feeddatei '{1}', Destination-Knoten '{2}', Das Verzeichnis '{0}' existiert nicht.",
-													destBaseDirAnonymized, FeedFile, destNode.OuterXml);
+													destBaseDirAnonymized, feedFileAnonymized, destNode.OuterXml);
 							logger.Warn(msg);
 							continue;
 						}
@@ -341,7 +341,7 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 							catch (Exception ex)
 							{
 								var msg = string.Format("Feeddatei '{1}', Destination-Knoten '{2}', Das Verzeichnis '{0}' konnte nicht erstellt werden: {3}",
-														new object[] { destBaseDirAnonymized, FeedFile, destNode.OuterXml, ex.Message });
+														new object[] { destBaseDirAnonymized, feedFileAnonymized, destNode.OuterXml, ex.Message });
 								logger.Error(msg);
 								// Skips only this entry; later entries in the same file are still
 								// processed.
@@ -361,17 +361,17 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 					catch (Exception ex)
 					{
 						//if we get an exception we only skip this entry but do not stop processing of the file
-						logger.Error("Fehler beim Bearbeiten der Feed-Datei '{0}': Knoten-Url:'{1}' Fehler:{2}", FeedFile, sourcePath, ex.Message);
+						logger.Error("Fehler beim Bearbeiten der Feed-Datei '{0}': Knoten-Url:'{1}' Fehler:{2}", feedFileAnonymized, sourcePath, ex.Message);
 					}
 				}
 			}
 			catch (XmlException xe)
 			{
-				logger.Error("Fehlerhafte Feedinfodatei '{0}' \n {1}", FeedFile, xe.Message);
+				logger.Error("Fehlerhafte Feedinfodatei '{0}' \n {1}", feedFileAnonymized, xe.Message);
 			}
 			catch (Exception ex)
 			{
-				var msg = string.Format("Fehler beim Bearbeiten der FeedInfodatei '{0}':{1}", FeedFile, ex.Message);
+				var msg = string.Format("Fehler beim Bearbeiten der FeedInfodatei '{0}':{1}", feedFileAnonymized, ex.Message);
 				logger.Error(msg);
 			}
 		}
@@ -494,9 +494,8 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 					//we are going to unzip a file
 					var unzipper = new FileUnzipper(null);
 					var destDir = Path.GetDirectoryName(item.DestinationPath);
-					var unzip2 = item.ExtractSubPath;
 					// An empty ExtractSubPath unpacks directly into the download directory.
-					var unzipDest = Path.Combine(destDir, unzip2);
+					var unzipDest = Path.Combine(destDir, item.ExtractSubPath);
 					if (!Directory.Exists(unzipDest))
 					{
 						Directory.CreateDirectory(unzipDest);
@@ -543,9 +542,9 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 			logger.Info("Bearbeite item '{0}'", item.SourceUrl);
 			try
 			{
-				var web = item.SourceUrl;
+				var url = item.SourceUrl;
 
-				using (var request = LisaWebRequest.Create(web, manualMode))
+				using (var request = LisaWebRequest.Create(url, manualMode))
 				{
 					//ConditionalGet
 					// setze die Header werte für die Abfrage
@@ -564,16 +563,16 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 						var conditionalGet = item.GetOrCreateConditionalElement(itemDoc);
 						if (conditionalGet != null)
 						{
-							var ETag = "";
+							var etag = "";
 							var etagNode = conditionalGet.SelectSingleNode("ETag");
 							if (etagNode != null)
 							{
-								ETag = etagNode.InnerText;
-								if (!string.IsNullOrEmpty(ETag))
+								etag = etagNode.InnerText;
+								if (!string.IsNullOrEmpty(etag))
 								{
 									// An empty stored ETag is not sent, as an empty If-None-Match
 									// would not match any entity.
-									request.AddHeader("If-None-Match", ETag);
+									request.AddHeader("If-None-Match", etag);
 								}
 							}
 
@@ -583,14 +582,14 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 								request.AddHeader("If-Modified-Since", lastModified);
 							}
 
-							logger.Info("Conditional Request: Etag {0} Modified Since: {1}", ETag, lastModified);
+							logger.Info("Conditional Request: Etag {0} Modified Since: {1}", etag, lastModified);
 						}
 					}
 
 					// Internet Request
 					try
 					{
-						logger.Info("Excecuting request... '{0}'", web);
+						logger.Info("Excecuting request... '{0}'", url);
 						request.ExecuteRequest();
 
 						logger.Info("Finished request");
@@ -600,7 +599,7 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 						// if success, write ConditionalGet data
 
 						var lastModifiedResult = request.GetHeader("Last-Modified");
-						var ETagResult = request.GetHeader("ETag");
+						var etagResult = request.GetHeader("ETag");
 
 						try
 						{
@@ -608,12 +607,12 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 							var config = item.GetOrCreateConditionalElement(itemDoc);
 							if (config != null)
 							{
-								var modified = config.SelectSingleNode("ETag");
-								if (modified == null)
+								var etagNode = config.SelectSingleNode("ETag");
+								if (etagNode == null)
 								{
-									modified = config.AppendChild(itemDoc.CreateElement("ETag"));
+									etagNode = config.AppendChild(itemDoc.CreateElement("ETag"));
 								}
-								modified.InnerText = ETagResult;
+								etagNode.InnerText = etagResult;
 								config.SetAttribute("LastModifiedGmt", lastModifiedResult);
 							}
 						}
@@ -653,13 +652,13 @@ namespace Tallatix.InternetUpdate.BL.Marketing
 								break;
 
 							case System.Net.HttpStatusCode.NotFound:
-								logger.Error("Der Server meldete '{0}' wurde nicht gefunden.", web);
+								logger.Error("Der Server meldete '{0}' wurde nicht gefunden.", url);
 								break;
 
 							default:
 								if (manualMode.ManualMode)
 								{
-									var msg = string.Format("Es ist ein Fehler beim Herunterladen der Sperren/Engel von '{0} aufgetreten:", web);
+									var msg = string.Format("Es ist ein Fehler beim Herunterladen der Sperren/Engel von '{0} aufgetreten:", url);
 									Error.InfoException(manualMode.Window, msg, webEx);
 								}
 								break;
