@@ -16,8 +16,8 @@ namespace Tallatix.InternetUpdate.BL.ProxyHandling
   private static class CREDUI
   {
    /// <summary>
-   /// GetCredentials passes the literal 100 rather than these constants. The sizes passed must stay
-   /// within the StringBuilder capacities, because the native call writes into those buffers.
+   /// The sizes passed must stay within the StringBuilder capacities, because the native call
+   /// writes into those buffers.
    /// </summary>
    public const Int32 MAX_MESSAGE_LENGTH = 100;
    public const Int32 MAX_CAPTION_LENGTH = 100;
@@ -29,7 +29,7 @@ namespace Tallatix.InternetUpdate.BL.ProxyHandling
    //Win32 API call
    [DllImport("credui", EntryPoint = "CredUIPromptForCredentialsW", CharSet = CharSet.Unicode)]
    public static extern ReturnCodes PromptForCredentials(
-    ref INFO creditUR,
+    ref INFO credUiInfo,
     string targetName,
     IntPtr reserved1,
     int iError,
@@ -180,10 +180,10 @@ namespace Tallatix.InternetUpdate.BL.ProxyHandling
     throw new ArgumentNullException("password");
    }
 
-   userName = new StringBuilder(100);
+   userName = new StringBuilder(CREDUI.MAX_USERNAME_LENGTH);
 
 
-   StringBuilder passwordBuilder = new StringBuilder(100);
+   StringBuilder passwordBuilder = new StringBuilder(CREDUI.MAX_PASSWORD_LENGTH);
    bool save = false;
 
    CREDUI.INFO credui = new CREDUI.INFO();
@@ -201,7 +201,7 @@ namespace Tallatix.InternetUpdate.BL.ProxyHandling
    }
 
    CREDUI.ReturnCodes returnCode = CREDUI.PromptForCredentials(
-    ref credui, targetName, IntPtr.Zero, 0, userName, 100, passwordBuilder, 100, ref save, flags);
+    ref credui, targetName, IntPtr.Zero, 0, userName, CREDUI.MAX_USERNAME_LENGTH, passwordBuilder, CREDUI.MAX_PASSWORD_LENGTH, ref save, flags);
 
 
    switch (returnCode) {
@@ -223,7 +223,7 @@ namespace Tallatix.InternetUpdate.BL.ProxyHandling
     default:
      // Any other code, such as invalid flags or a buffer error, becomes an
      // InvalidOperationException with the code in the inner exception.
-     throw new InvalidOperationException( string.Format("Proxy-Authentifizierung notwendig - Dialog für User und Password kann nicht angezeigt werden", new object[0]),
+     throw new InvalidOperationException("Proxy-Authentifizierung notwendig - Dialog für User und Password kann nicht angezeigt werden",
                                          new ArgumentException(string.Format("CREDUI.PromptForCredentials returned an error: {0}", returnCode)));
 
    }
